@@ -12,6 +12,22 @@ using TaleWorlds.MountAndBlade;
 
 namespace LifeInCalradia_Housing.Controllers
 {
+    public enum EnumAgentType
+    {
+        Employee,
+        Animal
+    }
+
+    public enum EnumState
+    {
+        RestrictTarget,
+        Waiting,
+        GoToTarget,
+        Eat,
+        InvalidTarget,
+        MountByPlayer
+    }
+
     public struct AccompanyingAgent
     {
         public EnumAgentType AgentType;

@@ -45,7 +45,9 @@ namespace LifeInCalradia_Housing.Dialogs
             Repair,
             EscortToPosition,
             BuyAccess,
-            SearchAvailiable
+            SearchAvailiable,
+            Rent,
+            TemporaryAccess
         }
 
         public PropertyDialogsOption.EnumOption Option { get; private set; }
@@ -74,7 +76,7 @@ namespace LifeInCalradia_Housing.Dialogs
 
         private List<PropertyHandler> _propertyHandlers = new List<PropertyHandler>();
 
-        public PropertyDialogsOption(Hero heroTalkingWith, bool isTalkingTavern, EnumOption option)
+        public PropertyDialogsOption(Hero heroTalkingWith, bool isTalkingTavern, EnumOption option = EnumOption.None)
         {
             HeroTalkingWith = heroTalkingWith;
             IsTalkingTavern = isTalkingTavern;

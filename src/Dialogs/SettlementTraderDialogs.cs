@@ -1,5 +1,4 @@
 using LifeInCalradia_Housing.Behaviors;
-using LifeInCalradia_Housing.Database;
 using LifeInCalradia_Housing.Helpers;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Conversation;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
-using LifeInCalradia_Housing.Models.Employee;
+using static LifeInCalradia_Housing.Models.Employee;
 using LifeInCalradia_Housing.Models.Properties;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Conversation;
@@ -38,6 +38,9 @@ namespace LifeInCalradia_Housing.Dialogs
         {
             // Only the VILLAGER status is registered here, under this class's start tokens.
             AddDialogsTips(campaignGameStarter, START_PLAYER_LINE_TOKEN, START_VILLAGER_LINE_TOKEN, PropertyDialogsOption.EnumHeroStatus.VILLAGER);
+            // Registered before the dismiss line, whose condition needs the agent that the hire
+            // condition finds.
+            AddPropertiesDialogs(campaignGameStarter);
             AddDialogsEmployee(campaignGameStarter);
         }
 
@@ -278,6 +281,9 @@ namespace LifeInCalradia_Housing.Dialogs
 
         private void AddPropertiesDialogs(CampaignGameStarter campaignGameStarter)
         {
+            campaignGameStarter.AddPlayerLine("player_talk_for_hire_employee", START_PLAYER_LINE_TOKEN, "villager_town_response_hire", "{=nVfcTtAY}I have work for you at one of my properties.", () => CanDisplayDialogForHire() && CanBeEmployee(), null, 100, CanHireEmployeeInSettlement);
+            campaignGameStarter.AddDialogLine("villager_talk_for_hire", "villager_town_response_hire", PROPERTY_CHOOSE_PLAYER_DIALOG_TOKEN, "{=chArVq7f}Where would you like me to work?", null, null);
+
             var settlementHousingDict = HousingBehavior.Instance.GetSettlementHousingDict();
             var settlementHouseCounter = 0;
             foreach (var settlementHousingKeyPair in settlementHousingDict)

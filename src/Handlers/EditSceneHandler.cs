@@ -171,7 +171,7 @@ namespace LifeInCalradia_Housing.Handlers
                     foreach (var entityBox in entityLocation.EntityBoxes)
                     {
                         var propertyBox = _settlementHousing.GetOrCreatePropertyBox(entityBox.GetNewDynamicGameEntityBoxXml(_location, Settings.SaveScenesInUserFolder), _location, entityLocation.PropertyHandler, true);
-                        propertyBox.Sync(entityBox, isSetInventoryType: true);
+                        propertyBox.Sync(entityBox, syncOwner: true);
                         // Each box is bound to the mission so that its sprite use and reset work
                         // while editing.
                         entityBox.SetBuildMission(_buildMisssion); //For SpriteUse and SpriteReset

@@ -48,6 +48,20 @@ namespace LifeInCalradia_Housing.Handlers
         }
 
         /// <summary>
+        /// The game opens a pending NextLocation only for towns and castles, so in a village the
+        /// mission is opened here, then the pending locations are cleared as the game does.
+        /// </summary>
+        private void CheckOpenVillageMission(TaleWorlds.CampaignSystem.GameMenus.GameMenuManager gameMenuManager)
+        {
+            if (gameMenuManager.NextLocation != null)
+            {
+                TaleWorlds.CampaignSystem.Encounters.PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(gameMenuManager.NextLocation, gameMenuManager.PreviousLocation);
+                gameMenuManager.NextLocation = null;
+                gameMenuManager.PreviousLocation = null;
+            }
+        }
+
+        /// <summary>
         /// Only missions with a campaign location are handled; otherwise IsValidMission stays false
         /// and the spawn hooks leave the game's values untouched.
         /// </summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Dialogs;
+using LifeInCalradia_Housing.Extensions;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Missions;
 using LifeInCalradia_Housing.Models;
@@ -293,7 +294,7 @@ namespace LifeInCalradia_Housing.Handlers
             return availableBoxes;
         }
 
-        public int GetPriceByOption(PropertyDialogsOption.EnumOption enumOption, Hero hero) =>
+        public int GetPriceByOption(PropertyDialogsOption.EnumOption enumOption, Hero hero = null) =>
             enumOption switch
             {
                 PropertyDialogsOption.EnumOption.BuyWithRelation => GetBuyWithRelationPrice(hero),
@@ -395,7 +396,7 @@ namespace LifeInCalradia_Housing.Handlers
             return (int) Math.Round((double) GetPrice() / Settings.HousingIncomeDivider, MidpointRounding.AwayFromZero);
         }
 
-        public int GetUpgradePrice(Hero hero)
+        public int GetUpgradePrice(Hero hero = null)
         {
             // Only a location can be upgraded; any other main property prices the upgrade at 0,
             // and GetPrice then falls back to the base price.
@@ -404,7 +405,7 @@ namespace LifeInCalradia_Housing.Handlers
             return GetPrice(baseUpgradePrice, hero);
         }
 
-        public int GetRepairPrice(Hero hero)
+        public int GetRepairPrice(Hero hero = null)
         {
             // Repair costs a fixed fraction of the full price, including relation with the hero
             // being talked to.
@@ -477,7 +478,7 @@ namespace LifeInCalradia_Housing.Handlers
             }
         }
 
-        public void HandleChangeState(PropertyDialogsOption.EnumOption option, Hero heroTalkingWith)
+        public void HandleChangeState(PropertyDialogsOption.EnumOption option, Hero heroTalkingWith = null)
         {
             // The price is read before the state changes, because the change can switch the owner
             // or level and so alter the price.
@@ -693,7 +694,7 @@ namespace LifeInCalradia_Housing.Handlers
             }
         }
 
-        public TextObject GetChangeStateTextExplanation(PropertyDialogsOption.EnumOption enumOption, Hero heroTalkingWith, PropertyDialogsOption.EnumHeroStatus heroStatus)
+        public TextObject GetChangeStateTextExplanation(PropertyDialogsOption.EnumOption enumOption, Hero heroTalkingWith, PropertyDialogsOption.EnumHeroStatus heroStatus = PropertyDialogsOption.EnumHeroStatus.NONE)
         {
             var damageOrUnavailableMessage = GetDamageOrUnavailableTextExplanation(enumOption);
             // Damage and ownership problems take priority over every option-specific check.

@@ -55,7 +55,16 @@ namespace LifeInCalradia_Housing.Helpers
             RED,
             LIGHT_RED,
             DARK_RED,
-            BLUE
+            BLUE,
+            LIGHT_ORANGE,
+            Green,
+            Yellow,
+            Red_400,
+            Red_700,
+            Green_400,
+            Green_700,
+            Blue_400,
+            Blue_700
         }
 
         public struct RosterModificationItem
@@ -622,6 +631,15 @@ namespace LifeInCalradia_Housing.Helpers
                 EnumColor.RED => Color.ConvertStringToColor("#BD2102FF"),
                 EnumColor.LIGHT_RED => Color.ConvertStringToColor("#E0835FFF"),
                 EnumColor.BLUE => Color.ConvertStringToColor("#0574FCFF"),
+                EnumColor.LIGHT_ORANGE => Color.ConvertStringToColor("#FFB74DFF"),
+                EnumColor.Green => Color.ConvertStringToColor("#4CAF50FF"),
+                EnumColor.Yellow => Color.ConvertStringToColor("#FFEB3BFF"),
+                EnumColor.Red_400 => Color.ConvertStringToColor("#EF5350FF"),
+                EnumColor.Red_700 => Color.ConvertStringToColor("#D32F2FFF"),
+                EnumColor.Green_400 => Color.ConvertStringToColor("#66BB6AFF"),
+                EnumColor.Green_700 => Color.ConvertStringToColor("#388E3CFF"),
+                EnumColor.Blue_400 => Color.ConvertStringToColor("#42A5F5FF"),
+                EnumColor.Blue_700 => Color.ConvertStringToColor("#1976D2FF"),
                 _ => Color.White,
             };
             color.Alpha = alpha;
@@ -673,6 +691,15 @@ namespace LifeInCalradia_Housing.Helpers
         public static CharacterCode GetCharacterCode(LocationCharacter locationCharacter)
         {
             return CampaignUIHelper.GetCharacterCode(locationCharacter.Character, false);
+        }
+
+        /// <summary>
+        /// A civilian character at the common npc spawn points; the controller later gives the
+        /// spawned agent its own navigator.
+        /// </summary>
+        public static LocationCharacter GetCivilianLocationCharacter(CharacterObject character, LocationCharacter.CharacterRelations relation)
+        {
+            return new LocationCharacter(character, "npc_common", relation, true);
         }
 
         /// <summary>

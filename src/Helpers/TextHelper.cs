@@ -34,12 +34,13 @@ namespace LifeInCalradia_Housing.Helpers
 
     public const int MESSAGE_TIME_MS = 5000;
 
-    public static void DisplayMessage(string message, bool debug = false)
+    public static void DisplayMessage(string message, bool debug = false, bool isUser = false)
     {
       // An empty message is dropped so no blank line reaches the message log.
       if (message == string.Empty)
         return;
-      // Non-debug messages always show; debug messages show only when either debug setting is on.
+      // Non-debug messages always show, user messages among them; debug messages show only when
+      // either debug setting is on.
       if ((Settings.DebugDisplay || Settings.DisplayMissionDebug) & debug || !debug)
         InformationManager.DisplayMessage(new InformationMessage(message));
     }
@@ -114,8 +115,8 @@ namespace LifeInCalradia_Housing.Helpers
 
     public static TextObject GetUsableTextObject(
       string usableName,
-      bool addKeyInteraction,
-      bool addOpen)
+      bool addKeyInteraction = true,
+      bool addOpen = false)
     {
       TextObject textObject = new TextObject("{=M7eX3PLS}{KEY}{OPEN}{USABLE_NAME}");
       // The key hint and the "open" word each carry their own trailing space, so leaving one out

@@ -1,4 +1,4 @@
-using LifeInCalradia_Housing.Missions.BuildMisssion;
+using static LifeInCalradia_Housing.Missions.BuildMisssion;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.MissionPrefabs;
 using LifeInCalradia_Housing.Models.Properties;

@@ -1,4 +1,5 @@
 using LifeInCalradia_Housing.Behaviors;
+using LifeInCalradia_Housing.Extensions;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Manager;

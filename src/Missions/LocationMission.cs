@@ -1,4 +1,3 @@
-using LifeInCalradia_Housing.Handlers.DynamicGameEntitiesHandlers;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.Properties;
 using SandBox.Missions.MissionLogics;
@@ -91,6 +90,15 @@ public partial class LocationMission : PropertyMission
         var missionAgentHandler = Mission.Current.GetMissionBehavior<MissionAgentHandler>();
         if (HasSpawnCharacterToLocation())
             missionAgentHandler?.SpawnLocationCharacters();
+    }
+
+    /// <summary>
+    /// Characters are matched to agents by id, as FindCharacterPatch does, so a character whose id
+    /// already has an agent counts as spawned.
+    /// </summary>
+    private bool HasSpawnCharacterToLocation()
+    {
+        return Location.GetCharacterList().Any(c => Mission.Agents.All(a => a.Character?.StringId != c.Character?.StringId));
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
-using LifeInCalradia_Housing.Handlers.DynamicGameEntitiesHandlers;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.DynamicGameEntitiesXml;

@@ -1,9 +1,6 @@
 using LifeInCalradia_Housing.Behaviors;
-using LifeInCalradia_Housing.Behaviors.SaveableCampaignBehaviors;
-using LifeInCalradia_Housing.constants;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Helpers;
-using LifeInCalradia_Housing.Missions.Views;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.Properties;

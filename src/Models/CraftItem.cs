@@ -60,7 +60,7 @@ namespace LifeInCalradia_Housing.Models
         /// </summary>
         public float GetTotalCraftingTime()
         {
-            return CraftingCount * CraftingTime;
+            return (float)(CraftingCount * CraftingTime);
         }
         public double GetCurrentCraftingTimeInHours()
         {

@@ -1,4 +1,3 @@
-using LifeInCalradia_Housing.BaseCampaign.ArtisanView.States;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Models.Crafting;
 using System.Collections.Generic;

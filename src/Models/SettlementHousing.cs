@@ -338,7 +338,7 @@ namespace LifeInCalradia_Housing.Models
             }
             return location;
         }
-        public PropertyLocation GetOrCreatePropertyLocation(LocationXml locationXml, Location center, PropertyHandler propertyHandler, bool initialize)
+        public PropertyLocation GetOrCreatePropertyLocation(LocationXml locationXml, Location center, PropertyHandler propertyHandler, bool initialize = true)
         {
             PropertyLocation propertyLocation = Properties.Find(delegate (Property p)
             {
@@ -367,7 +367,7 @@ namespace LifeInCalradia_Housing.Models
             return propertyLocation;
         }
 
-        public PropertyBox GetOrCreatePropertyBox(DynamicBoxXml entityBoxXml, Location location, PropertyHandler propertyHandler, bool initialise)
+        public PropertyBox GetOrCreatePropertyBox(DynamicBoxXml entityBoxXml, Location location, PropertyHandler propertyHandler, bool initialise = true)
         {
             // Boxes are matched by UUID, while locations are matched by location id.
             PropertyBox propertyBox = Properties.Find(p => p is PropertyBox && p.UUID == entityBoxXml.UUID) as PropertyBox;

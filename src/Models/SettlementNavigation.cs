@@ -1,3 +1,4 @@
+using SandBox.Objects;
 using LifeInCalradia_Housing.Helpers;
 using System.Linq;
 

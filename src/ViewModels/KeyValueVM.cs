@@ -39,6 +39,8 @@ namespace LifeInCalradia_Housing.ViewModels
 
         private string _value = string.Empty;
 
+        public KeyValueVM(string label, string value) : this(label, value, Color.White) { }
+
         public KeyValueVM(string label, string value, Color color, bool isVisible = true, bool hasCoinSprite = false)
         {
             this.Label = label;

@@ -1,5 +1,6 @@
 using LifeInCalradia_Housing.Handlers;
-using LifeInCalradia_Housing.Handlers.TransformMenu;
+using static LifeInCalradia_Housing.Handlers.TransformMenu;
+using LifeInCalradia_Housing.Extensions;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Models.MissionPrefabs;
 using System;

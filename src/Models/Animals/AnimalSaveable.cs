@@ -587,7 +587,7 @@ namespace LifeInCalradia_Housing.Models.Animals
         /// Or if animal is animalSaveable.
         /// </summary>
         /// <returns></returns>
-        public bool HasMother(AnimalSaveable animalSaveable)
+        public bool HasMother(AnimalSaveable animalSaveable = null)
         {
             // With null, returns whether any mother is known, meaning an entry that is neither
             // missing nor unknown.

@@ -1,3 +1,4 @@
+using LifeInCalradia_Housing.Extensions;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Models.DynamicGameEntitiesXml;
 using LifeInCalradia_Housing.Models.Properties;

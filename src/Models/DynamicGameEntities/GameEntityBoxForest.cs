@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Models.Properties;
-using LifeInCalradia_Housing.Datas;
 using LifeInCalradia_Housing.Missions;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;

@@ -1,4 +1,3 @@
-using LifeInCalradia_Housing.Datas;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Models.Properties;

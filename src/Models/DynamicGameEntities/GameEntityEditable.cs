@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using LifeInCalradia_Housing.Datas;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Missions;
 using LifeInCalradia_Housing.ViewModels;

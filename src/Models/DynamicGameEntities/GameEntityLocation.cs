@@ -1,13 +1,10 @@
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Helpers;
-using LifeInCalradia_Housing.Missions.BuildMisssion;
+using static LifeInCalradia_Housing.Missions.BuildMisssion;
 using LifeInCalradia_Housing.Models.Animals;
 using LifeInCalradia_Housing.Models.DynamicGameEntitiesXml;
 using LifeInCalradia_Housing.Models.Properties;
-using LifeInCalradia_Housing.Models.Properties.DynamicPropertiesXml;
-using LifeInCalradia_Housing.Scripts.Scene;
-using LifeInCalradia_Housing.Serializer;
 using LifeInCalradia_Housing.ViewModels;
 using LifeInCalradia_Housing.ViewModels.BuildMenuVMs;
 using System;

@@ -4,7 +4,6 @@ using LifeInCalradia_Housing.Models.DynamicGameEntitiesXml;
 using LifeInCalradia_Housing.Models.Farming;
 using LifeInCalradia_Housing.Models.Properties;
 using LifeInCalradia_Housing.Models.UsablePrefabs;
-using LifeInCalradia_Housing.Models.UsableSpawner;
 using LifeInCalradia_Housing.Missions;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;

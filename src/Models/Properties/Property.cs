@@ -151,10 +151,10 @@ namespace LifeInCalradia_Housing.Models.Properties
 
         public bool IsTavern => this is PropertyTavern;
 
-        public bool IsField => this is PropertyBox box && box.BoxType == DynamicGameEntities.GameEntityBox.EnumBoxType.Field;
+        public bool IsField => this is PropertyBox box && box.BoxType == (int)DynamicGameEntities.GameEntityBox.EnumBoxType.Field;
         public bool HasField => PropertyHandler.HasPropertyBox(DynamicGameEntities.GameEntityBox.EnumBoxType.Field);
 
-        public bool IsAnimalHusbandry => this is PropertyBox box && box.BoxType == DynamicGameEntities.GameEntityBox.EnumBoxType.AnimalHusbandry;
+        public bool IsAnimalHusbandry => this is PropertyBox box && box.BoxType == (int)DynamicGameEntities.GameEntityBox.EnumBoxType.AnimalHusbandry;
         public bool HasAnimalHusbandry => PropertyHandler.HasPropertyBox(DynamicGameEntities.GameEntityBox.EnumBoxType.AnimalHusbandry);
 
         public virtual bool CanDisplayBoxVisibilityButton => true;
@@ -391,7 +391,7 @@ namespace LifeInCalradia_Housing.Models.Properties
             return TextObject.Empty;
         }
 
-        public virtual void AddEmployee(string characterStringId, Employee.EnumRole role, Agent agent)
+        public virtual void AddEmployee(string characterStringId, Employee.EnumRole role, Agent agent = null)
         {
             Employee employee = new Employee(characterStringId, role);
             Employees.Add(employee);
@@ -708,7 +708,7 @@ namespace LifeInCalradia_Housing.Models.Properties
             return stateDescription;
         }
 
-        public Color GetColorByState(bool lightColor)
+        public Color GetColorByState(bool lightColor = false)
         {
             GlobalHelper.EnumColor color;
             if (IsPlayerOwner)
@@ -849,7 +849,7 @@ namespace LifeInCalradia_Housing.Models.Properties
             bool isBuy = !IsPlayerOwner;
             string buyText = $"{GetBuyOrSellText()} {GetTypeName()}";
             BuildMenuButtonVM buyButton = new BuildMenuButtonVM(buyText, 
-                new BuildMenuButtonVM.BuildMenuButtonActionData(isBuy ? BuildMisssion.BuildAction.BuyProperty : BuildMisssion.BuildAction.SellProperty), 
+                new BuildMenuButtonVM.BuildMenuButtonActionData(isBuy ? BuildMisssion.BuildAction.Buy : BuildMisssion.BuildAction.Sell), 
                 onBtnCliked);
 
             buyButton.SetSprite("MapBar\\mapbar_icon3");

@@ -73,7 +73,7 @@ namespace LifeInCalradia_Housing.Models.Properties
             EntityBox?.RemoveAllAgentUnauthorized();
         }
 
-        public void Sync(GameEntityBox entityBox, bool syncOwner)
+        public void Sync(GameEntityBox entityBox, bool syncOwner = false)
         {
             EntityBox = entityBox;
             // Scene box values override whatever was loaded or saved for type and link.

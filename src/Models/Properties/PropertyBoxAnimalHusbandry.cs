@@ -654,7 +654,7 @@ namespace LifeInCalradia_Housing.Models.Properties
             }
         }
 
-        public GlobalHelper.RosterModification TryRefillAllConsumer(bool isPlayerAction)
+        public GlobalHelper.RosterModification TryRefillAllConsumer(bool isPlayerAction = true)
         {
             var rosterModification = new GlobalHelper.RosterModification();
             foreach (GameEntityConsumerSaveable gameEntityConsumerSaveable in GetEntitySaveable<GameEntityConsumerSaveable>())

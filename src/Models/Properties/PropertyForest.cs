@@ -1,7 +1,7 @@
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Helpers;
-using LifeInCalradia_Housing.Missions.BuildMisssion;
+using static LifeInCalradia_Housing.Missions.BuildMisssion;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.DynamicGameEntitiesXml;
 using LifeInCalradia_Housing.Models.Properties;

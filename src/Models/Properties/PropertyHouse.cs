@@ -244,7 +244,7 @@ namespace LifeInCalradia_Housing.Models.Properties
 		/// Returns TextObject.Empty when every requirement is met, and otherwise the full list of
 		/// have/need values.
 		/// </summary>
-		public TextObject GetRequirementExplanation(Hero hero, bool isForRented)
+		public TextObject GetRequirementExplanation(Hero hero, bool isForRented = false)
 		{
 			bool isFurnished = true;
 			TextObject requirementTexts = new TextObject("{=8I0BAA2J}Requirement for {HERO_NAME}\n{DETAILS}");

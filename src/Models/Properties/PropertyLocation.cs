@@ -14,7 +14,7 @@ using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.DynamicGameEntitiesXml;
 using TaleWorlds.Localization;
 using LifeInCalradia_Housing.ViewModels.BuildMenuVMs;
-using LifeInCalradia_Housing.Missions.BuildMisssion;
+using static LifeInCalradia_Housing.Missions.BuildMisssion;
 using LifeInCalradia_Housing.Helpers;
 using TaleWorlds.Library;
 using TaleWorlds.CampaignSystem.Select;

@@ -1,6 +1,6 @@
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
-using LifeInCalradia_Housing.Models.Crafting.Recipe;
+using static LifeInCalradia_Housing.Models.Crafting.Recipe;
 using System.Collections.Generic;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Roster;

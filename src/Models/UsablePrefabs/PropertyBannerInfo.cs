@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Dialogs;
 using LifeInCalradia_Housing.Helpers;
-using LifeInCalradia_Housing.Missions.BuildMisssion;
+using static LifeInCalradia_Housing.Missions.BuildMisssion;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.Properties;
 using LifeInCalradia_Housing.ViewModels.BuildMenuVMs;

@@ -6,7 +6,6 @@ using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.Animals;
 using LifeInCalradia_Housing.Models.Animals.AnimalDatas;
-using LifeInCalradia_Housing.Models.Buildings;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.Properties;
 using LifeInCalradia_Housing.ViewModels.InfoVMs;

@@ -1,4 +1,4 @@
-using LifeInCalradia_Housing.Missions.BuildMisssion;
+using static LifeInCalradia_Housing.Missions.BuildMisssion;
 using LifeInCalradia_Housing.Models;
 using System;
 using static LifeInCalradia_Housing.ViewModels.BuildMenuVMs.BuildMenuButtonVM;

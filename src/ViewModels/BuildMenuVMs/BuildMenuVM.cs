@@ -24,7 +24,7 @@ namespace LifeInCalradia_Housing.ViewModels.BuildMenuVMs
             public Action<BuildMenuButtonVM.BuildMenuButtonActionData, bool> OnBtnClicked;
             public List<BuildMenuButtonVM> MenuButtonVMs;
 
-            public BuildMenuData(string title, Action<BuildMenuButtonVM.BuildMenuButtonActionData, bool> onBtnClicked, List<BuildMenuButtonVM> menuButtonVMs, Property property)
+            public BuildMenuData(string title, Action<BuildMenuButtonVM.BuildMenuButtonActionData, bool> onBtnClicked, List<BuildMenuButtonVM> menuButtonVMs, Property property = null)
             {
                 Title = title;
                 OnBtnClicked = onBtnClicked;

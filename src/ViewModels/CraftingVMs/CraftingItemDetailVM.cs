@@ -1,4 +1,3 @@
-using LifeInCalradia_Housing.Handlers.StringIDHandlers;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.Crafting;

@@ -1,10 +1,7 @@
-using LifeInCalradia_Housing.CustomParsers;
 using LifeInCalradia_Housing.Handlers;
-using LifeInCalradia_Housing.Handlers.StringIDHandlers;
 using LifeInCalradia_Housing.Helpers;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.Crafting;
-using LifeInCalradia_Housing.Parsers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

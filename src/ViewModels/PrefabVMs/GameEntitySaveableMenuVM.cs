@@ -10,7 +10,7 @@ using static LifeInCalradia_Housing.ViewModels.BuildMenuVMs.BuildMenuButtonVM;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.MissionPrefabs;
 using LifeInCalradia_Housing.Handlers;
-using LifeInCalradia_Housing.Handlers.TransformMenu;
+using static LifeInCalradia_Housing.Handlers.TransformMenu;
 using LifeInCalradia_Housing.Missions;
 
 namespace LifeInCalradia_Housing.ViewModels.PrefabVMs

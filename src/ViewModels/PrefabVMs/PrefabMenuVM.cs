@@ -176,8 +176,8 @@ namespace LifeInCalradia_Housing.ViewModels.PrefabVMs
             // The selection is saved on both confirm and cancel, so reopening restores the last
             // category and subcategory either way.
             MenuHandler.SetMenuSelectByType(MenuHandler.MenuSelectType.Prefab, _menuSelect);
-            // Confirm with nothing selected reports None rather than Add.
-            _onCompleted(_selectedPrefab == null ? BuildMisssion.BuildAction.None : BuildMisssion.BuildAction.Add, _selectedPrefab);
+            // Confirm with nothing selected reports None rather than AddNew.
+            _onCompleted(_selectedPrefab == null ? BuildMisssion.BuildAction.None : BuildMisssion.BuildAction.AddNew, _selectedPrefab);
         }
         public void ExecuteCancel()
         {

@@ -1,0 +1,51 @@
+// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: the game's module loader. It reads each module's
+// SubModule.xml from its folder beside the binaries, as the launcher does, loads its GameText strings, creates the
+// sub-module classes it names and raises their callbacks.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using TaleWorlds.Core;
+using TaleWorlds.ModuleManager;
+
+namespace TaleWorlds.MountAndBlade;
+
+public class Module
+{
+    public static Module CurrentModule { get; private set; }
+
+    public List<MBSubModuleBase> SubModules { get; } = new List<MBSubModuleBase>();
+
+    // Loads the modules, then calls OnSubModuleLoad on each sub-module in load order.
+    public static Module Load(params string[] moduleIds)
+    {
+        Module module = new Module();
+        foreach (string moduleId in moduleIds)
+        {
+            string folder = ModuleHelper.GetModuleFullPath(moduleId);
+            XElement root = XDocument.Load(folder + "SubModule.xml").Root;
+            foreach (XElement xmlName in root.Elements("Xmls").Elements("XmlNode").Elements("XmlName").Where(x => (string)x.Attribute("id") == "GameText"))
+            {
+                GameTexts.LoadFile(folder + "ModuleData/" + (string)xmlName.Attribute("path") + ".xml");
+            }
+            foreach (XElement subModule in root.Elements("SubModules").Elements("SubModule"))
+            {
+                string dllName = (string)subModule.Element("DLLName").Attribute("value");
+                string typeName = (string)subModule.Element("SubModuleClassType").Attribute("value");
+                string assemblyName = Path.GetFileNameWithoutExtension(dllName);
+                Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
+                    ?? Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, dllName));
+                module.SubModules.Add((MBSubModuleBase)Activator.CreateInstance(assembly.GetType(typeName, true)));
+            }
+        }
+        CurrentModule = module;
+        module.SubModules.ForEach(s => s.OnSubModuleLoad());
+        return module;
+    }
+
+    public void SetInitialModuleScreenAsRoot() => SubModules.ForEach(s => s.OnBeforeInitialModuleScreenSetAsRoot());
+
+    public void Unload() => SubModules.ForEach(s => s.OnSubModuleUnloaded());
+}
