@@ -52,6 +52,8 @@ public abstract class MbEventBase<TAction> where TAction : Delegate
 
     public void ClearListeners(object owner) => _listeners.RemoveAll(l => Equals(l.Key, owner));
 
+    public void ClearAllListeners() => _listeners.Clear();
+
     protected void Raise(Action<TAction> call)
     {
         foreach (KeyValuePair<object, TAction> listener in _listeners.ToArray())

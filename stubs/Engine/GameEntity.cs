@@ -3,6 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Globalization;
+using System.IO;
+using System.Xml.Linq;
 using TaleWorlds.Library;
 
 namespace TaleWorlds.Engine;
@@ -48,16 +51,82 @@ public partial class GameEntity
 
     private static GameEntity InstantiatePrefab(Scene scene, string prefabName, MatrixFrame frame, bool callScriptCallbacks)
     {
-        var entity = new GameEntity(prefabName) { _frame = frame };
+        XElement prefab = FindPrefab(prefabName);
+        if (prefab == null)
+            return null;
+        var entity = Build(prefab);
+        entity._frame = frame;
         scene?.AddEntity(entity);
-        BuildFromPrefab(entity, prefabName, callScriptCallbacks);
+        if (callScriptCallbacks)
+            foreach (GameEntity part in entity.SelfAndDescendants().Reverse().ToList())
+                part._scripts.ForEach(script => script.InitializeScript());
         return entity;
     }
 
-    // Later step: read the prefab's children, tags, frames and scripts from the module's Prefabs/ folder
-    // and add them to the entity (creating scripts with OnInit when callScriptCallbacks is set).
-    private static void BuildFromPrefab(GameEntity entity, string prefabName, bool callScriptCallbacks)
+    // Host side: the Prefabs/ folders of the loaded modules, each file holding <prefabs><game_entity name="..."> trees.
+    public static List<string> PrefabFolders { get; } = new List<string>();
+
+    private static readonly Dictionary<string, XElement> _prefabs = new Dictionary<string, XElement>();
+
+    private static XElement FindPrefab(string prefabName)
     {
+        lock (_prefabs)
+        {
+            if (_prefabs.Count == 0)
+                foreach (string file in PrefabFolders.Where(Directory.Exists).SelectMany(f => Directory.GetFiles(f, "*.xml")))
+                    foreach (XElement element in XDocument.Load(file).Root.Elements("game_entity"))
+                        _prefabs[(string)element.Attribute("name")] = element;
+            return prefabName != null && _prefabs.TryGetValue(prefabName, out XElement prefab) ? prefab : null;
+        }
+    }
+
+    // The entity tree of a prefab: tags, local frame, scripts with their field values (OnInit comes once the tree is whole), children.
+    private static GameEntity Build(XElement element)
+    {
+        var entity = new GameEntity((string)element.Attribute("name"));
+        XElement transform = element.Element("transform");
+        if (transform != null)
+        {
+            Vec3 angles = ParseVec3((string)transform.Attribute("rotation_euler")) * ((float)Math.PI / 180f);
+            Mat3 rotation = Mat3.Identity;
+            rotation.ApplyEulerAngles(angles);
+            var frame = new MatrixFrame(rotation, ParseVec3((string)transform.Attribute("position")));
+            Vec3 scale = transform.Attribute("scale") == null ? Vec3.One : ParseVec3((string)transform.Attribute("scale"));
+            frame.Scale(scale);
+            entity._frame = frame;
+        }
+        foreach (XElement tag in element.Elements("tags").Elements("tag"))
+            entity.AddTag((string)tag.Attribute("name"));
+        foreach (XElement scriptElement in element.Elements("scripts").Elements("script"))
+        {
+            Type type = FindScriptType((string)scriptElement.Attribute("name"));
+            if (type == null)
+                continue;
+            var script = (ScriptComponentBehavior)Activator.CreateInstance(type, true);
+            foreach (XElement variable in scriptElement.Elements("variables").Elements("variable"))
+                SetVariable(script, (string)variable.Attribute("name"), (string)variable.Attribute("value"));
+            entity.AddScriptComponent(script, false);
+        }
+        foreach (XElement child in element.Elements("children").Elements("game_entity"))
+            entity.AddChild(Build(child));
+        return entity;
+    }
+
+    private static void SetVariable(object script, string name, string value)
+    {
+        FieldInfo field = script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (field == null)
+            return;
+        Type type = field.FieldType;
+        field.SetValue(script, type.IsEnum ? Enum.Parse(type, value)
+            : type == typeof(Vec3) ? ParseVec3(value)
+            : Convert.ChangeType(value, type, CultureInfo.InvariantCulture));
+    }
+
+    private static Vec3 ParseVec3(string text)
+    {
+        float[] v = (text ?? "0, 0, 0").Split(',').Select(p => float.Parse(p.Trim(), CultureInfo.InvariantCulture)).ToArray();
+        return new Vec3(v[0], v[1], v[2]);
     }
 
     public string GetGuid() => _guid;

@@ -8,11 +8,13 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using TaleWorlds.Core;
+using TaleWorlds.Engine;
+using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.ModuleManager;
 
 namespace TaleWorlds.MountAndBlade;
 
-public class Module
+public partial class Module
 {
     public static Module CurrentModule { get; private set; }
 
@@ -26,6 +28,8 @@ public class Module
         {
             string folder = ModuleHelper.GetModuleFullPath(moduleId);
             XElement root = XDocument.Load(folder + "SubModule.xml").Root;
+            GameEntity.PrefabFolders.Add(folder + "Prefabs/");
+            GauntletLayer.MovieFolders.Add(folder + "GUI/Prefabs/");
             foreach (XElement xmlName in root.Elements("Xmls").Elements("XmlNode").Elements("XmlName").Where(x => (string)x.Attribute("id") == "GameText"))
             {
                 GameTexts.LoadFile(folder + "ModuleData/" + (string)xmlName.Attribute("path") + ".xml");

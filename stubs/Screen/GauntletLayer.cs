@@ -1,5 +1,6 @@
 // Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: the Gauntlet layer recording the movies it loads, and the movie handle.
 using System.Collections.Generic;
+using System.IO;
 using TaleWorlds.GauntletUI.Data;
 using TaleWorlds.Library;
 
@@ -24,8 +25,16 @@ namespace TaleWorlds.Engine.GauntletUI
         public bool ShouldClear { get; }
         public IReadOnlyList<IGauntletMovie> Movies => _movies;
 
+        // Host side: the GUI/Prefabs/ folders of the loaded modules, where each movie is a <Movie>.xml file.
+        public static List<string> MovieFolders { get; } = new List<string>();
+
+        // As in the game, a movie whose file no module has cannot be loaded.
         public IGauntletMovie LoadMovie(string movieName, ViewModel dataSource)
         {
+            if (!MovieFolders.Exists(folder => File.Exists(Path.Combine(folder, movieName + ".xml"))))
+            {
+                throw new FileNotFoundException("Movie not found: " + movieName);
+            }
             var movie = new GauntletMovie(movieName, dataSource);
             _movies.Add(movie);
             return movie;
