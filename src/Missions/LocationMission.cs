@@ -45,10 +45,9 @@ public partial class LocationMission : PropertyMission
                     passageUsePoint.ToLocationId = isVillage ? "village_center" : "center";
                     if (propertyLocation != null && !string.IsNullOrEmpty(tag))
                     {
-                        // Matches by substring, so a tag such as "spawn_player_12" also matches a
-                        // passage number of "1"; passages with no matching number lose all
-                        // components of their root.
-                        var isValidEntity = propertyLocation.PassageDatas.FindIndex(p => tag.Contains(p.PassageNumber)) != -1;
+                        // The tag must end with the passage number; passages with no matching
+                        // number lose all components of their root.
+                        var isValidEntity = propertyLocation.PassageDatas.FindIndex(p => tag.EndsWith("_" + p.PassageNumber)) != -1;
                         if (!isValidEntity)
                             entity.Root.ClearEntityComponents(true, true, true);
                     }

@@ -32,13 +32,10 @@ namespace TaleWorlds.CampaignSystem
     {
         public static ICampaignMission Current { get; set; }
 
-        // Records the mission (after any patch rewrote scene and level) as the current one; no engine runs it.
+        // Builds and opens the mission with the scene and level it receives (after any patch rewrote them).
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static IMission OpenIndoorMission(string scene, int upgradeLevel, Location location, CharacterObject talkToChar)
-        {
-            Current = new OpenedCampaignMission(scene, upgradeLevel, location, talkToChar);
-            return null;
-        }
+        public static IMission OpenIndoorMission(string scene, int upgradeLevel, Location location, CharacterObject talkToChar) =>
+            OpenSettlementMission(scene, upgradeLevel, location, talkToChar);
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: player encounter and location encounter.
+// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: player encounter and location encounter (opening a location's mission).
 using System.Collections.Generic;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
@@ -27,9 +27,16 @@ public partial class LocationEncounter
     public Location OpenedMissionLocation { get; private set; }
     public Location OpenedMissionPreviousLocation { get; private set; }
 
+    // BeforeMissionOpened is raised while the menu's next and previous locations are still set; an indoor location
+    // opens through CampaignMission.OpenIndoorMission, any other as a settlement mission in its scene.
     public void CreateAndOpenMissionController(Location nextLocation, Location previousLocation = null)
     {
         OpenedMissionLocation = nextLocation;
         OpenedMissionPreviousLocation = previousLocation;
+        CampaignEvents.BeforeMissionOpenedEvent.Invoke();
+        if (nextLocation.IsIndoor)
+            CampaignMission.OpenIndoorMission(nextLocation.GetSceneName(0), 0, nextLocation, null);
+        else
+            CampaignMission.OpenSettlementMission(nextLocation.GetSceneName(0), 0, nextLocation);
     }
 }

@@ -17,8 +17,9 @@ namespace TaleWorlds.MountAndBlade
     public partial class Module
     {
         // A new campaign: the world is loaded, every sub-module gets OnGameStart with the campaign's game starter, the
-        // behaviours it kept join the campaign and register their events, then the session is launched.
-        public CampaignGameStarter StartCampaign(string worldPath = null)
+        // behaviours it kept join the campaign and register their events, then the session is launched. A loaded game
+        // (save from SaveDataStore.Save) hands each behaviour its saved data before the launch.
+        public CampaignGameStarter StartCampaign(string worldPath = null, System.Xml.Linq.XElement save = null)
         {
             foreach (PropertyInfo property in typeof(CampaignEvents).GetProperties(BindingFlags.Public | BindingFlags.Static))
             {
@@ -29,11 +30,17 @@ namespace TaleWorlds.MountAndBlade
             Campaign.Current = campaign;
             CampaignTime.Now = CampaignTime.Days(0f);
             GameStateManager.Current = new GameStateManager { ActiveState = new MapState() };
+            while (TaleWorlds.ScreenSystem.ScreenManager.TopScreen != null)
+                TaleWorlds.ScreenSystem.ScreenManager.PopScreen();
+            TaleWorlds.ScreenSystem.ScreenManager.PushScreen(new SandBox.View.Map.MapScreen());
             var starter = new CampaignGameStarter();
             StartGame(new Game { GameType = campaign }, starter);
             campaign.GameMenuManager.MenuOptions = starter.GameMenuOptions;
+            campaign.ConversationManager.Lines = starter.ConversationLines;
             campaign.CampaignBehaviors.AddRange(starter.CampaignBehaviors);
             campaign.CampaignBehaviors.ForEach(b => b.RegisterEvents());
+            if (save != null)
+                TaleWorlds.SaveSystem.SaveDataStore.Load(save, campaign);
             CampaignEvents.OnSessionLaunchedEvent.Invoke(starter);
             return starter;
         }
@@ -108,6 +115,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         public void OpenMenu(string menuId)
         {
             CurrentMenuId = menuId;
+            Campaign.Current.CurrentMenuContext ??= new MenuContext();
             CampaignEvents.GameMenuOpened.Invoke(new MenuCallbackArgs(Campaign.Current.CurrentMenuContext));
         }
 

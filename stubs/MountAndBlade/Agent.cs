@@ -160,7 +160,7 @@ public partial class Agent : IAgent
         _actionDirections[channelNo] = direction;
     }
 
-    // Host side: the agent starts using an object; behaviours hear OnObjectUsed.
+    // Host side: the agent starts using an object; behaviours hear OnObjectUsed, then the object does what its use does.
     public void UseGameObject(UsableMissionObject usedObject)
     {
         if (usedObject == null)
@@ -171,6 +171,7 @@ public partial class Agent : IAgent
         usedObject.UserAgent = this;
         foreach (MissionBehavior behavior in Behaviors())
             behavior.OnObjectUsed(this, usedObject);
+        usedObject.OnUse(this);
     }
 
     public void StopUsingGameObject(bool isSuccessful = true)

@@ -51,9 +51,7 @@ namespace LifeInCalradia_Housing.ViewModels.InfoVMs
                 if (value != _owners)
                 {
                     _owners = value;
-                    // The notification is raised under "Owner", not "Owners", so a binding to
-                    // "Owners" is not told when the list is replaced.
-                    OnPropertyChangedWithValue(value, "Owner");
+                    OnPropertyChangedWithValue(value, "Owners");
                 }
             }
         }
@@ -82,7 +80,7 @@ namespace LifeInCalradia_Housing.ViewModels.InfoVMs
                 // A village whose bound settlement is a town is compared with the town average,
                 // not the village one; the colour logic below repeats this choice and both must
                 // change together.
-                var average = (_settlementHousing.Settlement.IsTown || _settlementHousing.Settlement.Village.Bound.IsTown)
+                var average = (_settlementHousing.Settlement.IsTown || _settlementHousing.Settlement.IsCastle || _settlementHousing.Settlement.Village.Bound.IsTown)
                     ? SettlementHousing.TownProsperityAverange
                     : SettlementHousing.VillageProsperityAverange;
 
@@ -251,7 +249,7 @@ namespace LifeInCalradia_Housing.ViewModels.InfoVMs
 
             // Prosperity is truncated to an int before display and comparison, so 1499.9 shows as
             // 1499 and is compared as 1499.
-            if (_settlementHousing.Settlement.IsTown)
+            if (_settlementHousing.Settlement.IsTown || _settlementHousing.Settlement.IsCastle)
             {
                 ProsperityText = ((int)_settlementHousing.Settlement.Town.Prosperity).ToString();
                 ProsperityHint = new BasicTooltipViewModel(() => CampaignUIHelper.GetTownProsperityTooltip(_settlementHousing.Settlement.Town));
@@ -284,10 +282,10 @@ namespace LifeInCalradia_Housing.ViewModels.InfoVMs
         /// </summary>
         private Color GetSettelementPropserityColor()
         {
-            var prosperity = _settlementHousing.Settlement.IsTown
+            var prosperity = _settlementHousing.Settlement.IsTown || _settlementHousing.Settlement.IsCastle
                 ? (int)_settlementHousing.Settlement.Town.Prosperity
                 : (int)_settlementHousing.Settlement.Village.Bound.Prosperity;
-            var average = (_settlementHousing.Settlement.IsTown || _settlementHousing.Settlement.Village.Bound.IsTown)
+            var average = (_settlementHousing.Settlement.IsTown || _settlementHousing.Settlement.IsCastle || _settlementHousing.Settlement.Village.Bound.IsTown)
                 ? SettlementHousing.TownProsperityAverange
                 : SettlementHousing.VillageProsperityAverange;
 
