@@ -439,10 +439,10 @@ namespace LifeInCalradia_Housing.Behaviors
         public void CalculateHeroIncomeFromProperties(ref ExplainedNumber goldChange)
         {
             int employeeCost = 0;
-            foreach (PropertyHandler item in PlayerProperties.FindAll(p => p.MainProperty is PropertyHouse || p.MainProperty is PropertyTavern))
+            foreach (PropertyHandler item in PlayerProperties)
             {
                 Property property = item.MainProperty;
-                if (!property.IsDamagedOrRenovation && (property.IsRented || property is PropertyTavern))
+                if ((property is PropertyHouse || property is PropertyTavern) && !property.IsDamagedOrRenovation && (property.IsRented || property is PropertyTavern))
                 {
                     TextObject explanation = GameTexts.FindText("mh_property_income");
                     explanation.SetTextVariable("PROPERTY_NAME", property.Name);

@@ -277,6 +277,7 @@ namespace LifeInCalradia_Housing.Controllers
             {
                 case EnumState.RestrictTarget:
                 case EnumState.Waiting:
+                case EnumState.Eat:
                     // The timer is checked without resetting; _searchingTarget stops a second
                     // search until a target is set or the wait is reloaded.
                     if (this.WaitTimer.Check(false) && !this._searchingTarget)

@@ -272,7 +272,7 @@ namespace LifeInCalradia_Housing.Handlers
                 var boxXmls = _dynamicLocationXml.DynamicBoxXmls.FindAll(b => !b.Instantiate);
                 foreach (var b in boxXmls)
                 {
-                    var entity = GameEntity.Instantiate(scene, "volume_box_lic", b.Transform.GetMatrixFrame());
+                    var entity = GameEntity.Instantiate(scene, b.Prefab == string.Empty ? GameEntityBox.PREFAB_NAME : b.Prefab, b.Transform.GetMatrixFrame());
                     var entityBox = entity?.GetFirstScriptOfType<GameEntityBox>();
                     if (entityBox == null)
                         continue;

@@ -76,9 +76,11 @@ public partial class ConversationManager
     public IAgent OneToOneConversationAgent => _conversationAgents.Count > 0 ? _conversationAgents[0] : null;
     public bool IsConversationInProgress { get; private set; }
     // Host side: the starter's lines (set when the campaign starts), the NPC line last said (null at the game's own
-    // hub), the player options shown, and whether the conversation waits for ContinueConversation.
+    // hub) and all it said in this conversation, the player options shown, and whether the conversation waits for
+    // ContinueConversation.
     public List<CampaignGameStarter.ConversationLine> Lines { get; set; } = new List<CampaignGameStarter.ConversationLine>();
     public string CurrentNpcLine { get; private set; }
+    public List<string> NpcLinesSaid { get; } = new List<string>();
     public List<Option> CurrentOptions { get; } = new List<Option>();
     public bool IsWaiting => _waitingLine != null;
 
@@ -96,6 +98,7 @@ public partial class ConversationManager
     {
         CharacterObject.OneToOneConversationCharacter = character;
         IsConversationInProgress = true;
+        NpcLinesSaid.Clear();
         _waitingLine = null;
         (_npcHub, _playerHub) = character.IsHero ? ("lord_start", "hero_main_options") : character.Occupation switch
         {
@@ -154,6 +157,7 @@ public partial class ConversationManager
             if (Holds(line, out TextObject text))
             {
                 CurrentNpcLine = text.ToString();
+                NpcLinesSaid.Add(CurrentNpcLine);
                 Say(line);
                 return;
             }

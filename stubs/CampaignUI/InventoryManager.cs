@@ -1,8 +1,10 @@
-// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: InventoryManager (records the screen the module opens).
+// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: InventoryManager (records the screen the module opens; buying on an open trade screen).
 using System;
 using TaleWorlds.CampaignSystem.GameState;
+using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.Core;
 using TaleWorlds.Localization;
 
 namespace TaleWorlds.CampaignSystem.Inventory;
@@ -39,6 +41,20 @@ public partial class InventoryManager
         IsScreenOpen = true;
         OpenedState = new InventoryState();
         OpenedState.InitializeLogic();
+    }
+
+    // Host side: the player buys items on the open trade screen: they leave the trader's roster for the main party's
+    // and their value goes from the main hero to the settlement. False when the trader lacks them or the hero the gold.
+    public bool Buy(ItemObject item, int count = 1)
+    {
+        int index = OpenedRoster?.FindIndexOfItem(item) ?? -1, price = item.Value * count;
+        if (!IsScreenOpen || !IsTrade || index < 0 || OpenedRoster[index].Amount < count || Hero.MainHero.Gold < price)
+            return false;
+        OpenedRoster.AddToCounts(item, -count);
+        MobileParty.MainParty.ItemRoster.AddToCounts(item, count);
+        Hero.MainHero.Gold -= price;
+        OpenedTrader.Gold += price;
+        return true;
     }
 
     public void CloseScreen()

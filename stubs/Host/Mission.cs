@@ -10,7 +10,11 @@ using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
+using TaleWorlds.InputSystem;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.View.MissionViews;
+using TaleWorlds.MountAndBlade.View.Screens;
+using TaleWorlds.ScreenSystem;
 
 namespace TaleWorlds.Engine
 {
@@ -31,12 +35,14 @@ namespace TaleWorlds.MountAndBlade
         public static Mission Open(string sceneName, Action<Scene> layOutScene = null, params MissionBehavior[] behaviors)
         {
             var mission = new Mission(sceneName);
+            ScreenManager.PushScreen(mission.Screen);
             if (Scene.Contents.TryGetValue(mission.SceneName, out Action<Scene> content))
                 content(mission.Scene);
             layOutScene?.Invoke(mission.Scene);
             Current = mission;
             foreach (MissionBehavior behavior in behaviors)
                 mission.AddMissionBehavior(behavior);
+            mission.AddMissionBehavior(new MissionMainAgentController());
             Module.CurrentModule?.SubModules.ForEach(s => s.OnMissionBehaviorInitialize(mission));
             mission.Start();
             return mission;
@@ -55,12 +61,20 @@ namespace TaleWorlds.MountAndBlade
             }
         }
 
-        // One frame: the clock advances, behaviours get OnMissionTick, then the scripts that ask for ticks get OnTick.
-        public void Tick(float dt)
+        // The mission's screen (pushed on ScreenManager while the mission runs): its views read the mouse from it.
+        public MissionScreen Screen { get; } = new MissionScreen();
+
+        // One frame: the keys held down in it (pressed/released against the previous frame), the clock advances,
+        // behaviours get OnMissionTick, agents walk toward their scripted positions, then the scripts that ask for
+        // ticks get OnTick.
+        public void Tick(float dt, params InputKey[] keysDown)
         {
+            Input.BeginTick(keysDown);
             MissionTimer.ApplicationTime += dt;
             for (int i = 0; i < _missionBehaviors.Count; i++)
                 _missionBehaviors[i].OnMissionTick(dt);
+            foreach (Agent agent in _agents.ToList())
+                agent.WalkToScriptedPosition(dt);
             foreach (ScriptComponentBehavior script in SceneScripts().Where(s => s.ScriptTickRequirement != ScriptComponentBehavior.TickRequirement.None))
                 script.OnTick(dt);
         }
@@ -71,6 +85,8 @@ namespace TaleWorlds.MountAndBlade
                 _missionBehaviors[i].OnEndMission();
             foreach (MissionObject missionObject in SceneScripts().OfType<MissionObject>())
                 missionObject.OnEndMission();
+            if (ScreenManager.TopScreen == Screen)
+                ScreenManager.PopScreen();
             if (Current == this)
             {
                 Current = null;
@@ -94,11 +110,12 @@ namespace TaleWorlds.CampaignSystem
 {
     public static partial class CampaignMission
     {
-        // Host side: builds and opens a settlement mission, with the game's agent handler as its first behaviour.
+        // Host side: builds and opens a settlement mission, with the game's agent handler as its first behaviour and its
+        // conversation logic (talking to an agent there).
         public static IMission OpenSettlementMission(string scene, int upgradeLevel, Location location, CharacterObject talkToChar = null)
         {
             Current = new OpenedCampaignMission(scene, upgradeLevel, location, talkToChar);
-            return Mission.Open(scene, null, new MissionAgentHandler());
+            return Mission.Open(scene, null, new MissionAgentHandler(), new SandBox.Conversation.MissionLogics.MissionConversationLogic());
         }
     }
 }
@@ -136,7 +153,13 @@ namespace SandBox.Missions.MissionLogics
 {
     public partial class MissionAgentHandler
     {
-        public override void AfterStart() => SpawnPlayer(CurrentMission.DoesMissionRequireCivilianEquipment, CampaignMission.Current?.Location?.IsIndoor ?? false);
+        // The player, then outdoors the location's own people (townsfolk, villagers, merchants).
+        public override void AfterStart()
+        {
+            SpawnPlayer(CurrentMission.DoesMissionRequireCivilianEquipment, CampaignMission.Current?.Location?.IsIndoor ?? false);
+            if (CampaignMission.Current?.Location?.IsIndoor == false)
+                SpawnLocationCharacters();
+        }
     }
 }
 

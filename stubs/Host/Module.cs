@@ -24,6 +24,8 @@ public partial class Module
     public static Module Load(params string[] moduleIds)
     {
         Module module = new Module();
+        // The game's own prefabs (World/Prefabs/ beside WorldLoader.DefaultPath) come before the modules' ones.
+        GameEntity.PrefabFolders.Add(Path.Combine(Path.GetDirectoryName(TaleWorlds.CampaignSystem.WorldLoader.DefaultPath), "Prefabs") + "/");
         foreach (string moduleId in moduleIds)
         {
             string folder = ModuleHelper.GetModuleFullPath(moduleId);

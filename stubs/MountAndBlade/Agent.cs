@@ -93,18 +93,15 @@ public partial class Agent : IAgent
             behavior.OnAgentMount(this);
     }
 
-    // Host side: leave the mount; behaviours hear OnAgentDismount while MountAgent is still set.
+    // Host side: leave the mount; behaviours hear OnAgentDismount once the link is cut.
     public void Dismount()
     {
         if (MountAgent == null)
             return;
+        MountAgent.RiderAgent = null;
+        MountAgent = null;
         foreach (MissionBehavior behavior in Behaviors())
             behavior.OnAgentDismount(this);
-        if (MountAgent != null)
-        {
-            MountAgent.RiderAgent = null;
-            MountAgent = null;
-        }
     }
 
     public void TeleportToPosition(Vec3 position)

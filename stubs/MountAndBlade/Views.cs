@@ -14,7 +14,8 @@ namespace TaleWorlds.MountAndBlade.View.MissionViews
 
         // Host side: the input context and mission screen the view reads.
         public IInputContext Input { get; set; } = new InputContext();
-        public MissionScreen MissionScreen { get; set; } = new MissionScreen();
+        public MissionScreen MissionScreen { get => _missionScreen ?? Mission?.Screen; set => _missionScreen = value; }
+        private MissionScreen _missionScreen;
     }
 
     public partial class MissionMainAgentController : MissionView

@@ -148,6 +148,7 @@ namespace LifeInCalradia_Housing.Models.Animals
         public void Clear()
         {
             _lstBreeding.Clear();
+            _lstTraining.Clear();
             _lstConsumer.Clear();
         }
     }

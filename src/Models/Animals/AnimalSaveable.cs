@@ -188,10 +188,10 @@ namespace LifeInCalradia_Housing.Models.Animals
         public bool IsAdult => HasState(EnumState.Adult);
         public bool IsOld => HasState(EnumState.Old);
         /// <summary>
-        /// Death day in campaign days minus the old-age span. Example: death day 1000 with
-        /// OldAgeBeforeDeath 50 gives 950.
+        /// Days left until old age: the death day minus the old-age span, less today. Example:
+        /// death day 1000 with OldAgeBeforeDeath 50 on day 900 gives 50.
         /// </summary>
-        public float OldAge => _deathDay - (float)CampaignTime.Days(AnimalData.OldAgeBeforeDeath).ToDays;
+        public float OldAge => _deathDay - (float)CampaignTime.Days(AnimalData.OldAgeBeforeDeath).ToDays - (float)CampaignTime.Now.ToDays;
         public bool CanSpawn => !HasState(EnumState.Fetus);
         public bool HasParent => !string.IsNullOrEmpty(_familiesUUID);
         #endregion
@@ -297,9 +297,9 @@ namespace LifeInCalradia_Housing.Models.Animals
             // Reads IsAdult, so the stage bits must be final before this call. A newborn gets
             // CampaignTime.Now as its birthday.
             SetBirthDay(IsAdult ? HeroHelper.GetRandomBirthDayForAge(AnimalData.GetRandomAdultAgeByMode()) : CampaignTime.Now);
-            // The +1 widens the upper bound of the float range. The resulting date is converted to
-            // days and stored as _deathDay.
-            SetDeathDay((float)HeroHelper.GetRandomBirthDayForAge(MBRandom.RandomFloatRanged(AnimalData.LifeMin, AnimalData.LifeMax + 1)).ToDays);
+            // The death day is the birthday plus the life span rolled in years. The +1 widens the
+            // upper bound of the float range.
+            SetDeathDay((float)(_birthDay.ToDays + MBRandom.RandomFloatRanged(AnimalData.LifeMin, AnimalData.LifeMax + 1) * CampaignTime.DaysInYear));
         }
 
         public void SetBirthDay(CampaignTime birthday)
@@ -316,7 +316,7 @@ namespace LifeInCalradia_Housing.Models.Animals
         /// Animal Dead?
         /// </summary>
         /// <returns></returns>
-        public bool IsDead() => _deathDay >= CampaignTime.Now.ToDays;
+        public bool IsDead() => _deathDay <= CampaignTime.Now.ToDays;
 
         /// <summary>
         /// Pass to next age.

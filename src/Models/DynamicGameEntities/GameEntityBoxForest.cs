@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LifeInCalradia_Housing.Helpers;
+using LifeInCalradia_Housing.Models.MissionPrefabs;
 using LifeInCalradia_Housing.Models.Properties;
 using LifeInCalradia_Housing.Missions;
 using TaleWorlds.Core;
@@ -114,8 +115,10 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                     {
                         MatrixFrame frame = new MatrixFrame(Mat3.Identity, randomPos);
                         vegetationInstance.GameEntity.SetGlobalFrame(ref frame);
-                        if (vegetationInstance.GetDynamicGameEntitySaveable() is GameEntityHarvestableEmptySaveable entitySaveable)
+                        // The tree's own saveable is kept, so its harvests count down what is saved.
+                        if (vegetationInstance.CurrentGameEntity?.GetFirstScriptOfType<HarvestableForestTree>()?.HarvestableSaveable is GameEntityHarvestableEmptySaveable entitySaveable)
                         {
+                            entitySaveable.Transform = new Transform(frame, true);
                             propertyForest.TreeSaveables.Add(entitySaveable);
                         }
                     }

@@ -63,9 +63,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         public override GameEntity GetCurrentGameEntity()
         {
-            // GetChild uses the raw child index, which includes the helper, whereas
-            // SetVisibilityIndex skips the helper.
-            return GameEntity?.GetChild(IndexGroup);
+            return CurrentGameEntity;
         }
 
         public override List<MissionTarget> GetAllMissionTarget()

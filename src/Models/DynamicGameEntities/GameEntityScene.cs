@@ -41,6 +41,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
             {
                 // Keeps the saveable keyed to this entity's new UUID.
                 sceneSaveable.UUID = UUID;
+                Origin = sceneSaveable.Origin;
             }
         }
 

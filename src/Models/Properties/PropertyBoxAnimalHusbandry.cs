@@ -454,6 +454,9 @@ namespace LifeInCalradia_Housing.Models.Properties
         {
             base.OnEndMission();
 
+            // The farm's feeders, shelters and training spots are registered again on the next visit.
+            HusbandryHandler.Clear();
+
             //Respawn all animal on end mission
             foreach (var animalSaveable in GetAllAnimalSaveable())
             {
@@ -591,9 +594,7 @@ namespace LifeInCalradia_Housing.Models.Properties
             }
             else if (animalSaveable.IsDead())
             {
-                // OldAgeBeforeDeath has no case in OnCooldownEnd, so the message is built without
-                // a STATE value.
-                OnCooldownEnd(AnimalSaveable.EnumAttribut.OldAgeBeforeDeath, animalSaveable);
+                OnCooldownEnd(AnimalSaveable.EnumAttribut.DiedByOldAge, animalSaveable);
             }
         }
 

@@ -236,8 +236,8 @@ namespace LifeInCalradia_Housing.ViewModels.CraftingVMs
                 }
 
                 // Needs enough for CraftingCount + 1 batches. For example, 3 per craft with 2
-                // queued needs at least 7.
-                if (!(total >= ingredient.Count * CraftingItem.CraftingCount + 1))
+                // queued needs at least 9.
+                if (!(total >= ingredient.Count * (CraftingItem.CraftingCount + 1)))
                 {
                     return false;
                 }

@@ -1,0 +1,460 @@
+using System;
+using System.IO;
+using System.Linq;
+using LifeInCalradia_Housing.Behaviors;
+using LifeInCalradia_Housing.Dialogs;
+using LifeInCalradia_Housing.Handlers;
+using LifeInCalradia_Housing.Helpers;
+using LifeInCalradia_Housing.Manager;
+using LifeInCalradia_Housing.Models.DynamicGameEntities;
+using LifeInCalradia_Housing.Models.MissionPrefabs;
+using LifeInCalradia_Housing.Models.Properties;
+using LifeInCalradia_Housing.Models.UsablePrefabs;
+using LifeInCalradia_Housing.ViewModels;
+using LifeInCalradia_Housing.ViewModels.BuildMenuVMs;
+using LifeInCalradia_Housing.ViewModels.PrefabVMs;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Encounters;
+using TaleWorlds.CampaignSystem.Inventory;
+using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.Core;
+using TaleWorlds.Engine;
+using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.InputSystem;
+using TaleWorlds.Library;
+using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
+using TaleWorlds.ScreenSystem;
+using Xunit;
+using BuildAction = LifeInCalradia_Housing.Missions.BuildMisssion.BuildAction;
+
+namespace LifeInCalradia_Housing.Tests
+{
+    public class BuildModeTests
+    {
+        private static readonly InputKey MenuKey = (InputKey)Settings.InputOpenMenu;
+
+        [Fact]
+        public void TheBuildMenuKeyOpensTheMenuOnlyInAnOwnedPropertyAndOnFootAndEscapeClosesIt()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                OpenCenter();
+                Press(MenuKey);
+                Assert.Null(Movie<BuildMenuVM>("BuildMenu"));
+                Assert.Contains(InformationManager.DisplayedMessages, m => m.Information == "Can't place any objects. No properties belongs to you here.");
+                Mission.Current.EndMission();
+
+                BuyHouse();
+                OpenCenter();
+                Press(MenuKey);
+                Assert.NotNull(Movie<BuildMenuVM>("BuildMenu"));
+                Press(InputKey.Escape);
+                Assert.Null(Movie<BuildMenuVM>("BuildMenu"));
+
+                Agent.Main.Mount(Mission.Current.AddAgent(new Agent(null, isHuman: false)));
+                Press(MenuKey);
+                Assert.Null(Movie<BuildMenuVM>("BuildMenu"));
+                Assert.Contains(InformationManager.DisplayedMessages, m => m.Information == "Can't open menu on horse.");
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void ThePlayerPlacesACarriedChestInTheYardAndFindsItAgainAfterReturning()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                BuyHouse();
+                OpenCenter();
+                ItemObject chestItem = MBObjectManager.Instance.GetObject<ItemObject>("lic_chest");
+                int carried = Count(chestItem);
+
+                ChoosePrefab("lic_chest");
+                MoveMouse(100, 100);
+                Click();
+                Assert.Equal(carried, Count(chestItem));
+                MoveMouse(22, 18);
+                Click();
+                Assert.Equal(carried - 1, Count(chestItem));
+                Tick(InputKey.RightMouseButton);
+                Assert.Single(Mission.Current.Scene.AllEntities(), e => e.HasScriptOfType<GameEntityChest>());
+                Mission.Current.EndMission();
+
+                OpenCenter();
+                GameEntity chest = Mission.Current.Scene.AllEntities().Single(e => e.HasScriptOfType<GameEntityChest>());
+                Assert.Equal(new Vec3(22, 18, 0), chest.GlobalPosition);
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void ThePlayerMovesDuplicatesAndRemovesAChestAndGetsItsItemAndContentsBack()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                BuyHouse();
+                OpenCenter();
+                ItemObject chestItem = MBObjectManager.Instance.GetObject<ItemObject>("lic_chest"), grain = MBObjectManager.Instance.GetObject<ItemObject>("grain");
+                int carried = Count(chestItem);
+                ChoosePrefab("lic_chest");
+                MoveMouse(22, 18);
+                Click();
+                Tick(InputKey.RightMouseButton);
+                GameEntityChest chest = Chests().Single();
+                chest.GetItemRoster().AddToCounts(grain, 3);
+
+                ClickFocusButton(chest, BuildAction.Move);
+                MoveMouse(18, 14);
+                Click();
+                Assert.Equal(new Vec3(18, 14, 0), chest.GameEntity.GlobalPosition);
+
+                ClickFocusButton(chest, BuildAction.Duplicate);
+                MoveMouse(24, 20);
+                Click();
+                Assert.Equal(2, Chests().Count);
+                Assert.Equal(carried - 2, Count(chestItem));
+
+                int grainCarried = Count(grain);
+                ClickFocusButton(chest, BuildAction.Remove);
+                Assert.Equal(new[] { new Vec3(24, 20, 0) }, Chests().Select(c => c.GameEntity.GlobalPosition));
+                Assert.Equal(carried - 1, Count(chestItem));
+                Assert.Equal(grainCarried + 3, Count(grain));
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void APlacedDoorOpensAndClosesAndAChestKeepsWhatIsStashedInIt()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                BuyHouse();
+                OpenCenter();
+                Place("lic_door", 18, 14);
+                Door door = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Door>()).Single(d => d != null);
+                GameEntity doorLeaf = door.GameEntity.GetChildren().Single(c => c.Name == "door");
+                Use(door);
+                Tick();
+                Assert.True(door.IsOpen);
+                Assert.NotEqual(0f, doorLeaf.GetFrame().rotation.GetEulerAngles().Z);
+                Use(door);
+                Tick();
+                Assert.False(door.IsOpen);
+                Assert.Equal(0f, doorLeaf.GetFrame().rotation.GetEulerAngles().Z, 3);
+
+                Place("lic_chest", 22, 18);
+                ItemObject grain = MBObjectManager.Instance.GetObject<ItemObject>("grain");
+                int grainCarried = Count(grain);
+                Use(Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Chest>()).Single(c => c != null));
+                Assert.Equal(InventoryMode.Stash, InventoryManager.Instance.CurrentMode);
+                InventoryManager.Instance.TransferToOpenedRoster(grain, 2);
+                InventoryManager.Instance.CloseScreen();
+                Assert.False(HousingBehavior.IsPlayerUsingChest);
+                Mission.Current.EndMission();
+
+                OpenCenter();
+                Use(Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Chest>()).Single(c => c != null));
+                Assert.Equal(2, InventoryManager.Instance.OpenedRoster.Single(e => e.EquipmentElement.Item == grain).Amount);
+                Assert.Equal(grainCarried - 2, Count(grain));
+                InventoryManager.Instance.CloseScreen();
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void ThePlayerTypesAFrameDragsAGizmoAxisUndoesAndTheChestKeepsItsFrame()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                BuyHouse();
+                OpenCenter();
+                Place("lic_chest", 22, 18);
+                GameEntityChest chest = Chests().Single();
+                ClickFocusButton(chest, BuildAction.OpenTransformMenu);
+                TransformMenuVM menu = Movie<TransformMenuVM>("TransformMenu");
+                Vec3 gizmo = Mission.Current.Scene.AllEntities().Single(e => e.HasScriptOfType<DummyGizmo>()).GlobalPosition;
+                Mission.Current.Screen.MouseGroundPosition = gizmo + new Vec3(0.2f, 0.2f, 0);
+                Tick(InputKey.LeftMouseButton);
+                Mission.Current.Screen.MouseGroundPosition = gizmo + new Vec3(2, 2, 0);
+                for (int i = 0; i < 5; i++)
+                    Tick(InputKey.LeftMouseButton);
+                Tick();
+                Assert.NotEqual(0f, chest.GameEntity.GetGlobalFrame().rotation.GetEulerAngles().z);
+                menu.ExecuteResetProcess();
+                Assert.Equal(0f, chest.GameEntity.GetGlobalFrame().rotation.GetEulerAngles().z, 3);
+                menu.IsAdvancedOptionsVisible = true;
+                TypeVec(menu, 0, 19, 15, 0);
+                TypeVec(menu, 1, 0, 0, 90);
+                Assert.Equal(2, menu.TransformItemVMs.Count);
+                MatrixFrame typed = chest.GameEntity.GetGlobalFrame();
+                Assert.Equal(new Vec3(19, 15, 0), typed.origin);
+                Assert.Equal(90f, typed.rotation.GetEulerAngles().z * 180f / MathF.PI, 1);
+
+                menu.ExecuteCloseProcess();
+                Mission.Current.EndMission();
+
+                OpenCenter();
+                MatrixFrame loaded = Chests().Single().GameEntity.GetGlobalFrame();
+                Assert.Equal(typed.origin, loaded.origin);
+                Assert.Equal(typed.rotation.GetEulerAngles().z, loaded.rotation.GetEulerAngles().z, 3);
+            }
+            finally
+            {
+                MenuHandler.TransformMenu.IsAdvancedOptionsVisible = false;
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void TheObjectsListShowsTheYardsObjectsAndItsButtonsActOnTheChosenOne()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                BuyHouse();
+                OpenCenter(SceneBarrel);
+                Place("lic_chest", 22, 18);
+                Press(MenuKey);
+                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.OpenGameEntitySaveableMenu);
+
+                var groups = Movie<GameEntitySaveableMenuVM>("SaveableMenu").PropertyVMs.SelectMany(p => p.GameEntitySaveableGroupVMs).ToList();
+                Assert.Equal(new[] { "Chest" }, groups.Single(g => g.GroupName == "Property Objects" && g.GameEntitySaveableVMs.Count > 0).GameEntitySaveableVMs.Select(e => e.EntityName));
+                Assert.Equal(new[] { "barrel" }, groups.Where(g => g.GroupName == "Scene Objects").SelectMany(g => g.GameEntitySaveableVMs).Select(e => e.EntityName));
+                groups.Single(g => g.GroupName == "Property Objects" && g.GameEntitySaveableVMs.Count > 0).GameEntitySaveableVMs.Single().ButtonSpriteList
+                    .Single(b => b.ButtonActionData.BuildAction == BuildAction.Remove).ExecuteClickProcess();
+                Assert.Empty(Chests());
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void AMovedSceneObjectKeepsItsSavedOriginAndIsFoundAgainAfterASecondMove()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                BuyHouse();
+                OpenCenter(SceneBarrel);
+                ClickFocusButton(Barrel(), BuildAction.Move);
+                MoveMouse(23, 19);
+                Click();
+                Mission.Current.EndMission();
+                OpenCenter(SceneBarrel);
+                Assert.Equal(new Vec3(23, 19, 0), Barrel().GameEntity.GlobalPosition);
+                ClickFocusButton(Barrel(), BuildAction.Move);
+                MoveMouse(24, 20);
+                Click();
+                Mission.Current.EndMission();
+
+                OpenCenter(SceneBarrel);
+                Assert.Equal(new Vec3(24, 20, 0), Barrel().GameEntity.GlobalPosition);
+                Assert.Equal(new Vec3(18, 18, 0), Barrel().Origin.GetPosition());
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void AGroupsCurrentEntityIsTheShownVariantNotCountingItsHelper()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                BuyHouse();
+                OpenCenter();
+                var entity = new GameEntity("group");
+                foreach (string name in new[] { "helper", "small", "large" })
+                    entity.AddChild(new GameEntity(name));
+                Mission.Current.Scene.AddEntity(entity);
+                var group = new GameEntityGroup { IndexGroup = 1 };
+                entity.AddScriptComponent(group, true);
+
+                Assert.Equal("large", group.GetCurrentGameEntity().Name);
+                Assert.True(group.GetCurrentGameEntity().GetVisibilityExcludeParents());
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void DebugModeWarnsAtSessionStartADuplicatedPassageTakesTheNextNumberAndScenesSaveToUserData()
+        {
+            var module = GameHost.LoadModule();
+            string userData = GlobalHelper.GetModuleDataFilePath("UserData"), settingsFile = GlobalHelper.GetModuleDataFilePath("lic_settings.xml");
+            string settings = File.ReadAllText(settingsFile);
+            try
+            {
+                File.WriteAllText(settingsFile, settings.Replace("<DisplayMissionDebug>false", "<DisplayMissionDebug>true"));
+                module.StartCampaign();
+                InformationManager.PendingInquiry.NegativeAction();
+                Assert.False(Settings.DisplayMissionDebug);
+
+                module.StartCampaign();
+                BuyHouse();
+                OpenCenter();
+                GameEntityPassage passage = Mission.Current.Scene.FindEntityWithTag("spawn_player_lic_town_house_1_1").Root.GetFirstScriptOfType<GameEntityPassage>();
+                var copy = new GameEntityPassage();
+                Mission.Current.Scene.AddEntity(new GameEntity("copy"));
+                Mission.Current.Scene.GetFirstEntityWithName("copy").AddScriptComponent(copy, false);
+                passage.Duplicate(copy);
+                Assert.Equal("2", copy.PassageNumber);
+                Press(MenuKey);
+                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.SaveDynamicScene);
+                Assert.True(File.Exists(Path.Combine(userData, "Scenes/Town/exterior_scenes.xml")));
+            }
+            finally
+            {
+                File.WriteAllText(settingsFile, settings);
+                Settings.DisplayMissionDebug = false;
+                EndMissionAndScenes();
+                if (Directory.Exists(userData))
+                    Directory.Delete(userData, true);
+            }
+        }
+
+        private static void SceneBarrel(Scene scene)
+        {
+            var barrel = new GameEntity("barrel");
+            barrel.AddTag("moveable_prefab_lic");
+            var frame = new MatrixFrame(Mat3.Identity, new Vec3(18, 18, 0));
+            barrel.SetFrame(ref frame);
+            scene.AddEntity(barrel);
+        }
+
+        private static GameEntityScene Barrel() => Mission.Current.Scene.GetFirstEntityWithName("barrel").GetFirstScriptOfType<GameEntityScene>();
+
+        private static void ClickButton(BuildMenuVM menu, BuildAction action) =>
+            menu.ButtonSpriteList.Concat(menu.ButtonTabList).First(b => b.ButtonActionData.BuildAction == action).ExecuteClickProcess();
+
+        private static void TypeVec(TransformMenuVM menu, int row, float x, float y, float z)
+        {
+            var inputs = menu.TransformItemVMs[row].EditDataItemInputTransformVMs;
+            inputs[0].Value = x.ToString();
+            inputs[1].Value = y.ToString();
+            inputs[2].Value = z.ToString();
+        }
+
+        private static void Place(string prefab, float x, float y)
+        {
+            ChoosePrefab(prefab);
+            MoveMouse(x, y);
+            Click();
+            Tick(InputKey.RightMouseButton);
+        }
+
+        // Walks to the machine's standing point and uses it; the machine acts on its next tick.
+        private static void Use(UsableMachine machine)
+        {
+            Agent.Main.TeleportToPosition(machine.StandingPoints[0].GameEntity.GlobalPosition);
+            Agent.Main.UseGameObject(machine.StandingPoints[0]);
+            for (int i = 0; i < 20; i++)
+                Tick();
+        }
+
+        private static System.Collections.Generic.List<GameEntityChest> Chests() =>
+            Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityChest>()).Where(c => c != null).ToList();
+
+        private static void ClickFocusButton(DynamicGameEntity focus, BuildAction action)
+        {
+            Agent.Main.TeleportToPosition(focus.GameEntity.GlobalPosition - new Vec3(1, 1, 0));
+            Agent.Main.LookAt(focus);
+            Press(MenuKey);
+            ClickButton(Movie<BuildMenuVM>("BuildMenu"), action);
+            Agent.Main.LookAt(null);
+        }
+
+        private static int Count(ItemObject item) => MobileParty.MainParty.ItemRoster.Where(e => e.EquipmentElement.Item == item).Sum(e => e.Amount);
+
+        private static PropertyHandler BuyHouse()
+        {
+            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+            PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyHouse);
+            house.HandleChangeState(PropertyDialogsOption.EnumOption.Buy);
+            return house;
+        }
+
+        private static void OpenCenter(Action<Scene> layOut = null)
+        {
+            Scene.Contents["empire_town_a"] = scene =>
+            {
+                var spawn = new GameEntity("sp");
+                spawn.AddTag("sp_player");
+                scene.AddEntity(spawn);
+                layOut?.Invoke(scene);
+            };
+            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.CurrentSettlement.LocationComplex.GetLocationWithId("center"));
+            Tick();
+        }
+
+        private static void ChoosePrefab(string prefab)
+        {
+            Press(MenuKey);
+            ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
+            PrefabMenuVM menu = Movie<PrefabMenuVM>("PrefabMenu");
+            SelectItemVM item = menu.PrefabItemVMs.First(i => i.SelectItem.StringId == prefab);
+            item.IsSelected = true;
+            item.ExecuteItemSelected();
+            menu.ExecuteCommand("ExecuteConfirm");
+        }
+
+        private static T Movie<T>(string movieName) where T : ViewModel =>
+            ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).FirstOrDefault(m => m.MovieName == movieName)?.ViewModel as T;
+
+        private static void MoveMouse(float x, float y)
+        {
+            Mission.Current.Screen.MouseGroundPosition = new Vec3(x, y, 0);
+            Tick();
+        }
+
+        private static void Tick(params InputKey[] keysDown) => Mission.Current.Tick(0.1f, keysDown);
+
+        private static void Press(InputKey key)
+        {
+            Tick(key);
+            Tick();
+        }
+
+        private static void Click() => Press(InputKey.LeftMouseButton);
+
+        private static void EndMissionAndScenes()
+        {
+            Mission.Current?.EndMission();
+            Scene.Contents.Clear();
+        }
+    }
+}

@@ -1,0 +1,477 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LifeInCalradia_Housing.Behaviors;
+using LifeInCalradia_Housing.Controllers;
+using LifeInCalradia_Housing.Handlers;
+using LifeInCalradia_Housing.Missions;
+using LifeInCalradia_Housing.Models;
+using LifeInCalradia_Housing.Models.Animals;
+using LifeInCalradia_Housing.Models.Animals.AnimalDatas;
+using LifeInCalradia_Housing.Models.DynamicGameEntities;
+using LifeInCalradia_Housing.Models.Properties;
+using LifeInCalradia_Housing.Models.UsablePrefabs;
+using LifeInCalradia_Housing.ViewModels.AnimalVMs;
+using LifeInCalradia_Housing.ViewModels.BuildMenuVMs;
+using LifeInCalradia_Housing.ViewModels.InfoVMs;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Encounters;
+using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.Core;
+using TaleWorlds.Engine;
+using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.Library;
+using TaleWorlds.MountAndBlade;
+using TaleWorlds.ScreenSystem;
+using Xunit;
+using static LifeInCalradia_Housing.Missions.BuildMisssion;
+
+namespace LifeInCalradia_Housing.Tests
+{
+    public class HorseFarmTests
+    {
+        [Fact]
+        public void HorsesFromThePartyBecomeAdultAnimalsThatCanBeRenamedAndTakenBack()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PropertyBoxAnimalHusbandry farm = VisitFarm();
+                AnimalHusbandryMenuVM menu = OpenMenu();
+
+                menu.ManageButtonVMs.Single(b => b.LabelText == "Add Female").ExecuteClickProcess();
+                var choice = MBInformationManager.PendingMultiSelectionInquiry;
+                Assert.Equal(2, choice.MaxSelectableOptionCount);
+                choice.AffirmativeAction(choice.InquiryElements.Where(e => e.Title == "Imperial Horse").ToList());
+
+                AnimalSaveable mare = Assert.Single(farm.GetAllAnimalSaveable());
+                Assert.True(mare.IsAdult && mare.IsFemale);
+                Assert.Equal(1, PartyCount("empire_horse"));
+                Assert.Contains(Mission.Current.Agents, a => !a.IsHuman && a.Position == new Vec3(-1.5f, 32, 0));
+
+                Click(menu.SelectAnimalVMs[0].ManageButtonVMs, "Change name");
+                var rename = InformationManager.PendingTextInquiry;
+                Assert.All(new[] { "ab", new string('a', 26), "Be|la" }, n => Assert.False(rename.TextCondition(n).Item1));
+                rename.AffirmativeAction("Bella");
+                Assert.Equal("Bella", mare.Name);
+                Assert.Contains(Mission.Current.Agents, a => a.Name == "Bella");
+
+                Click(menu.SelectAnimalVMs[0].ManageButtonVMs, "Add to inventory");
+                Assert.Empty(farm.GetAllAnimalSaveable());
+                Assert.Equal(2, PartyCount("empire_horse"));
+            }
+            finally
+            {
+                EndMission();
+            }
+        }
+
+        [Fact]
+        public void TakingBackAPregnantHorseAsksFirstAndYoungOrOldOnesComeBackAsTheirOwnItems()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PropertyBoxAnimalHusbandry farm = OwnFarm();
+                AnimalSaveable mare = AddHorse(farm, true), foal = AddHorse(farm, false), old = AddHorse(farm, false);
+                mare.AddCooldown(AnimalSaveable.EnumAttribut.Gravid);
+                foal.HandleNextAge();
+                foal.RemoveState(AnimalSaveable.EnumState.Adult);
+                foal.AddState(AnimalSaveable.EnumState.Baby);
+                old.HandleNextAge();
+                OpenVillage();
+                AnimalHusbandryMenuVM menu = OpenMenu();
+
+                Click(menu.SelectAnimalVMs.First(s => s.SelectItem.ObjectRef == mare).ManageButtonVMs, "Add to inventory");
+                Assert.Contains(mare, farm.GetAllAnimalSaveable());
+                InformationManager.PendingInquiry.AffirmativeAction();
+                Assert.DoesNotContain(mare, farm.GetAllAnimalSaveable());
+
+                Click(menu.SelectAnimalVMs.First(s => s.SelectItem.ObjectRef == foal).ManageButtonVMs, "Add to inventory");
+                InformationManager.PendingInquiry.AffirmativeAction();
+                Click(menu.SelectAnimalVMs.First(s => s.SelectItem.ObjectRef == old).ManageButtonVMs, "Add to inventory");
+
+                Assert.Empty(farm.GetAllAnimalSaveable());
+                Assert.Equal(1, PartyCount("sumpter_horse"));
+                Assert.Equal(1, PartyCount("old_horse"));
+                Assert.Equal(3, PartyCount("empire_horse"));
+            }
+            finally
+            {
+                EndMission();
+            }
+        }
+
+        [Fact]
+        public void AVillagerIsHiredAsTrainerAndRemovingTheLastOneAsksFirstAndStopsTraining()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PropertyBoxAnimalHusbandry farm = OwnFarm();
+                AnimalSaveable horse = AddHorse(farm, false);
+                OpenVillage();
+                AnimalHusbandryMenuVM menu = OpenMenu();
+
+                Hire(menu, Employee.EnumRole.HorseTrainer, "villager_empire");
+                Employee trainer = Assert.Single(farm.Employees);
+                Assert.Equal(Employee.EnumRole.HorseTrainer, trainer.Role);
+                Assert.NotNull(farm.ControllerHandler.GetEmployeeController("villager_empire", Employee.EnumRole.HorseTrainer).Owner);
+
+                horse.AddCooldown(AnimalSaveable.EnumAttribut.Training);
+                menu.EmployeeButtonVMs[1].ExecuteClickProcess();
+                Choose(Employee.EnumRole.HorseTrainer);
+                Assert.Single(farm.Employees);
+                InformationManager.PendingInquiry.AffirmativeAction();
+                Choose("villager_empire");
+
+                Assert.Empty(farm.Employees);
+                Assert.False(horse.HasCooldown(AnimalSaveable.EnumAttribut.Training));
+                Assert.False(farm.ControllerHandler.HasController && farm.ControllerHandler.GetAllEmployeeController().Any());
+            }
+            finally
+            {
+                EndMission();
+            }
+        }
+
+        [Fact]
+        public void FeedersAreFilledFromThePartysGrainByHandOrFromTheMapAndGiveTheirFillBackWhenRemoved()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PropertyBoxAnimalHusbandry farm = OwnFarm();
+                var other = (GameEntityConsumerSaveable)Place(farm, "lic_feeder_horse", 8, 28);
+                other.RemainingCount = 35f;
+                OpenVillage();
+                GameEntityConsumerSaveable fill = farm.GetAllConsumerSaveable().First();
+                Feeder feeder = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Feeder>()).First(f => f?.GameEntity.GlobalPosition == new Vec3(4, 28, 0));
+
+                UseFeeder(feeder);
+                Assert.Equal(100f, fill.RemainingCount);
+                Assert.Equal(20, PartyCount("grain"));
+                UseFeeder(feeder);
+                Assert.Equal(20, PartyCount("grain"));
+                Assert.Contains(InformationManager.DisplayedMessages, m => m.Information == "Feeder is full.");
+
+                Mission.Current.GetMissionBehavior<OutdoorMission>().OnRemoveDynamicGameEntity(feeder.GameEntity.Parent.GetFirstScriptOfType<GameEntityConsumer>());
+                Assert.Equal(30, PartyCount("grain"));
+                Assert.Equal(2, PartyCount("lic_feeder_horse"));
+                EndMission();
+
+                HousingInfo().PropertiesDescription.SelectMany(d => d.ActionButtonVMs).Single(b => b.LabelText == "Refill").ExecuteClickProcess();
+                Assert.Equal(95f, other.RemainingCount);
+                Assert.Equal(24, PartyCount("grain"));
+            }
+            finally
+            {
+                EndMission();
+            }
+        }
+
+        [Fact]
+        public void EachDayTheHorsesEatFromTheFeeders()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            PropertyBoxAnimalHusbandry farm = OwnFarm();
+            AddHorse(farm, true);
+            AddHorse(farm, false);
+            GameEntityConsumerSaveable fill = farm.GetAllConsumerSaveable().Single();
+            fill.RemainingCount = 100f;
+
+            Campaign.PassDay();
+
+            Assert.Equal(90f, fill.RemainingCount);
+        }
+
+        [Fact]
+        public void AnEmployeeRefillsEmptyFeedersFromTheChestsAndBuysTheRestWithThePlayersGold()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            PropertyBoxAnimalHusbandry farm = OwnFarm();
+            AddHorse(farm, true);
+            farm.Employees.Add(new Employee("villager_empire", Employee.EnumRole.Stockbreeder));
+            GameEntityChestSaveable chest = (GameEntityChestSaveable)Place(farm, "lic_chest", 5, 35);
+            chest.ItemRoster.AddToCounts(Item("grain"), 3);
+            int gold = Hero.MainHero.Gold;
+
+            Campaign.PassDay();
+
+            Assert.Equal(100f, farm.GetAllConsumerSaveable().Single().RemainingCount);
+            Assert.Equal(0, chest.ItemRoster.Count(e => e.Amount > 0));
+            Assert.Equal(gold - 70, Hero.MainHero.Gold);
+            Assert.False(farm.GetAllAnimalSaveable().Single().HasCooldown(AnimalSaveable.EnumAttribut.Starve));
+        }
+
+        [Fact]
+        public void WithoutFoodOrEmployeeTheHorsesStarveAndDieAfterTheStarvingTime()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            PropertyBoxAnimalHusbandry farm = OwnFarm();
+            AnimalSaveable horse = AddHorse(farm, false);
+
+            Campaign.PassDay();
+            Assert.True(horse.HasCooldown(AnimalSaveable.EnumAttribut.Starve));
+            PassDays(horse.AnimalData.StarveDays);
+
+            Assert.Empty(farm.GetAllAnimalSaveable());
+            Assert.Contains(InformationManager.DisplayedMessages, m => m.Information.Contains("died from starving"));
+        }
+
+        [Fact]
+        public void AnAdultPairMatesOnTheWeeklyTickAndTheMareFoalsAFoalThatGrowsUp()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            PropertyBoxAnimalHusbandry farm = OwnFarm();
+            AnimalSaveable mare = AddHorse(farm, true), stallion = AddHorse(farm, false);
+            Feed(farm);
+
+            for (int day = 0; day < 200 && !mare.HasCooldown(AnimalSaveable.EnumAttribut.Gravid); day++)
+                Campaign.PassDay();
+            Assert.True(stallion.HasCooldown(AnimalSaveable.EnumAttribut.Mating));
+            AnimalSaveable foal = Assert.Single(farm.GetAllAnimalSaveable(false), a => a.HasState(AnimalSaveable.EnumState.Fetus));
+
+            PassDays(mare.GetCooldown(AnimalSaveable.EnumAttribut.Gravid).Count);
+            Assert.True(foal.IsBaby);
+            Assert.True(foal.HasMother(mare));
+
+            CampaignTime.Now = CampaignTime.Days((float)CampaignTime.Now.ToDays + foal.AnimalData.AdultAge * CampaignTime.DaysInYear);
+            Campaign.PassDay();
+            Assert.True(foal.IsAdult);
+        }
+
+        [Fact]
+        public void TrainingEndsInTheNextTierAndAnAdultGrowsOldAndDiesOfOldAge()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            PropertyBoxAnimalHusbandry farm = OwnFarm();
+            AnimalSaveable horse = AddHorse(farm, false);
+            farm.Employees.Add(new Employee("villager_empire", Employee.EnumRole.HorseTrainer));
+            horse.AddCooldown(AnimalSaveable.EnumAttribut.Training);
+            Feed(farm);
+
+            PassDays(horse.GetCooldown(AnimalSaveable.EnumAttribut.Training).Count);
+            Assert.Equal("t2_empire_horse", horse.StringId);
+
+            Campaign.PassDay();
+            Assert.True(horse.IsAdult && horse.OldAge > 0f);
+            CampaignTime.Now = CampaignTime.Days((float)CampaignTime.Now.ToDays + horse.OldAge);
+            Campaign.PassDay();
+            Assert.True(horse.IsOld);
+            PassDays(horse.AnimalData.OldAgeBeforeDeath);
+
+            Assert.Empty(farm.GetAllAnimalSaveable());
+            Assert.Contains(InformationManager.DisplayedMessages, m => m.Information.Contains("old age death"));
+        }
+
+        [Fact]
+        public void InTheSceneHorsesWalkBetweenShelterAndFeederTraineesTrainAndTrainersWalkBetweenTheirPosts()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PropertyBoxAnimalHusbandry farm = OwnFarm();
+                AddHorse(farm, true);
+                AddHorse(farm, false).AddCooldown(AnimalSaveable.EnumAttribut.Training);
+                farm.Employees.Add(new Employee("villager_empire", Employee.EnumRole.HorseTrainer));
+                OpenVillage();
+
+                Agent trainee = Mission.Current.Agents.Single(a => a.Position == new Vec3(-4, 30, 0));
+                Agent mare = Mission.Current.Agents.Single(a => !a.IsHuman && a != trainee);
+                Agent trainer = Mission.Current.Agents.Single(a => a.Position == new Vec3(-2, 28, 0));
+                Vec3 home = mare.Position;
+                var mareAt = new HashSet<Vec3>();
+                var trainerAt = new HashSet<Vec3>();
+                for (int i = 0; i < 2400; i++)
+                {
+                    Mission.Current.Tick(0.5f);
+                    mareAt.Add(mare.Position);
+                    trainerAt.Add(trainer.Position);
+                }
+
+                Assert.Contains(mareAt, p => p == new Vec3(3, 29, 0) || p == new Vec3(5, 29, 0));
+                Assert.True(mareAt.Count(p => p == home) >= 1 && mareAt.Count > 10);
+                Assert.Contains(new Vec3(-4, 28, 0), trainerAt);
+            }
+            finally
+            {
+                EndMission();
+            }
+        }
+
+        [Fact]
+        public void AMountedHorseStopsWalkingUntilDismountedAndAKilledOneDropsItsItemAndLeaves()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PropertyBoxAnimalHusbandry farm = OwnFarm();
+                AnimalSaveable saveable = AddHorse(farm, false);
+                OpenVillage();
+                Agent horse = Mission.Current.Agents.Single(a => !a.IsHuman);
+                var controller = (AnimalController)farm.ControllerHandler.GetEntityController(horse);
+
+                Agent.Main.Mount(horse);
+                Assert.Equal(EnumState.MountByPlayer, controller.State);
+                Assert.Null(horse.ScriptedPosition);
+                Agent.Main.Dismount();
+                Assert.Equal(EnumState.Waiting, controller.State);
+
+                Mission.Current.HitAgent(horse, Agent.Main, 200f);
+                Assert.Contains(MobileParty.MainParty.ItemRoster, e => e.EquipmentElement.Item.StringId == "hides");
+                Assert.Empty(farm.GetAllAnimalSaveable());
+                Assert.DoesNotContain(horse, Mission.Current.Agents);
+                Assert.Null(farm.ControllerHandler.GetEntityController(horse));
+                Assert.Contains(InformationManager.DisplayedMessages, m => m.Information.Contains("has been killed by"));
+            }
+            finally
+            {
+                EndMission();
+            }
+        }
+
+        [Fact]
+        public void TheFarmsFeedersAndTrainingSpotsAreCountedOncePerVisit()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                PropertyBoxAnimalHusbandry farm = VisitFarm();
+                EndMission();
+                OpenVillage();
+
+                Assert.Single(farm.HusbandryHandler.GetAllConsumer());
+                Assert.Single(farm.HusbandryHandler.GetAllTraining());
+            }
+            finally
+            {
+                EndMission();
+            }
+        }
+
+        private static PropertyBoxAnimalHusbandry VisitFarm()
+        {
+            PropertyBoxAnimalHusbandry farm = OwnFarm();
+            OpenVillage();
+            return farm;
+        }
+
+        // The player's farm with a shelter (spots at -1.5/1.5, 32), a feeder (eat spots 3/5, 29) and a training post
+        // (horse at -4, 30, trainer at -4, 28 and -2, 28), as build mode leaves them placed and saved.
+        private static PropertyBoxAnimalHusbandry OwnFarm()
+        {
+            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+            PropertyHandler handler = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.GetProperty<PropertyBoxAnimalHusbandry>() != null);
+            handler.UpdateOwner(Hero.MainHero, false);
+            HousingBehavior.Instance.SyncAllProperties();
+            var farm = handler.GetProperty<PropertyBoxAnimalHusbandry>();
+            Place(farm, "lic_shelter_horse", 0, 32);
+            Place(farm, "lic_feeder_horse", 4, 28);
+            Place(farm, "lic_training_horse", -4, 28);
+            return farm;
+        }
+
+        private static DynamicGameEntitySaveable Place(Property farm, string prefab, float x, float y)
+        {
+            var entity = (GameEntityMoveable)GameEntity.Instantiate(new Scene(), prefab, new MatrixFrame(Mat3.Identity, new Vec3(x, y, 0))).GetFirstScriptOfType<DynamicGameEntity>();
+            entity.InitializeFromBuildPrefabItem(ItemsHandler.GetBuildPrefabItemByPrefabName(prefab, false));
+            DynamicGameEntitySaveable saveable = entity.GetDynamicGameEntitySaveable();
+            saveable.Property = farm;
+            saveable.UUID = string.Empty;
+            farm.GameEntitySaveables.Add(saveable);
+            return saveable;
+        }
+
+        private static AnimalSaveable AddHorse(PropertyBoxAnimalHusbandry farm, bool female)
+        {
+            var horse = new AnimalSaveable(AnimalData.GetAnimalData(AnimalSaveable.EnumAnimalType.Horse, female), "empire_horse", true);
+            farm.AddNewAnimal(horse);
+            return horse;
+        }
+
+        private static void Feed(PropertyBoxAnimalHusbandry farm)
+        {
+            farm.Employees.Add(new Employee("village_woman_empire", Employee.EnumRole.Stockbreeder));
+            farm.GetAllConsumerSaveable().Single().RefillMax();
+        }
+
+        private static void OpenVillage() =>
+            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.All.First(s => s.StringId == "village_1").LocationComplex.GetLocationWithId("village_center"));
+
+        // The player uses the farm's banner and clicks its manage button.
+        private static AnimalHusbandryMenuVM OpenMenu()
+        {
+            PropertyBannerInfo banner = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<PropertyBannerInfo>())
+                .Single(b => b != null && b.GameEntity.GlobalPosition == new Vec3(-7, 23, 0));
+            Agent.Main.UseGameObject(banner.StandingPoints[0]);
+            Mission.Current.Tick(0.1f);
+            var buildMenu = (BuildMenuVM)Movie("BuildMenu");
+            buildMenu.ButtonSpriteList.Concat(buildMenu.ButtonTabList).First(b => b.ButtonActionData.BuildAction == BuildAction.ManageAnimalHusbandry).ExecuteClickProcess();
+            return (AnimalHusbandryMenuVM)Movie("AnimalHusbandryMenu");
+        }
+
+        private static ViewModel Movie(string name) =>
+            ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).Last(m => m.MovieName == name).ViewModel;
+
+        private static HousingInfoVM HousingInfo()
+        {
+            Campaign.Current.GameMenuManager.ChooseOption("housing_infos");
+            return (HousingInfoVM)Movie("HousingInfo");
+        }
+
+        private static void Click(IEnumerable<ManageButtonVM> buttons, string label) => buttons.Single(b => b.LabelText == label).ExecuteClickProcess();
+
+        private static void Hire(AnimalHusbandryMenuVM menu, Employee.EnumRole role, string villagerId)
+        {
+            menu.EmployeeButtonVMs[0].ExecuteClickProcess();
+            Choose(role);
+            Choose(villagerId);
+        }
+
+        private static void Choose(object identifier)
+        {
+            var inquiry = MBInformationManager.PendingMultiSelectionInquiry;
+            inquiry.AffirmativeAction(inquiry.InquiryElements.Where(e => e.IsEnabled && e.Identifier.Equals(identifier)).ToList());
+        }
+
+        private static void UseFeeder(Feeder feeder)
+        {
+            Agent.Main.UseGameObject(feeder.StandingPoints[0]);
+            Mission.Current.Tick(0.1f);
+        }
+
+        private static int PartyCount(string itemId)
+        {
+            int index = MobileParty.MainParty.ItemRoster.FindIndexOfItem(Item(itemId));
+            return index < 0 ? 0 : MobileParty.MainParty.ItemRoster[index].Amount;
+        }
+
+        private static ItemObject Item(string id) => ItemsHandler.GetItemObject(id);
+
+        private static void PassDays(int days)
+        {
+            for (int i = 0; i < days; i++)
+                Campaign.PassDay();
+        }
+
+        private static void EndMission()
+        {
+            Mission.Current?.EndMission();
+            Scene.Contents.Clear();
+        }
+    }
+}
