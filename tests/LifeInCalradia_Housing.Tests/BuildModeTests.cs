@@ -347,6 +347,62 @@ namespace LifeInCalradia_Housing.Tests
             }
         }
 
+        [Fact]
+        public void ThePlayerBuysRenamesHighlightsAndSellsTheHouseThroughItsBanner()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                Campaign.PassDay();
+                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyHouse);
+                Hero notable = house.MainProperty.Owner;
+                int gold = Hero.MainHero.Gold, notableGold = notable.Gold, price = house.GetPrice(0, notable);
+                OpenCenter();
+                PropertyBannerInfo banner = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<PropertyBannerInfo>()).Single(b => b != null && b.GameEntity.GlobalPosition == new Vec3(15, 11, 0));
+                GameEntityBox box = banner.GameEntity.Parent.GetFirstScriptOfType<GameEntityBox>();
+
+                UseBanner(banner, BuildAction.Buy);
+                InformationManager.PendingInquiry.AffirmativeAction();
+                InformationManager.PendingTextInquiry.AffirmativeAction("Villa");
+                Assert.True(house.MainProperty.IsPlayerOwner);
+                Assert.Equal("Villa", house.MainProperty.Name);
+                Assert.Equal(gold - price, Hero.MainHero.Gold);
+                Assert.Equal(notableGold + price, notable.Gold);
+
+                UseBanner(banner, BuildAction.ChangeName);
+                InformationManager.PendingTextInquiry.AffirmativeAction("Casa");
+                Assert.Equal("Casa", house.MainProperty.Name);
+                UseBanner(banner, BuildAction.Focus);
+                Assert.True(box.IsContourEnable);
+                Assert.True(box.GameEntity.GetChildren().Single(c => c.Name == "volume_box").GetVisibilityExcludeParents());
+
+                gold = Hero.MainHero.Gold;
+                notableGold = notable.Gold;
+                int salePrice = house.GetSalePrice(notable);
+                UseBanner(banner, BuildAction.Sell);
+                InformationManager.PendingInquiry.AffirmativeAction();
+                MultiSelectionInquiryData owners = MBInformationManager.PendingMultiSelectionInquiry;
+                owners.AffirmativeAction(owners.InquiryElements.Where(e => e.Identifier == notable).ToList());
+                Assert.False(house.MainProperty.IsPlayerOwner);
+                Assert.Equal(notable, house.MainProperty.Owner);
+                Assert.Equal(gold + salePrice, Hero.MainHero.Gold);
+                Assert.Equal(notableGold - salePrice, notable.Gold);
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        private static void UseBanner(PropertyBannerInfo banner, BuildAction action)
+        {
+            Agent.Main.UseGameObject(banner.StandingPoints[0]);
+            Tick();
+            ClickButton(Movie<BuildMenuVM>("BuildMenu"), action);
+        }
+
         private static void SceneBarrel(Scene scene)
         {
             var barrel = new GameEntity("barrel");
