@@ -23,9 +23,10 @@ public partial class TextObject
 
     public static TextObject Empty { get; } = new TextObject(string.Empty);
 
+    // As in the game, a string variable is a text of its own, so its "{=id}" marker is dropped too.
     public TextObject SetTextVariable(string tag, string variable)
     {
-        _attributes[tag] = variable;
+        _attributes[tag] = new TextObject(variable);
         return this;
     }
 
@@ -97,7 +98,7 @@ public partial class MBTextManager
 {
     public static Dictionary<string, object> GlobalVariables { get; } = new Dictionary<string, object>();
 
-    public static void SetTextVariable(string variableName, string content, bool sendClients = false) => GlobalVariables[variableName] = content;
+    public static void SetTextVariable(string variableName, string content, bool sendClients = false) => GlobalVariables[variableName] = new TextObject(content);
     public static void SetTextVariable(string variableName, TextObject content, bool sendClients = false) => GlobalVariables[variableName] = content;
     public static void SetTextVariable(string variableName, int content, bool sendClients = false) => GlobalVariables[variableName] = content;
 }

@@ -315,11 +315,8 @@ namespace LifeInCalradia_Housing.Tests
         public void DebugModeWarnsAtSessionStartADuplicatedPassageTakesTheNextNumberAndScenesSaveToUserData()
         {
             var module = GameHost.LoadModule();
-            string userData = GlobalHelper.GetModuleDataFilePath("UserData"), settingsFile = GlobalHelper.GetModuleDataFilePath("lic_settings.xml");
-            string settings = File.ReadAllText(settingsFile);
-            try
+            InDebugMode(userData =>
             {
-                File.WriteAllText(settingsFile, settings.Replace("<DisplayMissionDebug>false", "<DisplayMissionDebug>true"));
                 module.StartCampaign();
                 InformationManager.PendingInquiry.NegativeAction();
                 Assert.False(Settings.DisplayMissionDebug);
@@ -336,15 +333,7 @@ namespace LifeInCalradia_Housing.Tests
                 Press(MenuKey);
                 ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.SaveDynamicScene);
                 Assert.True(File.Exists(Path.Combine(userData, "Scenes/Town/exterior_scenes.xml")));
-            }
-            finally
-            {
-                File.WriteAllText(settingsFile, settings);
-                Settings.DisplayMissionDebug = false;
-                EndMissionAndScenes();
-                if (Directory.Exists(userData))
-                    Directory.Delete(userData, true);
-            }
+            });
         }
 
         [Fact]
@@ -352,8 +341,10 @@ namespace LifeInCalradia_Housing.Tests
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
+            int vacant = Settings.HousingVacantPercentChance;
             try
             {
+                Settings.HousingVacantPercentChance = 100; // the first day leaves the house for sale, not rented
                 Campaign.PassDay();
                 PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
                 PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyHouse);
@@ -392,16 +383,82 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
+                Settings.HousingVacantPercentChance = vacant;
                 EndMissionAndScenes();
             }
         }
 
+        [Fact]
+        public void InDebugModeAPlacedLocationIsGivenItsDataSavedToUserDataAndFoundOnTheNextLoad()
+        {
+            var module = GameHost.LoadModule();
+            InDebugMode(userData =>
+            {
+                module.StartCampaign();
+                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                OpenCenter();
+                Press(MenuKey);
+                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
+                Movie<PrefabMenuVM>("PrefabMenu").SelectCategoryVMs.Single(c => c.CategoryTitle == "Settlement editing").ExecuteChooseCategory();
+                Movie<PrefabMenuVM>("PrefabMenu").ExecuteCommand("ExecuteConfirm");
+                MoveMouse(40, 40);
+                Click();
+                Tick(InputKey.RightMouseButton);
+                GameEntityLocation location = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityLocation>()).Single(l => l != null && l.GameEntity.GlobalPosition == new Vec3(40, 40, 0));
+
+                ClickFocusButton(location, BuildAction.OpenEditData);
+                EditDataVM edit = Movie<EditDataVM>("PopupEditData");
+                Item<EditDataItemBooleanVM>(edit, "Active").ValueAsBoolean = true;
+                Item<EditDataItemSelectVM>(edit, "LocationType").Selector.SelectedIndex = (int)Property.EnumLocationType.House;
+                Item<EditDataItemInputVM>(edit, "LocationStringId").Value = "lic_town_house_2";
+                var scenes = Item<EditDataItemSelectVM>(edit, "LocationSceneName").Selector;
+                scenes.SelectedIndex = scenes.ItemList.FindIndex(i => i.StringItem == "empire_house_a_interior_lic");
+                edit.ExecuteCommand("ExecuteConfirm");
+                Assert.Contains(HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers, h => h.MainProperty.LocationStringId == "lic_town_house_2");
+                Press(MenuKey);
+                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.SaveDynamicScene);
+                Mission.Current.EndMission();
+                Assert.Contains("lic_town_house_2", File.ReadAllText(Path.Combine(userData, "Scenes/Town/exterior_scenes.xml")));
+
+                module.StartCampaign();
+                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                Assert.Contains(HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers, h => h.MainProperty.LocationStringId == "lic_town_house_2");
+                OpenCenter();
+                Assert.Single(Mission.Current.Scene.AllEntities(), e => e.HasScriptOfType<GameEntityLocation>() && e.GlobalPosition == new Vec3(40, 40, 0));
+            });
+        }
+
+        // Runs the body with DisplayMissionDebug on in the module's settings file; restores it and the prefab menu's remembered choice, and deletes the user data after.
+        private static void InDebugMode(Action<string> body)
+        {
+            string userData = GlobalHelper.GetModuleDataFilePath("UserData"), settingsFile = GlobalHelper.GetModuleDataFilePath("lic_settings.xml");
+            string settings = File.ReadAllText(settingsFile);
+            MenuHandler.MenuSelectItem prefabMenu = MenuHandler.GetMenuSelectByType(MenuHandler.MenuSelectType.Prefab);
+            try
+            {
+                File.WriteAllText(settingsFile, settings.Replace("<DisplayMissionDebug>false", "<DisplayMissionDebug>true"));
+                body(userData);
+            }
+            finally
+            {
+                MenuHandler.SetMenuSelectByType(MenuHandler.MenuSelectType.Prefab, prefabMenu);
+                File.WriteAllText(settingsFile, settings);
+                Settings.DisplayMissionDebug = false;
+                EndMissionAndScenes();
+                if (Directory.Exists(userData))
+                    Directory.Delete(userData, true);
+            }
+        }
+
+        // The player uses the banner and clicks one of its menu's buttons.
         private static void UseBanner(PropertyBannerInfo banner, BuildAction action)
         {
             Agent.Main.UseGameObject(banner.StandingPoints[0]);
             Tick();
             ClickButton(Movie<BuildMenuVM>("BuildMenu"), action);
         }
+
+        private static T Item<T>(EditDataVM edit, string field) where T : EditDataItemVM => (T)edit.EditDataItemVMs.Single(i => i.FieldName == field);
 
         private static void SceneBarrel(Scene scene)
         {
