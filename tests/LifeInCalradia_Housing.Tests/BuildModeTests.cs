@@ -428,6 +428,46 @@ namespace LifeInCalradia_Housing.Tests
             });
         }
 
+        [Fact]
+        public void InDebugModeAPlacedDecorationIsGivenTagsSavedToUserDataAndStandsThereWithThemOnTheNextLoad()
+        {
+            var module = GameHost.LoadModule();
+            InDebugMode(userData =>
+            {
+                module.StartCampaign();
+                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                OpenCenter();
+                Press(MenuKey);
+                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
+                PrefabMenuVM menu = Movie<PrefabMenuVM>("PrefabMenu");
+                menu.SelectCategoryVMs.Single(c => c.CategoryTitle == "Settlement editing").ExecuteChooseCategory();
+                menu.SelectSubCategoryVMs.Single(c => c.CategoryTitle == "Decorations").ExecuteChooseCategory();
+                menu.ExecuteCommand("ExecuteConfirm");
+                MoveMouse(40, 40);
+                Click();
+                Tick(InputKey.RightMouseButton);
+                GameEntityMoveable decoration = Mission.Current.Scene.AllEntities().Single(e => e.Name == "lic_scene_decoration").GetFirstScriptOfType<GameEntityMoveable>();
+
+                Agent.Main.LookAt(decoration); // still looking at it while typing its tags
+                Press(MenuKey);
+                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.EditTags);
+                InformationManager.PendingTextInquiry.AffirmativeAction("spawn_lic;guard_lic");
+                Agent.Main.LookAt(null);
+                Press(MenuKey);
+                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.SaveDynamicScene);
+                Mission.Current.EndMission();
+                Assert.Contains("<tag names=\"spawn_lic;guard_lic\"", File.ReadAllText(Path.Combine(userData, "Scenes/Town/exterior_scenes.xml")));
+
+                module.StartCampaign();
+                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                OpenCenter();
+                GameEntity loaded = Mission.Current.Scene.AllEntities().Single(e => e.Name == "lic_scene_decoration");
+                Assert.Equal(new Vec3(40, 40, 0), loaded.GlobalPosition);
+                Assert.Contains("spawn_lic", loaded.Tags);
+                Assert.Contains("guard_lic", loaded.Tags);
+            });
+        }
+
         // Runs the body with DisplayMissionDebug on in the module's settings file; restores it and the prefab menu's remembered choice, and deletes the user data after.
         private static void InDebugMode(Action<string> body)
         {
