@@ -20,14 +20,13 @@ using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
-using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
-using TaleWorlds.ScreenSystem;
 using Xunit;
 using BuildAction = LifeInCalradia_Housing.Missions.BuildMisssion.BuildAction;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
@@ -585,9 +584,6 @@ namespace LifeInCalradia_Housing.Tests
             menu.ExecuteCommand("ExecuteConfirm");
         }
 
-        private static T Movie<T>(string movieName) where T : ViewModel =>
-            ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).FirstOrDefault(m => m.MovieName == movieName)?.ViewModel as T;
-
         private static void MoveMouse(float x, float y)
         {
             Mission.Current.Screen.MouseGroundPosition = new Vec3(x, y, 0);
@@ -603,11 +599,5 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         private static void Click() => Press(InputKey.LeftMouseButton);
-
-        private static void EndMissionAndScenes()
-        {
-            Mission.Current?.EndMission();
-            Scene.Contents.Clear();
-        }
     }
 }

@@ -21,6 +21,7 @@ using TaleWorlds.Library;
 using TaleWorlds.SaveSystem;
 using TaleWorlds.ScreenSystem;
 using Xunit;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
@@ -144,7 +145,11 @@ namespace LifeInCalradia_Housing.Tests
             module.StartCampaign();
             Assert.True(HousingBehavior.Instance.IsNewStart);
             Assert.All(Housing("town_1").Properties, p => Assert.Null(p.Owner));
-            Campaign.PassDay();
+            WithSettings(() =>
+            {
+                Settings.HousingVacantPercentChance = 100;
+                Campaign.PassDay();
+            });
             Assert.False(HousingBehavior.Instance.IsNewStart);
             Assert.All(Housing("town_1").Properties, p => Assert.NotNull(p.Owner));
             Assert.Equal("Houses and taverns are available in Calradia.", MBInformationManager.QuickInformations.Last().ToString());
@@ -329,12 +334,6 @@ namespace LifeInCalradia_Housing.Tests
         private static T Main<T>(string settlementId) where T : Property => Housing(settlementId).Properties.OfType<T>().First(p => p.IsMainProperty);
 
         private static void Buy(Property property) => property.PropertyHandler.HandleChangeState(PropertyDialogsOption.EnumOption.Buy, property.Owner);
-
-        private static void PassDays(int days)
-        {
-            for (int i = 0; i < days; i++)
-                Campaign.PassDay();
-        }
 
         private static string ShownHousingOption() =>
             Campaign.Current.GameMenuManager.GetShownOptions().Single(o => o.Key.OptionId == "housing_infos").Value;

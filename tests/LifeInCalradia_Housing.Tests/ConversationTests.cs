@@ -6,37 +6,16 @@ using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.Properties;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Conversation;
-using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Library;
-using TaleWorlds.ObjectSystem;
 using Xunit;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
     public class ConversationTests
     {
         private static ConversationManager Talk => Campaign.Current.ConversationManager;
-
-        // The first day passes (every property left vacant by default), then the player enters the settlement.
-        private static Settlement EnterAfterFirstDay(string settlementId = "town_1", int vacantChance = 100)
-        {
-            int vacant = Settings.HousingVacantPercentChance;
-            try
-            {
-                Settings.HousingVacantPercentChance = vacantChance;
-                Campaign.PassDay();
-            }
-            finally
-            {
-                Settings.HousingVacantPercentChance = vacant;
-            }
-            Settlement settlement = Settlement.All.First(s => s.StringId == settlementId);
-            PlayerEncounter.EnterSettlement(settlement);
-            return settlement;
-        }
-
-        private static CharacterObject Character(string id) => MBObjectManager.Instance.GetObject<CharacterObject>(id);
 
         private static PropertyHandler Handler(string settlementId, Func<Property, bool> match) =>
             HousingBehavior.Instance.GetSettlementHousing(settlementId).PropertyHandlers.First(h => match(h.MainProperty));

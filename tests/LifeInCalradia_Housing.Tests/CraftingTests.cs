@@ -1,23 +1,21 @@
 using System.Linq;
-using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Models;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.Properties;
 using LifeInCalradia_Housing.Models.UsablePrefabs;
 using LifeInCalradia_Housing.ViewModels.CraftingVMs;
-using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
-using TaleWorlds.Engine;
 using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using TaleWorlds.ScreenSystem;
 using Xunit;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
@@ -179,10 +177,7 @@ namespace LifeInCalradia_Housing.Tests
         {
             foreach ((string id, int count) in roster)
                 MobileParty.MainParty.ItemRoster.AddToCounts(MBObjectManager.Instance.GetObject<ItemObject>(id), count - Count(id));
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
-            PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyHouse);
-            house.UpdateOwner(Hero.MainHero, false);
-            HousingBehavior.Instance.SyncAllProperties();
+            PropertyHandler house = EnterWithOwn<PropertyHouse>("town_1");
             house.MainProperty.GameEntitySaveables.Add(new DynamicGameEntitySaveable { Prefab = prefab, Transform = new Transform(new MatrixFrame(Mat3.Identity, new Vec3(2, 3, 0))) });
             PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.CurrentSettlement.LocationComplex.GetLocationWithId("lic_town_house_1"));
             return UseWorkbench();
@@ -207,18 +202,10 @@ namespace LifeInCalradia_Housing.Tests
                 button.ExecuteCommand(command);
         }
 
-        private static int Count(string id) => MobileParty.MainParty.ItemRoster.FirstOrDefault(e => e.EquipmentElement.Item.StringId == id).Amount;
-
         private static void Tick(float seconds)
         {
             for (; seconds > 0f; seconds -= 1f)
                 Mission.Current.Tick(System.Math.Min(1f, seconds));
-        }
-
-        private static void EndMissionAndScenes()
-        {
-            Mission.Current?.EndMission();
-            Scene.Contents.Clear();
         }
     }
 }

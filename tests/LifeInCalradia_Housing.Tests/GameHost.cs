@@ -1,4 +1,18 @@
+using System.Linq;
+using LifeInCalradia_Housing.Behaviors;
+using LifeInCalradia_Housing.Handlers;
+using LifeInCalradia_Housing.Models.DynamicGameEntities;
+using LifeInCalradia_Housing.Models.Properties;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Encounters;
+using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.Engine;
+using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
+using TaleWorlds.ScreenSystem;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,6 +34,67 @@ namespace LifeInCalradia_Housing.Tests
                 _module.SetInitialModuleScreenAsRoot();
             }
             return _module;
+        }
+
+        // The first day passes (each property vacant at the given chance, every one by default), then the player enters the settlement.
+        public static Settlement EnterAfterFirstDay(string settlementId = "town_1", int vacantChance = 100)
+        {
+            int vacant = Settings.HousingVacantPercentChance;
+            try
+            {
+                Settings.HousingVacantPercentChance = vacantChance;
+                Campaign.PassDay();
+            }
+            finally
+            {
+                Settings.HousingVacantPercentChance = vacant;
+            }
+            Settlement settlement = Settlement.All.First(s => s.StringId == settlementId);
+            PlayerEncounter.EnterSettlement(settlement);
+            return settlement;
+        }
+
+        public static CharacterObject Character(string id) => MBObjectManager.Instance.GetObject<CharacterObject>(id);
+
+        public static PropertyHandler EnterWithOwn<T>(string settlementId) where T : Property
+        {
+            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == settlementId));
+            PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is T);
+            house.UpdateOwner(Hero.MainHero, false);
+            HousingBehavior.Instance.SyncAllProperties();
+            return house;
+        }
+
+        // The prefab at (x, y) in the property, as build mode leaves it placed and saved.
+        public static DynamicGameEntitySaveable Place(Property farm, string prefab, float x, float y)
+        {
+            var entity = (GameEntityMoveable)GameEntity.Instantiate(new Scene(), prefab, new MatrixFrame(Mat3.Identity, new Vec3(x, y, 0))).GetFirstScriptOfType<DynamicGameEntity>();
+            entity.InitializeFromBuildPrefabItem(ItemsHandler.GetBuildPrefabItemByPrefabName(prefab, false));
+            DynamicGameEntitySaveable saveable = entity.GetDynamicGameEntitySaveable();
+            saveable.Property = farm;
+            saveable.UUID = string.Empty;
+            farm.GameEntitySaveables.Add(saveable);
+            return saveable;
+        }
+
+        public static void OpenLocation(string settlementId, string locationId) =>
+            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.All.First(s => s.StringId == settlementId).LocationComplex.GetLocationWithId(locationId));
+
+        public static void PassDays(int days)
+        {
+            for (int i = 0; i < days; i++)
+                Campaign.PassDay();
+        }
+
+        public static int Count(string itemId) => MobileParty.MainParty.ItemRoster.Where(e => e.EquipmentElement.Item.StringId == itemId).Sum(e => e.Amount);
+
+        public static T Movie<T>(string movieName) where T : ViewModel =>
+            ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).FirstOrDefault(m => m.MovieName == movieName)?.ViewModel as T;
+
+        public static void EndMissionAndScenes()
+        {
+            Mission.Current?.EndMission();
+            Scene.Contents.Clear();
         }
     }
 }

@@ -11,16 +11,14 @@ using LifeInCalradia_Housing.Models.UsablePrefabs;
 using LifeInCalradia_Housing.ViewModels.BuildMenuVMs;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
-using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
-using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
-using TaleWorlds.ScreenSystem;
 using Xunit;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
@@ -357,17 +355,6 @@ namespace LifeInCalradia_Housing.Tests
 
         private static MissionWeapon Weapon(string itemId) => new MissionWeapon(MBObjectManager.Instance.GetObject<ItemObject>(itemId));
 
-        private static int Count(string itemId) => MobileParty.MainParty.ItemRoster.Where(e => e.EquipmentElement.Item.StringId == itemId).Sum(e => e.Amount);
-
-        private static T Movie<T>(string movieName) where T : ViewModel =>
-            ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).FirstOrDefault(m => m.MovieName == movieName)?.ViewModel as T;
-
         private static void Tick() => Mission.Current.Tick(0.1f);
-
-        private static void EndMissionAndScenes()
-        {
-            Mission.Current?.EndMission();
-            Scene.Contents.Clear();
-        }
     }
 }

@@ -19,13 +19,13 @@ using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
-using TaleWorlds.Engine;
 using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ScreenSystem;
 using Xunit;
 using static LifeInCalradia_Housing.Missions.BuildMisssion;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
@@ -64,7 +64,7 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
-                EndMission();
+                EndMissionAndScenes();
             }
         }
 
@@ -101,7 +101,7 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
-                EndMission();
+                EndMissionAndScenes();
             }
         }
 
@@ -135,7 +135,7 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
-                EndMission();
+                EndMissionAndScenes();
             }
         }
 
@@ -163,7 +163,7 @@ namespace LifeInCalradia_Housing.Tests
                 Mission.Current.GetMissionBehavior<OutdoorMission>().OnRemoveDynamicGameEntity(feeder.GameEntity.Parent.GetFirstScriptOfType<GameEntityConsumer>());
                 Assert.Equal(30, PartyCount("grain"));
                 Assert.Equal(2, PartyCount("lic_feeder_horse"));
-                EndMission();
+                EndMissionAndScenes();
 
                 HousingInfo().PropertiesDescription.SelectMany(d => d.ActionButtonVMs).Single(b => b.LabelText == "Refill").ExecuteClickProcess();
                 Assert.Equal(95f, other.RemainingCount);
@@ -171,7 +171,7 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
-                EndMission();
+                EndMissionAndScenes();
             }
         }
 
@@ -307,7 +307,7 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
-                EndMission();
+                EndMissionAndScenes();
             }
         }
 
@@ -339,7 +339,7 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
-                EndMission();
+                EndMissionAndScenes();
             }
         }
 
@@ -351,7 +351,7 @@ namespace LifeInCalradia_Housing.Tests
             try
             {
                 PropertyBoxAnimalHusbandry farm = VisitFarm();
-                EndMission();
+                EndMissionAndScenes();
                 OpenVillage();
 
                 Assert.Single(farm.HusbandryHandler.GetAllConsumer());
@@ -359,7 +359,7 @@ namespace LifeInCalradia_Housing.Tests
             }
             finally
             {
-                EndMission();
+                EndMissionAndScenes();
             }
         }
 
@@ -385,17 +385,6 @@ namespace LifeInCalradia_Housing.Tests
             return farm;
         }
 
-        private static DynamicGameEntitySaveable Place(Property farm, string prefab, float x, float y)
-        {
-            var entity = (GameEntityMoveable)GameEntity.Instantiate(new Scene(), prefab, new MatrixFrame(Mat3.Identity, new Vec3(x, y, 0))).GetFirstScriptOfType<DynamicGameEntity>();
-            entity.InitializeFromBuildPrefabItem(ItemsHandler.GetBuildPrefabItemByPrefabName(prefab, false));
-            DynamicGameEntitySaveable saveable = entity.GetDynamicGameEntitySaveable();
-            saveable.Property = farm;
-            saveable.UUID = string.Empty;
-            farm.GameEntitySaveables.Add(saveable);
-            return saveable;
-        }
-
         private static AnimalSaveable AddHorse(PropertyBoxAnimalHusbandry farm, bool female)
         {
             var horse = new AnimalSaveable(AnimalData.GetAnimalData(AnimalSaveable.EnumAnimalType.Horse, female), "empire_horse", true);
@@ -409,8 +398,7 @@ namespace LifeInCalradia_Housing.Tests
             farm.GetAllConsumerSaveable().Single().RefillMax();
         }
 
-        private static void OpenVillage() =>
-            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.All.First(s => s.StringId == "village_1").LocationComplex.GetLocationWithId("village_center"));
+        private static void OpenVillage() => OpenLocation("village_1", "village_center");
 
         // The player uses the farm's banner and clicks its manage button.
         private static AnimalHusbandryMenuVM OpenMenu()
@@ -461,17 +449,5 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         private static ItemObject Item(string id) => ItemsHandler.GetItemObject(id);
-
-        private static void PassDays(int days)
-        {
-            for (int i = 0; i < days; i++)
-                Campaign.PassDay();
-        }
-
-        private static void EndMission()
-        {
-            Mission.Current?.EndMission();
-            Scene.Contents.Clear();
-        }
     }
 }

@@ -18,6 +18,7 @@ using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using Xunit;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
@@ -275,18 +276,6 @@ namespace LifeInCalradia_Housing.Tests
 
         private static PropertyHandler EnterWithOwnHouse(string settlementId) => EnterWithOwn<PropertyHouse>(settlementId);
 
-        private static PropertyHandler EnterWithOwn<T>(string settlementId) where T : Property
-        {
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == settlementId));
-            PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is T);
-            house.UpdateOwner(Hero.MainHero, false);
-            HousingBehavior.Instance.SyncAllProperties();
-            return house;
-        }
-
-        private static void OpenLocation(string settlementId, string locationId) =>
-            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.All.First(s => s.StringId == settlementId).LocationComplex.GetLocationWithId(locationId));
-
         private static MatrixFrame Frame(float x, float y) => new MatrixFrame(Mat3.Identity, new Vec3(x, y, 0));
 
         private static GameEntity AddEntity(Scene scene, string tag, MatrixFrame frame, string name = "")
@@ -296,12 +285,6 @@ namespace LifeInCalradia_Housing.Tests
             entity.SetFrame(ref frame);
             scene.AddEntity(entity);
             return entity;
-        }
-
-        private static void EndMissionAndScenes()
-        {
-            Mission.Current?.EndMission();
-            Scene.Contents.Clear();
         }
     }
 }

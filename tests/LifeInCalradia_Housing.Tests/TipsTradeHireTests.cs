@@ -2,7 +2,6 @@ using System.Linq;
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Models;
-using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.Properties;
 using SandBox.Conversation.MissionLogics;
 using TaleWorlds.CampaignSystem;
@@ -13,37 +12,16 @@ using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
-using TaleWorlds.Engine;
-using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using Xunit;
+using static LifeInCalradia_Housing.Tests.GameHost;
 
 namespace LifeInCalradia_Housing.Tests
 {
     public class TipsTradeHireTests
     {
         private static ConversationManager Talk => Campaign.Current.ConversationManager;
-
-        private static CharacterObject Character(string id) => MBObjectManager.Instance.GetObject<CharacterObject>(id);
-
-        // The first day passes (each property vacant at the given chance), then the player enters the settlement.
-        private static Settlement EnterAfterFirstDay(string settlementId = "town_1", int vacantChance = 100)
-        {
-            int vacant = Settings.HousingVacantPercentChance;
-            try
-            {
-                Settings.HousingVacantPercentChance = vacantChance;
-                Campaign.PassDay();
-            }
-            finally
-            {
-                Settings.HousingVacantPercentChance = vacant;
-            }
-            Settlement settlement = Settlement.All.First(s => s.StringId == settlementId);
-            PlayerEncounter.EnterSettlement(settlement);
-            return settlement;
-        }
 
         // Starts a conversation (unless partner is null), chooses in turn the options whose id starts with each given
         // string, and returns what the partner said after the last choice.
@@ -243,14 +221,7 @@ namespace LifeInCalradia_Housing.Tests
             HousingBehavior.Instance.SyncAllProperties();
             var farm = handler.GetProperty<PropertyBoxAnimalHusbandry>();
             foreach (string prefab in prefabs)
-            {
-                var entity = (GameEntityMoveable)GameEntity.Instantiate(new Scene(), prefab, new MatrixFrame(Mat3.Identity, new Vec3(4, 28, 0))).GetFirstScriptOfType<DynamicGameEntity>();
-                entity.InitializeFromBuildPrefabItem(ItemsHandler.GetBuildPrefabItemByPrefabName(prefab, false));
-                DynamicGameEntitySaveable saveable = entity.GetDynamicGameEntitySaveable();
-                saveable.Property = farm;
-                saveable.UUID = string.Empty;
-                farm.GameEntitySaveables.Add(saveable);
-            }
+                Place(farm, prefab, 4, 28);
             return farm;
         }
 
