@@ -393,16 +393,7 @@ namespace LifeInCalradia_Housing.Tests
             var module = GameHost.LoadModule();
             InDebugMode(userData =>
             {
-                module.StartCampaign();
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
-                OpenCenter();
-                Press(MenuKey);
-                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
-                Movie<PrefabMenuVM>("PrefabMenu").SelectCategoryVMs.Single(c => c.CategoryTitle == "Settlement editing").ExecuteChooseCategory();
-                Movie<PrefabMenuVM>("PrefabMenu").ExecuteCommand("ExecuteConfirm");
-                MoveMouse(40, 40);
-                Click();
-                Tick(InputKey.RightMouseButton);
+                PlaceDebugItemAt40(module, null);
                 GameEntityLocation location = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityLocation>()).Single(l => l != null && l.GameEntity.GlobalPosition == new Vec3(40, 40, 0));
 
                 ClickFocusButton(location, BuildAction.OpenEditData);
@@ -433,18 +424,7 @@ namespace LifeInCalradia_Housing.Tests
             var module = GameHost.LoadModule();
             InDebugMode(userData =>
             {
-                module.StartCampaign();
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
-                OpenCenter();
-                Press(MenuKey);
-                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
-                PrefabMenuVM menu = Movie<PrefabMenuVM>("PrefabMenu");
-                menu.SelectCategoryVMs.Single(c => c.CategoryTitle == "Settlement editing").ExecuteChooseCategory();
-                menu.SelectSubCategoryVMs.Single(c => c.CategoryTitle == "Decorations").ExecuteChooseCategory();
-                menu.ExecuteCommand("ExecuteConfirm");
-                MoveMouse(40, 40);
-                Click();
-                Tick(InputKey.RightMouseButton);
+                PlaceDebugItemAt40(module, "Decorations");
                 GameEntityMoveable decoration = Mission.Current.Scene.AllEntities().Single(e => e.Name == "lic_scene_decoration").GetFirstScriptOfType<GameEntityMoveable>();
 
                 Agent.Main.LookAt(decoration); // still looking at it while typing its tags
@@ -548,6 +528,25 @@ namespace LifeInCalradia_Housing.Tests
             Press(MenuKey);
             ClickButton(Movie<BuildMenuVM>("BuildMenu"), action);
             Agent.Main.LookAt(null);
+        }
+
+        // In town_1's center, places the chosen item of the debug category "Settlement editing" (of its first
+        // sub-category when none is named) at (40,40), then stops placing.
+        private static void PlaceDebugItemAt40(Module module, string subCategory)
+        {
+            module.StartCampaign();
+            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+            OpenCenter();
+            Press(MenuKey);
+            ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
+            PrefabMenuVM menu = Movie<PrefabMenuVM>("PrefabMenu");
+            menu.SelectCategoryVMs.Single(c => c.CategoryTitle == "Settlement editing").ExecuteChooseCategory();
+            if (subCategory != null)
+                menu.SelectSubCategoryVMs.Single(c => c.CategoryTitle == subCategory).ExecuteChooseCategory();
+            menu.ExecuteCommand("ExecuteConfirm");
+            MoveMouse(40, 40);
+            Click();
+            Tick(InputKey.RightMouseButton);
         }
 
         private static int Count(ItemObject item) => MobileParty.MainParty.ItemRoster.Where(e => e.EquipmentElement.Item == item).Sum(e => e.Amount);

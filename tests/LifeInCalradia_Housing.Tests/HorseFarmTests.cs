@@ -48,7 +48,7 @@ namespace LifeInCalradia_Housing.Tests
 
                 AnimalSaveable mare = Assert.Single(farm.GetAllAnimalSaveable());
                 Assert.True(mare.IsAdult && mare.IsFemale);
-                Assert.Equal(1, PartyCount("empire_horse"));
+                Assert.Equal(1, Count("empire_horse"));
                 Assert.Contains(Mission.Current.Agents, a => !a.IsHuman && a.Position == new Vec3(-1.5f, 32, 0));
 
                 Click(menu.SelectAnimalVMs[0].ManageButtonVMs, "Change name");
@@ -60,7 +60,7 @@ namespace LifeInCalradia_Housing.Tests
 
                 Click(menu.SelectAnimalVMs[0].ManageButtonVMs, "Add to inventory");
                 Assert.Empty(farm.GetAllAnimalSaveable());
-                Assert.Equal(2, PartyCount("empire_horse"));
+                Assert.Equal(2, Count("empire_horse"));
             }
             finally
             {
@@ -95,9 +95,9 @@ namespace LifeInCalradia_Housing.Tests
                 Click(menu.SelectAnimalVMs.First(s => s.SelectItem.ObjectRef == old).ManageButtonVMs, "Add to inventory");
 
                 Assert.Empty(farm.GetAllAnimalSaveable());
-                Assert.Equal(1, PartyCount("sumpter_horse"));
-                Assert.Equal(1, PartyCount("old_horse"));
-                Assert.Equal(3, PartyCount("empire_horse"));
+                Assert.Equal(1, Count("sumpter_horse"));
+                Assert.Equal(1, Count("old_horse"));
+                Assert.Equal(3, Count("empire_horse"));
             }
             finally
             {
@@ -155,19 +155,19 @@ namespace LifeInCalradia_Housing.Tests
 
                 UseFeeder(feeder);
                 Assert.Equal(100f, fill.RemainingCount);
-                Assert.Equal(20, PartyCount("grain"));
+                Assert.Equal(20, Count("grain"));
                 UseFeeder(feeder);
-                Assert.Equal(20, PartyCount("grain"));
+                Assert.Equal(20, Count("grain"));
                 Assert.Contains(InformationManager.DisplayedMessages, m => m.Information == "Feeder is full.");
 
                 Mission.Current.GetMissionBehavior<OutdoorMission>().OnRemoveDynamicGameEntity(feeder.GameEntity.Parent.GetFirstScriptOfType<GameEntityConsumer>());
-                Assert.Equal(30, PartyCount("grain"));
-                Assert.Equal(2, PartyCount("lic_feeder_horse"));
+                Assert.Equal(30, Count("grain"));
+                Assert.Equal(2, Count("lic_feeder_horse"));
                 EndMissionAndScenes();
 
                 HousingInfo().PropertiesDescription.SelectMany(d => d.ActionButtonVMs).Single(b => b.LabelText == "Refill").ExecuteClickProcess();
                 Assert.Equal(95f, other.RemainingCount);
-                Assert.Equal(24, PartyCount("grain"));
+                Assert.Equal(24, Count("grain"));
             }
             finally
             {
@@ -442,11 +442,6 @@ namespace LifeInCalradia_Housing.Tests
             Mission.Current.Tick(0.1f);
         }
 
-        private static int PartyCount(string itemId)
-        {
-            int index = MobileParty.MainParty.ItemRoster.FindIndexOfItem(Item(itemId));
-            return index < 0 ? 0 : MobileParty.MainParty.ItemRoster[index].Amount;
-        }
 
         private static ItemObject Item(string id) => ItemsHandler.GetItemObject(id);
     }
