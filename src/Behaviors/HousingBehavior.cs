@@ -433,7 +433,8 @@ namespace LifeInCalradia_Housing.Behaviors
         }
 
         /// <summary>
-        /// Rented houses and all taverns add income unless damaged or under renovation; wages of
+        /// Rented houses add what the tenant pays and all taverns their income, unless damaged or
+        /// under renovation; wages of
         /// every inner property are paid regardless of that state.
         /// </summary>
         public void CalculateHeroIncomeFromProperties(ref ExplainedNumber goldChange)
@@ -447,7 +448,7 @@ namespace LifeInCalradia_Housing.Behaviors
                     TextObject explanation = GameTexts.FindText("mh_property_income");
                     explanation.SetTextVariable("PROPERTY_NAME", property.Name);
                     explanation.SetTextVariable("SETTLEMENT_NAME", property.GetSettlementName());
-                    goldChange.Add(item.GetIncomePrice(), explanation);
+                    goldChange.Add(property is PropertyTavern ? item.GetIncomePrice() : item.GetTenantIncome(null), explanation);
                 }
 
                 foreach (Property innerProperty in item.GetAllProperty())

@@ -901,7 +901,7 @@ namespace LifeInCalradia_Housing.Dialogs
 
         /// <summary>
         /// Shared by the upgrade and repair price lines. It requires a chosen settlement and a
-        /// location property, and always shows the upgrade time.
+        /// location property, and shows the repair time for a repair and the upgrade time otherwise.
         /// </summary>
         private bool CalculateUpgradeOnCondition()
         {
@@ -909,7 +909,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 && _dialogsOptions.PropertyHandlerChoose != null
                 && _dialogsOptions.PropertyHandlerChoose.MainProperty is PropertyLocation propertyLocation)
             {
-                int upgradeTime = propertyLocation.GetUpgradeTime();
+                int upgradeTime = _dialogsOptions.IsOptionChoose(PropertyDialogsOption.EnumOption.Repair) ? propertyLocation.GetRepairTime() : propertyLocation.GetUpgradeTime();
 
                 MBTextManager.SetTextVariable("COST", _dialogsOptions.PropertyHandlerChoose.GetPriceByOption(_dialogsOptions.Option, _dialogsOptions.HeroTalkingWith));
                 MBTextManager.SetTextVariable("RENOVATION_TIME", $"{upgradeTime} {TextHelper.GetTextDayByValue(upgradeTime).ToString().ToLower()}");

@@ -243,13 +243,13 @@ namespace LifeInCalradia_Housing.Missions
         }
 
         /// <summary>
-        /// The menu opens only when the key is released, no action is pending, no layer is open and
+        /// The menu opens only when the key is released, no action is pending, no layer but the build menu is open and
         /// no one-to-one conversation is running. This keeps the key from toggling the menu in the
         /// middle of a placement or a dialogue.
         /// </summary>
         private bool CanOpenBuildModeMenu()
         {
-            return _buildActionState == BuildAction.None && Input.IsKeyReleased(Settings.GetInputKeyByEnum(Settings.EnumKey.OPEN_MENU)) && !HousingBehavior.Instance.LayerManager.IsLayerOpen && CharacterObject.OneToOneConversationCharacter == null;
+            return _buildActionState == BuildAction.None && Input.IsKeyReleased(Settings.GetInputKeyByEnum(Settings.EnumKey.OPEN_MENU)) && (!HousingBehavior.Instance.LayerManager.IsLayerOpen || HousingBehavior.Instance.LayerManager.IsLayerTypeOpen(LayerManager.LayerType.BuildMenu)) && CharacterObject.OneToOneConversationCharacter == null;
         }
 
         private bool CanPlaceInProperty(Vec3 postion, DynamicGameEntity dynamicGameEntity)

@@ -300,6 +300,8 @@ public class PropertyMission : MissionBehavior
         var property = CurrentProperties.Find(o => o.CanPlaceGameEntity(entity.GameEntity.GlobalPosition, entity));
         if (property != null)
         {
+            if (entity.Property != null && entity.Property != property)
+                entity.Property.GameEntitySaveables.RemoveAll(g => g.UUID == entity.UUID);
             property.AddDynamicGameEntity(entity, isNewEntity);
             if (isNewEntity)
                 entity.AddOrRemoveItemFromInventory(-1);

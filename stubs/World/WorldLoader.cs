@@ -126,6 +126,7 @@ public static class WorldLoader
                 Clan = Ref(clans, x, "clan", false),
             };
             hero.Clan?.Heroes.Add(hero);
+            hero.CharacterObject.TroopWage = Str(x, "wage", false) != null ? Int(x, "wage") : 0;
             heroes[hero.StringId] = objects.RegisterObject(hero);
             objects.RegisterObject(hero.CharacterObject);
             characters[hero.StringId] = hero.CharacterObject;

@@ -32,10 +32,8 @@ namespace LifeInCalradia_Housing.Tests
 {
     public class BuildModeTests
     {
-        private static readonly InputKey MenuKey = (InputKey)Settings.InputOpenMenu;
-
         [Fact]
-        public void TheBuildMenuKeyOpensTheMenuOnlyInAnOwnedPropertyAndOnFootAndEscapeClosesIt()
+        public void TheBuildMenuKeyOpensTheMenuOnlyInAnOwnedPropertyAndOnFootAndItOrEscapeClosesIt()
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
@@ -52,6 +50,9 @@ namespace LifeInCalradia_Housing.Tests
                 OpenCenter();
                 Press(MenuKey);
                 Assert.NotNull(Movie<BuildMenuVM>("BuildMenu"));
+                Press(MenuKey);
+                Assert.Null(Movie<BuildMenuVM>("BuildMenu"));
+                Press(MenuKey);
                 Press(InputKey.Escape);
                 Assert.Null(Movie<BuildMenuVM>("BuildMenu"));
 
@@ -230,23 +231,30 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         [Fact]
-        public void TheObjectsListShowsTheYardsObjectsAndItsButtonsActOnTheChosenOne()
+        public void TheObjectsListShowsTheYardsObjectsAndItsButtonsMoveAChestIntoTheTavernYardAndRemoveIt()
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
             try
             {
                 BuyHouse();
+                PropertyHandler tavern = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyTavern);
+                tavern.HandleChangeState(PropertyDialogsOption.EnumOption.Buy);
                 OpenCenter(SceneBarrel);
                 Place("lic_chest", 22, 18);
-                Press(MenuKey);
-                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.OpenGameEntitySaveableMenu);
+                ClickPlacedObjectButton(OpenObjectsList(), BuildAction.Move);
+                MoveMouse(-20, 18);
+                Click();
+                Mission.Current.EndMission();
 
-                var groups = Movie<GameEntitySaveableMenuVM>("SaveableMenu").PropertyVMs.SelectMany(p => p.GameEntitySaveableGroupVMs).ToList();
-                Assert.Equal(new[] { "Chest" }, groups.Single(g => g.GroupName == "Property Objects" && g.GameEntitySaveableVMs.Count > 0).GameEntitySaveableVMs.Select(e => e.EntityName));
-                Assert.Equal(new[] { "barrel" }, groups.Where(g => g.GroupName == "Scene Objects").SelectMany(g => g.GameEntitySaveableVMs).Select(e => e.EntityName));
-                groups.Single(g => g.GroupName == "Property Objects" && g.GameEntitySaveableVMs.Count > 0).GameEntitySaveableVMs.Single().ButtonSpriteList
-                    .Single(b => b.ButtonActionData.BuildAction == BuildAction.Remove).ExecuteClickProcess();
+                OpenCenter(SceneBarrel);
+                Assert.Equal(new Vec3(-20, 18, 0), Chests().Single().GameEntity.GlobalPosition);
+                GameEntitySaveableMenuVM list = OpenObjectsList();
+                PropertyVM yard = Assert.Single(list.PropertyVMs, p => p.GameEntitySaveableGroupVMs.Any(g => g.GroupName == "Property Objects" && g.GameEntitySaveableVMs.Count > 0));
+                Assert.Contains(yard._property, tavern.GetAllProperty());
+                Assert.Equal(new[] { "Chest" }, yard.GameEntitySaveableGroupVMs.Where(g => g.GroupName == "Property Objects").SelectMany(g => g.GameEntitySaveableVMs).Select(e => e.EntityName));
+                Assert.Equal(new[] { "barrel" }, list.PropertyVMs.SelectMany(p => p.GameEntitySaveableGroupVMs).Where(g => g.GroupName == "Scene Objects").SelectMany(g => g.GameEntitySaveableVMs).Select(e => e.EntityName));
+                ClickPlacedObjectButton(list, BuildAction.Remove);
                 Assert.Empty(Chests());
             }
             finally
@@ -490,9 +498,6 @@ namespace LifeInCalradia_Housing.Tests
 
         private static GameEntityScene Barrel() => Mission.Current.Scene.GetFirstEntityWithName("barrel").GetFirstScriptOfType<GameEntityScene>();
 
-        private static void ClickButton(BuildMenuVM menu, BuildAction action) =>
-            menu.ButtonSpriteList.Concat(menu.ButtonTabList).First(b => b.ButtonActionData.BuildAction == action).ExecuteClickProcess();
-
         private static void TypeVec(TransformMenuVM menu, int row, float x, float y, float z)
         {
             var inputs = menu.TransformItemVMs[row].EditDataItemInputTransformVMs;
@@ -517,6 +522,18 @@ namespace LifeInCalradia_Housing.Tests
             for (int i = 0; i < 20; i++)
                 Tick();
         }
+
+        private static GameEntitySaveableMenuVM OpenObjectsList()
+        {
+            Press(MenuKey);
+            ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.OpenGameEntitySaveableMenu);
+            return Movie<GameEntitySaveableMenuVM>("SaveableMenu");
+        }
+
+        // Clicks a button of the one object that the list shows as placed in a property.
+        private static void ClickPlacedObjectButton(GameEntitySaveableMenuVM list, BuildAction action) =>
+            list.PropertyVMs.SelectMany(p => p.GameEntitySaveableGroupVMs).Single(g => g.GroupName == "Property Objects" && g.GameEntitySaveableVMs.Count > 0)
+                .GameEntitySaveableVMs.Single().ButtonSpriteList.Single(b => b.ButtonActionData.BuildAction == action).ExecuteClickProcess();
 
         private static System.Collections.Generic.List<GameEntityChest> Chests() =>
             Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityChest>()).Where(c => c != null).ToList();
@@ -571,32 +588,5 @@ namespace LifeInCalradia_Housing.Tests
             PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.CurrentSettlement.LocationComplex.GetLocationWithId("center"));
             Tick();
         }
-
-        private static void ChoosePrefab(string prefab)
-        {
-            Press(MenuKey);
-            ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
-            PrefabMenuVM menu = Movie<PrefabMenuVM>("PrefabMenu");
-            SelectItemVM item = menu.PrefabItemVMs.First(i => i.SelectItem.StringId == prefab);
-            item.IsSelected = true;
-            item.ExecuteItemSelected();
-            menu.ExecuteCommand("ExecuteConfirm");
-        }
-
-        private static void MoveMouse(float x, float y)
-        {
-            Mission.Current.Screen.MouseGroundPosition = new Vec3(x, y, 0);
-            Tick();
-        }
-
-        private static void Tick(params InputKey[] keysDown) => Mission.Current.Tick(0.1f, keysDown);
-
-        private static void Press(InputKey key)
-        {
-            Tick(key);
-            Tick();
-        }
-
-        private static void Click() => Press(InputKey.LeftMouseButton);
     }
 }

@@ -250,7 +250,7 @@ namespace LifeInCalradia_Housing.Tests
             ExplainedNumber goldChange = Hero.MainHero.Clan.CalculateGoldChange();
             Assert.Equal(3, goldChange.Lines.Count);
             Assert.Equal(-13f, goldChange.Lines.Last().Value);
-            Assert.Equal(house.PropertyHandler.GetIncomePrice() + tavern.PropertyHandler.GetIncomePrice() - 13, goldChange.ResultNumber);
+            Assert.Equal(HeroOf("companion_1").CharacterObject.TroopWage - 5 + tavern.PropertyHandler.GetIncomePrice() - 13, goldChange.ResultNumber);
             Assert.StartsWith("Employee", goldChange.Lines.Last().Key.ToString());
         }
 

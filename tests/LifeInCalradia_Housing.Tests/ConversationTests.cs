@@ -123,7 +123,9 @@ namespace LifeInCalradia_Housing.Tests
             house.ApplyState(PropertyHandler.EnumApplyState.Damage);
             gold = Hero.MainHero.Gold;
             int repairPrice = house.GetRepairPrice(notable);
-            Say(notable.CharacterObject, "player_want_to_talk_property_hero", "player_talk_to_repair_property", "player_give_house_damage_accept_", "player_choose_choice_ok");
+            Say(notable.CharacterObject, "player_want_to_talk_property_hero", "player_talk_to_repair_property", "player_give_house_damage_accept_");
+            Assert.EndsWith($"will last for {location.GetRepairTime()} days.", Talk.CurrentNpcLine);
+            Say(null, "player_choose_choice_ok");
             Assert.Equal(gold - repairPrice, Hero.MainHero.Gold);
             Assert.True(location.IsRepair && !location.IsDamaged);
             while (location.IsRepair)
@@ -165,7 +167,7 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         [Fact]
-        public void AHouseRentedToACompanionPaysItsIncomeUntilRecovered()
+        public void AHouseRentedToACompanionPaysItsWageLessFiveUntilRecovered()
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
@@ -174,13 +176,13 @@ namespace LifeInCalradia_Housing.Tests
             Buy(house, "Villa");
             Furnish(house);
             Hero companion = Hero.FindFirst(h => h.IsWanderer);
-            companion.CharacterObject.TroopWage = 200;
+            Assert.InRange(companion.CharacterObject.TroopWage, 6, house.GetIncomePrice() - 1);
 
             Say(companion.CharacterObject, "player_want_to_talk_property_hero", "player_talk_to_rented_property", "Lycaron", "player_give_house_rented_accept_", "player_choose_choice_ok");
             var property = (PropertyHouse)house.MainProperty;
             Assert.True(property.IsRented);
             Assert.Same(companion, property.Tenant);
-            Assert.Equal(house.GetIncomePrice(), (int)Hero.MainHero.Clan.CalculateGoldChange().ResultNumber);
+            Assert.Equal(companion.CharacterObject.TroopWage - 5, (int)Hero.MainHero.Clan.CalculateGoldChange().ResultNumber);
 
             Say(companion.CharacterObject, "player_want_to_talk_property_hero", "player_talk_to_recover_property");
             Assert.False(property.IsRented);

@@ -3,17 +3,22 @@ using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.Properties;
+using LifeInCalradia_Housing.ViewModels;
+using LifeInCalradia_Housing.ViewModels.BuildMenuVMs;
+using LifeInCalradia_Housing.ViewModels.PrefabVMs;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Engine;
 using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using TaleWorlds.ScreenSystem;
 using Xunit;
+using BuildAction = LifeInCalradia_Housing.Missions.BuildMisssion.BuildAction;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -90,6 +95,40 @@ namespace LifeInCalradia_Housing.Tests
 
         public static T Movie<T>(string movieName) where T : ViewModel =>
             ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).FirstOrDefault(m => m.MovieName == movieName)?.ViewModel as T;
+
+        // Build mode, as the player drives it: the menu key, the mouse over the ground, clicks and the build menu's buttons.
+        public static readonly InputKey MenuKey = (InputKey)Settings.InputOpenMenu;
+
+        public static void ClickButton(BuildMenuVM menu, BuildAction action) =>
+            menu.ButtonSpriteList.Concat(menu.ButtonTabList).First(b => b.ButtonActionData.BuildAction == action).ExecuteClickProcess();
+
+        public static void ChoosePrefab(string prefab, string category = "Furniture")
+        {
+            Press(MenuKey);
+            ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
+            PrefabMenuVM menu = Movie<PrefabMenuVM>("PrefabMenu");
+            menu.SelectCategoryVMs.Single(c => c.CategoryTitle == category).ExecuteChooseCategory();
+            SelectItemVM item = menu.PrefabItemVMs.First(i => i.SelectItem.StringId == prefab);
+            item.IsSelected = true;
+            item.ExecuteItemSelected();
+            menu.ExecuteCommand("ExecuteConfirm");
+        }
+
+        public static void MoveMouse(float x, float y)
+        {
+            Mission.Current.Screen.MouseGroundPosition = new Vec3(x, y, 0);
+            Tick();
+        }
+
+        public static void Tick(params InputKey[] keysDown) => Mission.Current.Tick(0.1f, keysDown);
+
+        public static void Press(InputKey key)
+        {
+            Tick(key);
+            Tick();
+        }
+
+        public static void Click() => Press(InputKey.LeftMouseButton);
 
         public static void EndMissionAndScenes()
         {

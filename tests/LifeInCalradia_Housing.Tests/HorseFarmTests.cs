@@ -20,6 +20,7 @@ using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ScreenSystem;
@@ -106,13 +107,14 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         [Fact]
-        public void AVillagerIsHiredAsTrainerAndRemovingTheLastOneAsksFirstAndStopsTraining()
+        public void VillagersAreHiredAsTrainersOnePerTrainingPostAndRemovingTheLastOneAsksFirstAndStopsTraining()
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
             try
             {
                 PropertyBoxAnimalHusbandry farm = OwnFarm();
+                Place(farm, "lic_training_horse", -5, 35);
                 AnimalSaveable horse = AddHorse(farm, false);
                 OpenVillage();
                 AnimalHusbandryMenuVM menu = OpenMenu();
@@ -132,6 +134,12 @@ namespace LifeInCalradia_Housing.Tests
                 Assert.Empty(farm.Employees);
                 Assert.False(horse.HasCooldown(AnimalSaveable.EnumAttribut.Training));
                 Assert.False(farm.ControllerHandler.HasController && farm.ControllerHandler.GetAllEmployeeController().Any());
+
+                Hire(menu, Employee.EnumRole.HorseTrainer, "villager_empire");
+                Hire(menu, Employee.EnumRole.HorseTrainer, "villager_empire");
+                Assert.Equal(2, farm.GetEmployees(Employee.EnumRole.HorseTrainer).Count);
+                menu.EmployeeButtonVMs[0].ExecuteClickProcess();
+                Assert.False(MBInformationManager.PendingMultiSelectionInquiry.InquiryElements.Single(e => e.Identifier.Equals(Employee.EnumRole.HorseTrainer)).IsEnabled);
             }
             finally
             {
@@ -140,7 +148,7 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         [Fact]
-        public void FeedersAreFilledFromThePartysGrainByHandOrFromTheMapAndGiveTheirFillBackWhenRemoved()
+        public void FeedersAreFilledFromThePartysGrainByHandOrFromTheMapAndANewOneGivesItsFillBackWhenRemoved()
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
@@ -160,14 +168,22 @@ namespace LifeInCalradia_Housing.Tests
                 Assert.Equal(20, Count("grain"));
                 Assert.Contains(InformationManager.DisplayedMessages, m => m.Information == "Feeder is full.");
 
-                Mission.Current.GetMissionBehavior<OutdoorMission>().OnRemoveDynamicGameEntity(feeder.GameEntity.Parent.GetFirstScriptOfType<GameEntityConsumer>());
-                Assert.Equal(30, Count("grain"));
-                Assert.Equal(2, Count("lic_feeder_horse"));
+                int feedersCarried = Count("lic_feeder_horse");
+                ChoosePrefab("lic_feeder_horse", "Animal husbandry");
+                MoveMouse(5, 24);
+                GameHost.Click();
+                Tick(InputKey.RightMouseButton);
+                Feeder placed = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Feeder>()).First(f => f?.GameEntity.GlobalPosition == new Vec3(5, 24, 0));
+                UseFeeder(placed);
+                Assert.Equal(10, Count("grain"));
+                Mission.Current.GetMissionBehavior<OutdoorMission>().OnRemoveDynamicGameEntity(placed.GameEntity.Parent.GetFirstScriptOfType<GameEntityConsumer>());
+                Assert.Equal(20, Count("grain"));
+                Assert.Equal(feedersCarried, Count("lic_feeder_horse"));
                 EndMissionAndScenes();
 
                 HousingInfo().PropertiesDescription.SelectMany(d => d.ActionButtonVMs).Single(b => b.LabelText == "Refill").ExecuteClickProcess();
                 Assert.Equal(95f, other.RemainingCount);
-                Assert.Equal(24, Count("grain"));
+                Assert.Equal(14, Count("grain"));
             }
             finally
             {

@@ -67,6 +67,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
         {
             if (consumerSaveable != null)
             {
+                ConsumerSaveable = consumerSaveable;
                 _feeder?.SetGameEntityConsumerSaveable(consumerSaveable);
             }
         }

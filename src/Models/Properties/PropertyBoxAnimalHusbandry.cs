@@ -247,7 +247,7 @@ namespace LifeInCalradia_Housing.Models.Properties
                     // trainings and 1 trainer, one more can be hired.
                     if (countHorseTraining == employeesWithExpectedRole.Count)
                         textNotAvailable.SetTextVariable("CAUSE", new TextObject("{=qlrlcXEv}Buy or craft horse training first"));
-                    else if (countHorseTraining == 2)
+                    else if (employeesWithExpectedRole.Count == 2)
                         textNotAvailable.SetTextVariable("CAUSE", "Maximum of horse training");
                     else
                         textNotAvailable = TextObject.Empty;
