@@ -50,8 +50,6 @@ public abstract class MbEventBase<TAction> where TAction : Delegate
         }
     }
 
-    public void ClearListeners(object owner) => _listeners.RemoveAll(l => Equals(l.Key, owner));
-
     public void ClearAllListeners() => _listeners.Clear();
 
     protected void Raise(Action<TAction> call)

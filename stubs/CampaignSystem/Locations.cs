@@ -20,13 +20,9 @@ public partial class Location
     {
         StringId = stringId;
         Name = name;
-        DoorName = doorName;
-        ProsperityMax = prosperityMax;
         IsIndoor = isIndoor;
         CanBeReserved = canBeReserved;
         PlayerCanEnter = playerCanEnter;
-        PlayerCanSee = playerCanSee;
-        AiCanExit = aiCanExit;
         AiCanEnter = aiCanEnter;
         _sceneNames = sceneNames ?? new string[0];
         OwnerComplex = locationComplex;
@@ -34,14 +30,9 @@ public partial class Location
 
     public string StringId { get; }
     public TextObject Name { get; private set; }
-    public TextObject DoorName { get; private set; }
-    public int ProsperityMax { get; }
     public bool IsIndoor { get; }
     public bool CanBeReserved { get; private set; }
-    public bool IsReserved { get; private set; }
     public string PlayerCanEnter { get; }
-    public string PlayerCanSee { get; }
-    public string AiCanExit { get; }
     public string AiCanEnter { get; }
     public LocationComplex OwnerComplex { get; internal set; }
     public IReadOnlyList<Location> Passages => _passages;
@@ -78,9 +69,7 @@ public partial class Location
 
     public void ReserveLocation(TextObject locationName, TextObject doorName)
     {
-        IsReserved = true;
         Name = locationName;
-        DoorName = doorName;
     }
 
     // A condition is "CanAlways", "CanNever", or "Namespace.Type.Method" naming a static bool method taking

@@ -1,5 +1,4 @@
 // Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: mobile parties (item roster, leader, owner) and parties.
-using System.Collections.Generic;
 using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
 
@@ -18,8 +17,6 @@ public partial class MobileParty
     public ItemRoster ItemRoster { get; set; } = new ItemRoster();
     public Hero LeaderHero { get; set; }
     public Hero Owner { get; set; }
-    // Host side: the heroes travelling in the party besides its leader.
-    public List<Hero> MemberHeroes { get; } = new List<Hero>();
 }
 
 public partial class PartyBase

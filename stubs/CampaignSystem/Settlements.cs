@@ -13,7 +13,6 @@ public partial class Settlement
     private float _prosperity;
     private Town _town;
     private Village _village;
-    private SettlementComponent _otherComponent;
 
     public Settlement() : this(null)
     {
@@ -47,26 +46,7 @@ public partial class Settlement
         set => _village = Attach(value);
     }
 
-    // A settlement that is neither town, castle nor village (a hideout) may still hold a component of its own.
-    public SettlementComponent SettlementComponent
-    {
-        get => (SettlementComponent)_town ?? (SettlementComponent)_village ?? _otherComponent;
-        set
-        {
-            if (value is Town town)
-            {
-                Town = town;
-            }
-            else if (value is Village village)
-            {
-                Village = village;
-            }
-            else
-            {
-                _otherComponent = Attach(value);
-            }
-        }
-    }
+    public SettlementComponent SettlementComponent => (SettlementComponent)_town ?? (SettlementComponent)_village;
 
     public bool IsTown => _town != null && !_town.IsCastle;
     public bool IsCastle => _town != null && _town.IsCastle;
@@ -125,18 +105,15 @@ public partial interface IMarketData
     int GetPrice(ItemObject item, MobileParty tradingParty = null, bool isSelling = false, PartyBase merchantParty = null);
 }
 
-// Host side: a market's prices: an item's set price, else its value times the price factor (at least 1).
+// Host side: a market's prices: an item's value (at least 1).
 public class MarketData : IMarketData
 {
-    public Dictionary<ItemObject, int> Prices { get; } = new Dictionary<ItemObject, int>();
-    public float PriceFactor { get; set; } = 1f;
-
     public int GetPrice(ItemObject item, MobileParty tradingParty = null, bool isSelling = false, PartyBase merchantParty = null)
     {
         if (item == null)
         {
             return 0;
         }
-        return Prices.TryGetValue(item, out int price) ? price : Math.Max(1, (int)Math.Round(item.Value * PriceFactor));
+        return Math.Max(1, item.Value);
     }
 }

@@ -13,12 +13,6 @@ public partial struct ConversationCharacterData
 {
     public readonly CharacterObject Character;
     public readonly PartyBase Party;
-    public readonly bool NoHorse;
-    public readonly bool NoWeapon;
-    public readonly bool SpawnAfterFight;
-    public readonly bool IsCivilianEquipmentRequiredForLeader;
-    public readonly bool IsCivilianEquipmentRequiredForBodyGuard;
-    public readonly bool NoBodyguards;
 
     public ConversationCharacterData(CharacterObject character, PartyBase party = null, bool noHorse = false, bool noWeapon = false,
         bool spawnAfterFight = false, bool isCivilianEquipmentRequiredForLeader = false,
@@ -26,25 +20,15 @@ public partial struct ConversationCharacterData
     {
         Character = character;
         Party = party;
-        NoHorse = noHorse;
-        NoWeapon = noWeapon;
-        SpawnAfterFight = spawnAfterFight;
-        IsCivilianEquipmentRequiredForLeader = isCivilianEquipmentRequiredForLeader;
-        IsCivilianEquipmentRequiredForBodyGuard = isCivilianEquipmentRequiredForBodyGuard;
-        NoBodyguards = noBodyguards;
     }
 }
 
 public partial class CampaignMapConversation
 {
     public static bool IsOpen { get; private set; }
-    public static ConversationCharacterData PlayerData { get; private set; }
-    public static ConversationCharacterData PartnerData { get; private set; }
 
     public static void OpenConversation(ConversationCharacterData playerCharacterData, ConversationCharacterData conversationPartnerData)
     {
-        PlayerData = playerCharacterData;
-        PartnerData = conversationPartnerData;
         IsOpen = true;
         Campaign.Current?.ConversationManager.StartConversation(conversationPartnerData.Character);
     }

@@ -38,31 +38,20 @@ namespace TaleWorlds.CampaignSystem.ViewModelCollection.ClanManagement
 {
     public partial class ClanLordItemVM : ViewModel
     {
-        private readonly Action<Hero> _showHeroOnMap;
         private readonly Action<ClanLordItemVM> _onCharacterSelect;
-        private readonly Action _onRecall;
-        private readonly Action _onTalkTo;
 
         public ClanLordItemVM(Hero hero, ITeleportationCampaignBehavior teleportationBehavior, Action<Hero> showHeroOnMap,
             Action<ClanLordItemVM> onCharacterSelect, Action onRecall, Action onTalkTo)
         {
             Hero = hero;
-            TeleportationBehavior = teleportationBehavior;
-            _showHeroOnMap = showHeroOnMap;
             _onCharacterSelect = onCharacterSelect;
-            _onRecall = onRecall;
-            _onTalkTo = onTalkTo;
             Name = HeroName(hero);
         }
 
         public Hero Hero { get; }
-        public ITeleportationCampaignBehavior TeleportationBehavior { get; }
         public string Name { get; set; }
 
         public void OnCharacterSelect() => _onCharacterSelect?.Invoke(this);
-        public void ExecuteLocate() => _showHeroOnMap?.Invoke(Hero);
-        public void ExecuteRecall() => _onRecall?.Invoke();
-        public void ExecuteTalkTo() => _onTalkTo?.Invoke();
 
         private static string HeroName(Hero hero) => hero?.Name?.ToString() ?? string.Empty;
     }

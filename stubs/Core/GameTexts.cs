@@ -11,8 +11,6 @@ public static partial class GameTexts
 
     public static void SetText(string id, string text, string variation = null) => Texts[Key(id, variation)] = text;
 
-    public static void ClearTexts() => Texts.Clear();
-
     // Host side: a module's GameText file, <base><strings><string id="..." text="..."/></strings></base>.
     public static void LoadFile(string path)
     {

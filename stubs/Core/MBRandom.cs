@@ -1,4 +1,4 @@
-// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: random numbers from a System.Random the host can reseed.
+// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: random numbers from a System.Random.
 using System;
 
 namespace TaleWorlds.Core;
@@ -6,8 +6,6 @@ namespace TaleWorlds.Core;
 public static partial class MBRandom
 {
     private static Random _random = new Random();
-
-    public static void SetSeed(int seed) => _random = new Random(seed);
 
     public static float RandomFloatRanged(float minValue, float maxValue) => minValue + _random.NextFloat() * (maxValue - minValue);
 

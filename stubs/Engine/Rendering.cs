@@ -81,42 +81,19 @@ public partial class MetaMesh
 
 public partial class SoundEvent
 {
-    private static readonly List<string> _eventNames = new List<string>();
-
-    private SoundEvent(int soundId, Scene scene)
+    private SoundEvent(Scene scene)
     {
-        SoundId = soundId;
         Scene = scene;
     }
 
-    public int SoundId { get; }
-    public string EventName => SoundId >= 0 && SoundId < _eventNames.Count ? _eventNames[SoundId] : null;
     public Scene Scene { get; }
-    public Vec3 Position { get; private set; }
-    public bool IsPlaying { get; private set; }
 
-    public static int GetEventIdFromString(string eventName)
-    {
-        lock (_eventNames)
-        {
-            int id = _eventNames.IndexOf(eventName);
-            if (id < 0)
-            {
-                _eventNames.Add(eventName);
-                id = _eventNames.Count - 1;
-            }
-            return id;
-        }
-    }
+    // The stand-in plays no sound, so every event name gets the same id.
+    public static int GetEventIdFromString(string eventName) => 0;
 
-    public static SoundEvent CreateEvent(int soundCodeId, Scene scene) => new SoundEvent(soundCodeId, scene);
+    public static SoundEvent CreateEvent(int soundCodeId, Scene scene) => new SoundEvent(scene);
 
-    public bool PlayInPosition(Vec3 position)
-    {
-        Position = position;
-        IsPlaying = true;
-        return true;
-    }
+    public bool PlayInPosition(Vec3 position) => true;
 }
 
 public partial struct WorldPosition

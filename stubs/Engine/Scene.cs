@@ -16,7 +16,6 @@ public partial class Scene
     public string Name { get; }
     public float TerrainHeight { get; set; }
     public bool PhotoModeOrbit { get; private set; }
-    public IReadOnlyList<GameEntity> RootEntities => _roots;
 
     public void AddEntity(GameEntity entity)
     {

@@ -55,10 +55,7 @@ namespace TaleWorlds.MountAndBlade
             for (int i = 0; i < _missionBehaviors.Count; i++)
                 _missionBehaviors[i].AfterStart();
             foreach (MissionObject missionObject in SceneScripts().OfType<MissionObject>())
-            {
-                AddMissionObject(missionObject);
                 missionObject.AfterMissionStart();
-            }
         }
 
         // The mission's screen (pushed on ScreenManager while the mission runs): its views read the mouse from it.

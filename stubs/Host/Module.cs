@@ -52,6 +52,4 @@ public partial class Module
     }
 
     public void SetInitialModuleScreenAsRoot() => SubModules.ForEach(s => s.OnBeforeInitialModuleScreenSetAsRoot());
-
-    public void Unload() => SubModules.ForEach(s => s.OnSubModuleUnloaded());
 }

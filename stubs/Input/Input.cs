@@ -21,14 +21,6 @@ public static partial class Input
             _down.UnionWith(keysDown);
     }
 
-    public static void SetKeyDown(InputKey key, bool isDown)
-    {
-        if (isDown)
-            _down.Add(key);
-        else
-            _down.Remove(key);
-    }
-
     public static bool IsKeyDown(InputKey key) => _down.Contains(key);
     public static bool IsKeyPressed(InputKey key) => _down.Contains(key) && !_downLastTick.Contains(key);
     public static bool IsKeyReleased(InputKey key) => !_down.Contains(key) && _downLastTick.Contains(key);

@@ -37,7 +37,6 @@ public partial class Agent : IAgent
     public bool IsHuman { get; }
     public bool IsMainAgent => (Mission ?? Mission.Current)?.MainAgent == this;
     public float Health { get; set; } = 100f;
-    public float AgentScale { get; private set; } = 1f;
     public Team Team { get; set; }
     public Agent MountAgent { get; private set; }
     public Agent RiderAgent { get; private set; }
@@ -47,11 +46,8 @@ public partial class Agent : IAgent
     public MatrixFrame Frame => _frame;
     public Vec3 Position => _frame.origin;
     public Mat3 LookRotation { get; set; }
-    public Vec2 MovementDirection { get; private set; }
     public WorldPosition? ScriptedPosition { get; private set; }
-    public AIScriptedFrameFlags ScriptedFlags { get; private set; }
     public UsableMissionObject CurrentlyUsedGameObject { get; private set; }
-    public IReadOnlyList<object> Components => _components;
     public IReadOnlyList<AgentController> Controllers => _controllers;
 
     public T GetComponent<T>() where T : class => _components.OfType<T>().FirstOrDefault();
@@ -124,18 +120,15 @@ public partial class Agent : IAgent
     public void SetScriptedPosition(ref WorldPosition position, bool addHumanLikeDelay, AIScriptedFrameFlags additionalFlags)
     {
         ScriptedPosition = position;
-        ScriptedFlags = additionalFlags;
     }
 
     public void DisableScriptedMovement()
     {
         ScriptedPosition = null;
-        ScriptedFlags = default;
     }
 
     public void SetMovementDirection(ref Vec2 direction)
     {
-        MovementDirection = direction;
         _frame.rotation = RotationFacing(direction, _frame.rotation);
         LookRotation = _frame.rotation;
     }
@@ -216,7 +209,10 @@ public partial class Agent : IAgent
         HorseCreationKey = horseCreationKey;
     }
 
-    private void SetInitialAgentScale(float initialScale) => AgentScale = initialScale;
+    // Reached by the module through reflection; the stand-in draws nothing, so the scale is not kept.
+    private void SetInitialAgentScale(float initialScale)
+    {
+    }
 
     private List<MissionBehavior> Behaviors() => (Mission ?? Mission.Current)?.MissionBehaviors.ToList() ?? new List<MissionBehavior>();
 

@@ -13,7 +13,6 @@ public partial class Mission : IMission
 {
     private readonly List<Agent> _agents = new List<Agent>();
     private readonly List<MissionBehavior> _missionBehaviors = new List<MissionBehavior>();
-    private readonly List<MissionObject> _missionObjects = new List<MissionObject>();
 
     // Host side: make a mission for a scene and set it as Mission.Current.
     public Mission(string sceneName = "", Scene scene = null)
@@ -31,7 +30,6 @@ public partial class Mission : IMission
     public bool IsFieldBattle { get; set; }
     public IReadOnlyList<Agent> Agents => _agents;
     public IReadOnlyList<MissionBehavior> MissionBehaviors => _missionBehaviors;
-    public IReadOnlyList<MissionObject> MissionObjects => _missionObjects;
 
     public void AddMissionBehavior(MissionBehavior missionBehavior)
     {
@@ -64,18 +62,10 @@ public partial class Mission : IMission
             MainAgent = null;
     }
 
-    // Host side: register a mission object of the scene (e.g. after its entity's scripts are initialised).
-    public void AddMissionObject(MissionObject missionObject)
-    {
-        if (missionObject != null && !_missionObjects.Contains(missionObject))
-            _missionObjects.Add(missionObject);
-    }
-
     public void OnMissionObjectRemoved(MissionObject missionObject, int removeReason)
     {
         if (missionObject is UsableMissionObject usable)
             usable.UserAgent?.StopUsingGameObject(false);
-        _missionObjects.Remove(missionObject);
     }
 
     // Dropped items and missiles are not kept by the stand-in, so there is nothing to remove.

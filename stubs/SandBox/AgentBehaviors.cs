@@ -29,7 +29,6 @@ namespace SandBox
         public AgentNavigator(Agent ownerAgent) => OwnerAgent = ownerAgent;
 
         public Agent OwnerAgent { get; }
-        public IReadOnlyList<AgentBehaviorGroup> BehaviorGroups => _behaviorGroups;
 
         public T AddBehaviorGroup<T>() where T : AgentBehaviorGroup
         {
@@ -94,18 +93,12 @@ namespace SandBox.Missions.AgentBehaviors
     {
         public delegate bool OnTargetReachedDelegate(Agent agent, ref Agent escortedAgent, ref Agent targetAgent, ref UsableMachine targetMachine, ref Vec3? targetPosition);
 
-        public EscortAgentBehavior(AgentBehaviorGroup behaviorGroup) => BehaviorGroup = behaviorGroup;
-
-        public AgentBehaviorGroup BehaviorGroup { get; }
-        public Agent EscortedAgent { get; private set; }
-        public Vec3? TargetPosition { get; private set; }
-        public OnTargetReachedDelegate OnTargetReached { get; private set; }
+        public EscortAgentBehavior(AgentBehaviorGroup behaviorGroup)
+        {
+        }
 
         public void Initialize(Agent escortedAgent, Vec3? targetPosition, OnTargetReachedDelegate onTargetReached = null)
         {
-            EscortedAgent = escortedAgent;
-            TargetPosition = targetPosition;
-            OnTargetReached = onTargetReached;
         }
     }
 }

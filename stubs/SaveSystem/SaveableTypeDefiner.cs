@@ -7,7 +7,6 @@ namespace TaleWorlds.SaveSystem;
 public abstract partial class SaveableTypeDefiner
 {
     public List<(Type Type, int Id)> ClassDefinitions { get; } = new List<(Type Type, int Id)>();
-    public List<Type> ContainerDefinitions { get; } = new List<Type>();
 
     // Host side: runs the definer's two define steps, as the game's save system does once at start.
     public void DefineTypes()
@@ -18,5 +17,8 @@ public abstract partial class SaveableTypeDefiner
 
     protected void AddClassDefinition(Type type, int saveId, object resolver = null) => ClassDefinitions.Add((type, SaveBaseId + saveId));
 
-    protected void ConstructContainerDefinition(Type type) => ContainerDefinitions.Add(type);
+    // Containers need no definition in the stand-in's saves.
+    protected void ConstructContainerDefinition(Type type)
+    {
+    }
 }

@@ -201,7 +201,7 @@ public static class WorldLoader
             XElement party = x.Element("Party");
             if (hero == Hero.MainHero)
             {
-                MobileParty.MainParty = BuildParty(hero, party, heroes, items);
+                MobileParty.MainParty = BuildParty(hero, party, items);
             }
         }
     }
@@ -245,13 +245,9 @@ public static class WorldLoader
         return complex;
     }
 
-    private static MobileParty BuildParty(Hero leader, XElement party, Dictionary<string, Hero> heroes, Dictionary<string, ItemObject> items)
+    private static MobileParty BuildParty(Hero leader, XElement party, Dictionary<string, ItemObject> items)
     {
         var mobileParty = new MobileParty { LeaderHero = leader, Owner = leader };
-        foreach (XElement member in Children(party, "Members", "Member"))
-        {
-            mobileParty.MemberHeroes.Add(Ref(heroes, member, "hero"));
-        }
         foreach (XElement item in Children(party, "ItemRoster", "Item"))
         {
             mobileParty.ItemRoster.AddToCounts(Ref(items, item, "id"), Int(item, "count"));
