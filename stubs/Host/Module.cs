@@ -1,6 +1,6 @@
 // Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: the game's module loader. It reads each module's
-// SubModule.xml from its folder beside the binaries, as the launcher does, loads its GameText strings, creates the
-// sub-module classes it names and raises their callbacks.
+// SubModule.xml from its folder beside the binaries, as the launcher does, loads its GameText strings, hands its Items
+// files to the world loader, creates the sub-module classes it names and raises their callbacks.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,9 +32,13 @@ public partial class Module
             XElement root = XDocument.Load(folder + "SubModule.xml").Root;
             GameEntity.PrefabFolders.Add(folder + "Prefabs/");
             GauntletLayer.MovieFolders.Add(folder + "GUI/Prefabs/");
-            foreach (XElement xmlName in root.Elements("Xmls").Elements("XmlNode").Elements("XmlName").Where(x => (string)x.Attribute("id") == "GameText"))
+            foreach (XElement xmlName in root.Elements("Xmls").Elements("XmlNode").Elements("XmlName"))
             {
-                GameTexts.LoadFile(folder + "ModuleData/" + (string)xmlName.Attribute("path") + ".xml");
+                string path = folder + "ModuleData/" + (string)xmlName.Attribute("path") + ".xml";
+                if ((string)xmlName.Attribute("id") == "GameText")
+                    GameTexts.LoadFile(path);
+                else if ((string)xmlName.Attribute("id") == "Items")
+                    TaleWorlds.CampaignSystem.WorldLoader.ModuleItemFiles.Add(path);
             }
             foreach (XElement subModule in root.Elements("SubModules").Elements("SubModule"))
             {

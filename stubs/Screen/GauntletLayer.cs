@@ -1,6 +1,9 @@
-// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: the Gauntlet layer recording the movies it loads, and the movie handle.
+// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: the Gauntlet layer recording the movies it loads, and the movie handle with the buttons its file binds.
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using TaleWorlds.GauntletUI.Data;
 using TaleWorlds.Library;
 
@@ -10,6 +13,9 @@ namespace TaleWorlds.GauntletUI.Data
     {
         string MovieName { get; }
         ViewModel ViewModel { get; }
+        // Host side: the player clicks a button of the movie, which calls the command it binds (Command.Click) on the view
+        // model it shows; a command that no button of the movie binds cannot be clicked.
+        void Click(ViewModel dataSource, string command);
     }
 }
 
@@ -31,11 +37,9 @@ namespace TaleWorlds.Engine.GauntletUI
         // As in the game, a movie whose file no module has cannot be loaded.
         public IGauntletMovie LoadMovie(string movieName, ViewModel dataSource)
         {
-            if (!MovieFolders.Exists(folder => File.Exists(Path.Combine(folder, movieName + ".xml"))))
-            {
-                throw new FileNotFoundException("Movie not found: " + movieName);
-            }
-            var movie = new GauntletMovie(movieName, dataSource);
+            string file = MovieFolders.Select(folder => Path.Combine(folder, movieName + ".xml")).FirstOrDefault(File.Exists)
+                ?? throw new FileNotFoundException("Movie not found: " + movieName);
+            var movie = new GauntletMovie(movieName, dataSource, file);
             _movies.Add(movie);
             return movie;
         }
@@ -44,14 +48,24 @@ namespace TaleWorlds.Engine.GauntletUI
 
         private sealed class GauntletMovie : IGauntletMovie
         {
-            public GauntletMovie(string movieName, ViewModel viewModel)
+            private readonly HashSet<string> _commands;
+
+            public GauntletMovie(string movieName, ViewModel viewModel, string file)
             {
                 MovieName = movieName;
                 ViewModel = viewModel;
+                _commands = new HashSet<string>(Regex.Matches(File.ReadAllText(file), "Command\\.Click=\"(\\w+)\"").Cast<Match>().Select(m => m.Groups[1].Value));
             }
 
             public string MovieName { get; }
             public ViewModel ViewModel { get; }
+
+            public void Click(ViewModel dataSource, string command)
+            {
+                if (!_commands.Contains(command))
+                    throw new InvalidOperationException($"{MovieName} has no button bound to {command}");
+                dataSource.ExecuteCommand(command);
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: builds the stand-in's world (items, cultures, characters, clans, heroes, settlements) from World/world.xml.
+// Stand-in for the game (TaleWorlds.*, SandBox.*), not the game: builds the stand-in's world (items, cultures, characters, clans, heroes, settlements) from World/world.xml and the modules' item files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +31,9 @@ public static class WorldLoader
         }
     }
 
+    // Host side: the item files the loaded modules list as their Items (SubModule.xml), read before the world's own items.
+    public static HashSet<string> ModuleItemFiles { get; } = new HashSet<string>();
+
     public static void Load(string path)
     {
         XElement world = XDocument.Load(path).Root ?? throw new InvalidDataException($"{path}: no root element");
@@ -39,7 +42,7 @@ public static class WorldLoader
 
         var categories = new Dictionary<string, ItemCategory>();
         var items = new Dictionary<string, ItemObject>();
-        foreach (XElement x in Children(world, "Items", "Item"))
+        foreach (XElement x in ModuleItemFiles.SelectMany(f => XDocument.Load(f).Root.Elements("Item")).Concat(Children(world, "Items", "Item")))
         {
             string categoryId = Str(x, "category");
             if (!categories.TryGetValue(categoryId, out ItemCategory category))

@@ -185,7 +185,7 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         [Fact]
-        public void ThePlayerTypesAFrameDragsAGizmoAxisUndoesAndTheChestKeepsItsFrame()
+        public void ThePlayerTypesAFrameDragsEachGizmoHandleUndoesAndTheChestKeepsItsFrame()
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
@@ -197,16 +197,20 @@ namespace LifeInCalradia_Housing.Tests
                 GameEntityChest chest = Chests().Single();
                 ClickFocusButton(chest, BuildAction.OpenTransformMenu);
                 TransformMenuVM menu = Movie<TransformMenuVM>("TransformMenu");
-                Vec3 gizmo = Mission.Current.Scene.AllEntities().Single(e => e.HasScriptOfType<DummyGizmo>()).GlobalPosition;
-                Mission.Current.Screen.MouseGroundPosition = gizmo + new Vec3(0.2f, 0.2f, 0);
-                Tick(InputKey.LeftMouseButton);
-                Mission.Current.Screen.MouseGroundPosition = gizmo + new Vec3(2, 2, 0);
-                for (int i = 0; i < 5; i++)
-                    Tick(InputKey.LeftMouseButton);
-                Tick();
+                GameEntity gizmo = Mission.Current.Scene.AllEntities().Single(e => e.HasScriptOfType<DummyGizmo>());
+                Drag(gizmo.GetChildren().Single(c => c.Name == "r_x_y").GlobalPosition);
                 Assert.NotEqual(0f, chest.GameEntity.GetGlobalFrame().rotation.GetEulerAngles().z);
                 menu.ExecuteResetProcess();
                 Assert.Equal(0f, chest.GameEntity.GetGlobalFrame().rotation.GetEulerAngles().z, 3);
+                foreach (string axis in new[] { "x", "y", "z" })
+                {
+                    Vec3 before = chest.GameEntity.GlobalPosition;
+                    Drag(gizmo.GetChildren().Single(c => c.Name == axis).GlobalPosition);
+                    Vec3 moved = chest.GameEntity.GlobalPosition - before;
+                    Assert.Equal(new[] { axis == "x", axis == "y", axis == "z" }, new[] { moved.x != 0, moved.y != 0, moved.z != 0 });
+                    menu.ExecuteResetProcess();
+                    Assert.Equal(before, chest.GameEntity.GlobalPosition);
+                }
                 menu.IsAdvancedOptionsVisible = true;
                 TypeVec(menu, 0, 19, 15, 0);
                 TypeVec(menu, 1, 0, 0, 90);
@@ -497,6 +501,17 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         private static GameEntityScene Barrel() => Mission.Current.Scene.GetFirstEntityWithName("barrel").GetFirstScriptOfType<GameEntityScene>();
+
+        // Presses the mouse on the gizmo's handle at the point, drags it 2 further along each axis and releases it.
+        private static void Drag(Vec3 point)
+        {
+            Mission.Current.Screen.MouseGroundPosition = point;
+            Tick(InputKey.LeftMouseButton);
+            Mission.Current.Screen.MouseGroundPosition = point + new Vec3(2, 2, 2);
+            for (int i = 0; i < 5; i++)
+                Tick(InputKey.LeftMouseButton);
+            Tick();
+        }
 
         private static void TypeVec(TransformMenuVM menu, int row, float x, float y, float z)
         {

@@ -90,10 +90,10 @@ namespace LifeInCalradia_Housing.Tests
             Assert.All(new[] { "State", "Price", "Max income" }, label => Assert.False(string.IsNullOrEmpty(Row(tavern, label))));
             Assert.Equal("0/2", Row(house, "Occupants"));
 
-            vm.Owners.Single(o => o.Hero == artisan).OnCharacterSelect();
+            HousingMovie().Click(vm.Owners.Single(o => o.Hero == artisan), "OnCharacterSelect");
             Assert.Equal(new[] { "Artimos the Artisan" }, vm.PropertiesDescription.Select(p => Row(p, "Owner")));
             Assert.True(vm.IsBtnShowAllPropertiesEnabled);
-            vm.ExecuteShowAllProperties();
+            HousingMovie().Click(vm, "ExecuteShowAllProperties");
             Assert.Equal(2, vm.PropertiesDescription.Count);
             Assert.False(vm.IsBtnShowAllPropertiesEnabled);
 
