@@ -488,7 +488,7 @@ namespace LifeInCalradia_Housing.Dialogs
         {
             // The cost depends on the role stored by the role option's consequence, which runs
             // before this line is shown.
-            MBTextManager.SetTextVariable("COST", EmployeeHelper.GetEmployeeCostByRole(_employeeRoleChoose));
+            MBTextManager.SetTextVariable("COST", GetEmployeeCostByRole(_employeeRoleChoose));
             return true;
         }
 

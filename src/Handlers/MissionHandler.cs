@@ -9,6 +9,8 @@ using TaleWorlds.Engine;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Encounters;
+using TaleWorlds.CampaignSystem.GameMenus;
 
 namespace LifeInCalradia_Housing.Handlers
 {
@@ -51,11 +53,11 @@ namespace LifeInCalradia_Housing.Handlers
         /// The game opens a pending NextLocation only for towns and castles, so in a village the
         /// mission is opened here, then the pending locations are cleared as the game does.
         /// </summary>
-        private void CheckOpenVillageMission(TaleWorlds.CampaignSystem.GameMenus.GameMenuManager gameMenuManager)
+        private void CheckOpenVillageMission(GameMenuManager gameMenuManager)
         {
             if (gameMenuManager.NextLocation != null)
             {
-                TaleWorlds.CampaignSystem.Encounters.PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(gameMenuManager.NextLocation, gameMenuManager.PreviousLocation);
+                PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(gameMenuManager.NextLocation, gameMenuManager.PreviousLocation);
                 gameMenuManager.NextLocation = null;
                 gameMenuManager.PreviousLocation = null;
             }

@@ -40,8 +40,6 @@ public abstract class MbEventBase<TAction> where TAction : Delegate
 {
     private readonly List<KeyValuePair<object, TAction>> _listeners = new List<KeyValuePair<object, TAction>>();
 
-    public int ListenerCount => _listeners.Count;
-
     public void AddNonSerializedListener(object owner, TAction action)
     {
         if (action != null)

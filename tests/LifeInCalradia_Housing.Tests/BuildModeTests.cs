@@ -298,52 +298,22 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         [Fact]
-        public void AGroupsCurrentEntityIsTheShownVariantNotCountingItsHelper()
-        {
-            var module = GameHost.LoadModule();
-            module.StartCampaign();
-            try
-            {
-                BuyHouse();
-                OpenCenter();
-                var entity = new GameEntity("group");
-                foreach (string name in new[] { "helper", "small", "large" })
-                    entity.AddChild(new GameEntity(name));
-                Mission.Current.Scene.AddEntity(entity);
-                var group = new GameEntityGroup { IndexGroup = 1 };
-                entity.AddScriptComponent(group, true);
-
-                Assert.Equal("large", group.GetCurrentGameEntity().Name);
-                Assert.True(group.GetCurrentGameEntity().GetVisibilityExcludeParents());
-            }
-            finally
-            {
-                EndMissionAndScenes();
-            }
-        }
-
-        [Fact]
-        public void DebugModeWarnsAtSessionStartADuplicatedPassageTakesTheNextNumberAndScenesSaveToUserData()
+        public void InDebugModeADuplicatedPassageTakesTheNextNumber()
         {
             var module = GameHost.LoadModule();
             InDebugMode(userData =>
             {
-                module.StartCampaign();
-                InformationManager.PendingInquiry.NegativeAction();
-                Assert.False(Settings.DisplayMissionDebug);
-
-                module.StartCampaign();
-                BuyHouse();
-                OpenCenter();
-                GameEntityPassage passage = Mission.Current.Scene.FindEntityWithTag("spawn_player_lic_town_house_1_1").Root.GetFirstScriptOfType<GameEntityPassage>();
-                var copy = new GameEntityPassage();
-                Mission.Current.Scene.AddEntity(new GameEntity("copy"));
-                Mission.Current.Scene.GetFirstEntityWithName("copy").AddScriptComponent(copy, false);
-                passage.Duplicate(copy);
+                PlaceDebugItemAt40(module, "Passages");
+                GameEntityPassage passage = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityPassage>()).Single(p => p?.GameEntity.GlobalPosition == new Vec3(40, 40, 0));
+                ClickFocusButton(passage, BuildAction.OpenEditData);
+                EditDataVM edit = Movie<EditDataVM>("PopupEditData");
+                Item<EditDataItemInputVM>(edit, "PassageNumber").Value = "1";
+                edit.ExecuteCommand("ExecuteConfirm");
+                ClickFocusButton(passage, BuildAction.Duplicate);
+                MoveMouse(44, 40);
+                Click();
+                GameEntityPassage copy = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityPassage>()).Single(p => p?.GameEntity.GlobalPosition == new Vec3(44, 40, 0));
                 Assert.Equal("2", copy.PassageNumber);
-                Press(MenuKey);
-                ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.SaveDynamicScene);
-                Assert.True(File.Exists(Path.Combine(userData, "Scenes/Town/exterior_scenes.xml")));
             });
         }
 

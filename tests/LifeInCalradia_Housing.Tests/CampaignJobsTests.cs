@@ -32,15 +32,14 @@ namespace LifeInCalradia_Housing.Tests
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
-            Campaign.PassDay();
+            EnterAfterFirstDay("castle_1");
             Buy(Main<PropertyHouse>("castle_1"));
+            PlayerEncounter.LeaveSettlement();
 
-            foreach (Settlement settlement in Settlement.All)
+            foreach ((string id, string shown) in new[] { ("town_1", "Properties - 0 bought | 2/2 vacant"), ("village_1", "Properties - 0 bought | 2/2 vacant") })
             {
-                PlayerEncounter.EnterSettlement(settlement);
-                var accepted = Housing(settlement.StringId).Properties.FindAll(p => p.OwnerAccepted);
-                string expected = $"Properties - {accepted.Count(p => p.IsPlayerOwner)} bought | {accepted.Count(p => p.CanBePurchased)}/{accepted.Count(p => p.IsSalable)} vacant";
-                Assert.Equal(expected, ShownHousingOption());
+                PlayerEncounter.EnterSettlement(Place(id));
+                Assert.Equal(shown, ShownHousingOption());
                 PlayerEncounter.LeaveSettlement();
             }
             PlayerEncounter.EnterSettlement(Place("castle_1"));

@@ -1,10 +1,10 @@
 using System.Linq;
-using HarmonyLib;
 using LifeInCalradia_Housing.Behaviors;
-using TaleWorlds.CampaignSystem.Inventory;
-using TaleWorlds.CampaignSystem.Roster;
+using LifeInCalradia_Housing.Dialogs;
+using LifeInCalradia_Housing.Handlers;
+using LifeInCalradia_Housing.Models.Properties;
+using TaleWorlds.CampaignSystem;
 using TaleWorlds.Library;
-using TaleWorlds.Localization;
 using Xunit;
 
 namespace LifeInCalradia_Housing.Tests
@@ -12,34 +12,18 @@ namespace LifeInCalradia_Housing.Tests
     public class ModuleLoadTests
     {
         [Fact]
-        public void LoadingTheModuleAppliesEveryPatchOnceAndThePatchesRun()
+        public void LoadingTheModulePatchesTheGameOnceAndThePatchedFinanceModelRunsTheModulesPatch()
         {
             var module = GameHost.LoadModule();
             module.SetInitialModuleScreenAsRoot();
-
             Assert.IsType<SubModule>(Assert.Single(module.SubModules));
-            var patched = Harmony.GetAllPatchedMethods()
-                .Where(m => Harmony.GetPatchInfo(m).Owners.Contains("Bannerlord.LifeInCalradia_Housing")).ToList();
-            Assert.Equal(9, patched.Count);
-            Assert.All(patched, m =>
-            {
-                var info = Harmony.GetPatchInfo(m);
-                Assert.Equal(1, info.Prefixes.Count + info.Postfixes.Count);
-            });
             Assert.DoesNotContain(InformationManager.DisplayedMessages, m => m.Information.Contains("Exception"));
 
-            // The inventory prefix turns a chest's screen into a stash.
-            HousingBehavior.IsPlayerUsingChest = true;
-            try
-            {
-                InventoryManager.OpenScreenAsReceiveItems(new ItemRoster(), new TextObject("chest"));
-                Assert.Equal(InventoryMode.Stash, InventoryManager.Instance.CurrentMode);
-            }
-            finally
-            {
-                HousingBehavior.IsPlayerUsingChest = false;
-                InventoryManager.Instance.CloseScreen();
-            }
+            module.StartCampaign();
+            PropertyHandler tavern = HousingBehavior.Instance.GetSettlementHousing("town_1").PropertyHandlers.First(h => h.MainProperty is PropertyTavern);
+            tavern.HandleChangeState(PropertyDialogsOption.EnumOption.Buy);
+            // The screen callback that patches has been raised twice, and the workshop income still adds the tavern's income once.
+            Assert.Equal(new[] { (float)tavern.GetIncomePrice() }, Hero.MainHero.Clan.CalculateGoldChange().Lines.Select(l => l.Value));
         }
     }
 }

@@ -275,7 +275,11 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
                 // The copy gets the next number, e.g. "4" becomes "5", so spawn tags do not clash.
                 // A non-numeric number is copied unchanged.
-                gameEntityPassage.PassageNumber = int.TryParse(PassageNumber, out int parsedInt) ? (parsedInt + 1).ToString() : PassageNumber;
+                if (int.TryParse(PassageNumber, out int parsedInt))
+                {
+                    parsedInt++;
+                    gameEntityPassage.PassageNumber = parsedInt.ToString();
+                }
                 gameEntityPassage.SetBannerEnable(_banner != null && _banner.IsVisible);
             }
         }
