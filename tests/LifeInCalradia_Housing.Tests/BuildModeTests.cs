@@ -16,7 +16,6 @@ using LifeInCalradia_Housing.ViewModels.PrefabVMs;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Inventory;
-using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
@@ -39,7 +38,7 @@ namespace LifeInCalradia_Housing.Tests
             module.StartCampaign();
             try
             {
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
                 OpenCenter();
                 Press(MenuKey);
                 Assert.Null(Movie<BuildMenuVM>("BuildMenu"));
@@ -76,16 +75,15 @@ namespace LifeInCalradia_Housing.Tests
             {
                 BuyHouse();
                 OpenCenter();
-                ItemObject chestItem = MBObjectManager.Instance.GetObject<ItemObject>("lic_chest");
-                int carried = Count(chestItem);
+                int carried = Count("lic_chest");
 
                 ChoosePrefab("lic_chest");
                 MoveMouse(100, 100);
                 Click();
-                Assert.Equal(carried, Count(chestItem));
+                Assert.Equal(carried, Count("lic_chest"));
                 MoveMouse(22, 18);
                 Click();
-                Assert.Equal(carried - 1, Count(chestItem));
+                Assert.Equal(carried - 1, Count("lic_chest"));
                 Tick(InputKey.RightMouseButton);
                 Assert.Single(Mission.Current.Scene.AllEntities(), e => e.HasScriptOfType<GameEntityChest>());
                 Mission.Current.EndMission();
@@ -109,8 +107,8 @@ namespace LifeInCalradia_Housing.Tests
             {
                 BuyHouse();
                 OpenCenter();
-                ItemObject chestItem = MBObjectManager.Instance.GetObject<ItemObject>("lic_chest"), grain = MBObjectManager.Instance.GetObject<ItemObject>("grain");
-                int carried = Count(chestItem);
+                ItemObject grain = MBObjectManager.Instance.GetObject<ItemObject>("grain");
+                int carried = Count("lic_chest");
                 ChoosePrefab("lic_chest");
                 MoveMouse(22, 18);
                 Click();
@@ -127,13 +125,13 @@ namespace LifeInCalradia_Housing.Tests
                 MoveMouse(24, 20);
                 Click();
                 Assert.Equal(2, Chests().Count);
-                Assert.Equal(carried - 2, Count(chestItem));
+                Assert.Equal(carried - 2, Count("lic_chest"));
 
-                int grainCarried = Count(grain);
+                int grainCarried = Count("grain");
                 ClickFocusButton(chest, BuildAction.Remove);
                 Assert.Equal(new[] { new Vec3(24, 20, 0) }, Chests().Select(c => c.GameEntity.GlobalPosition));
-                Assert.Equal(carried - 1, Count(chestItem));
-                Assert.Equal(grainCarried + 3, Count(grain));
+                Assert.Equal(carried - 1, Count("lic_chest"));
+                Assert.Equal(grainCarried + 3, Count("grain"));
             }
             finally
             {
@@ -164,7 +162,7 @@ namespace LifeInCalradia_Housing.Tests
 
                 Place("lic_chest", 22, 18);
                 ItemObject grain = MBObjectManager.Instance.GetObject<ItemObject>("grain");
-                int grainCarried = Count(grain);
+                int grainCarried = Count("grain");
                 Use(Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Chest>()).Single(c => c != null));
                 Assert.Equal(InventoryMode.Stash, InventoryManager.Instance.CurrentMode);
                 InventoryManager.Instance.TransferToOpenedRoster(grain, 2);
@@ -175,7 +173,7 @@ namespace LifeInCalradia_Housing.Tests
                 OpenCenter();
                 Use(Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Chest>()).Single(c => c != null));
                 Assert.Equal(2, InventoryManager.Instance.OpenedRoster.Single(e => e.EquipmentElement.Item == grain).Amount);
-                Assert.Equal(grainCarried - 2, Count(grain));
+                Assert.Equal(grainCarried - 2, Count("grain"));
                 InventoryManager.Instance.CloseScreen();
             }
             finally
@@ -327,7 +325,7 @@ namespace LifeInCalradia_Housing.Tests
             {
                 Settings.HousingVacantPercentChance = 100; // the first day leaves the house for sale, not rented
                 Campaign.PassDay();
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
                 PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyHouse);
                 Hero notable = house.MainProperty.Owner;
                 int gold = Hero.MainHero.Gold, notableGold = notable.Gold, price = house.GetPrice(0, notable);
@@ -393,7 +391,7 @@ namespace LifeInCalradia_Housing.Tests
                 Assert.Contains("lic_town_house_2", File.ReadAllText(Path.Combine(userData, "Scenes/Town/exterior_scenes.xml")));
 
                 module.StartCampaign();
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
                 Assert.Contains(HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers, h => h.MainProperty.LocationStringId == "lic_town_house_2");
                 OpenCenter();
                 Assert.Single(Mission.Current.Scene.AllEntities(), e => e.HasScriptOfType<GameEntityLocation>() && e.GlobalPosition == new Vec3(40, 40, 0));
@@ -420,7 +418,7 @@ namespace LifeInCalradia_Housing.Tests
                 Assert.Contains("<tag names=\"spawn_lic;guard_lic\"", File.ReadAllText(Path.Combine(userData, "Scenes/Town/exterior_scenes.xml")));
 
                 module.StartCampaign();
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
                 OpenCenter();
                 GameEntity loaded = Mission.Current.Scene.AllEntities().Single(e => e.Name == "lic_scene_decoration");
                 Assert.Equal(new Vec3(40, 40, 0), loaded.GlobalPosition);
@@ -537,7 +535,7 @@ namespace LifeInCalradia_Housing.Tests
         private static void PlaceDebugItemAt40(Module module, string subCategory)
         {
             module.StartCampaign();
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
             OpenCenter();
             Press(MenuKey);
             ClickButton(Movie<BuildMenuVM>("BuildMenu"), BuildAction.AddNew);
@@ -551,11 +549,9 @@ namespace LifeInCalradia_Housing.Tests
             Tick(InputKey.RightMouseButton);
         }
 
-        private static int Count(ItemObject item) => MobileParty.MainParty.ItemRoster.Where(e => e.EquipmentElement.Item == item).Sum(e => e.Amount);
-
         private static PropertyHandler BuyHouse()
         {
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
             PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyHouse);
             house.HandleChangeState(PropertyDialogsOption.EnumOption.Buy);
             return house;

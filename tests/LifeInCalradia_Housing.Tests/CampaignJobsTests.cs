@@ -38,11 +38,11 @@ namespace LifeInCalradia_Housing.Tests
 
             foreach ((string id, string shown) in new[] { ("town_1", "Properties - 0 bought | 2/2 vacant"), ("village_1", "Properties - 0 bought | 2/2 vacant") })
             {
-                PlayerEncounter.EnterSettlement(Place(id));
+                PlayerEncounter.EnterSettlement(SettlementOf(id));
                 Assert.Equal(shown, ShownHousingOption());
                 PlayerEncounter.LeaveSettlement();
             }
-            PlayerEncounter.EnterSettlement(Place("castle_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("castle_1"));
             Assert.Equal("Properties - 1 bought | 0/1 vacant", ShownHousingOption());
             Campaign.Current.GameMenuManager.ChooseOption("housing_infos");
             var vm = Assert.IsType<HousingInfoVM>(HousingMovie().ViewModel);
@@ -65,9 +65,9 @@ namespace LifeInCalradia_Housing.Tests
             Campaign.PassDay();
 
             Assert.Empty(Housing("castle_2").Properties);
-            PlayerEncounter.EnterSettlement(Place("castle_2"));
+            PlayerEncounter.EnterSettlement(SettlementOf("castle_2"));
             Assert.DoesNotContain(Campaign.Current.GameMenuManager.GetShownOptions(), o => o.Key.OptionId == "housing_infos");
-            var nameplate = new SettlementNameplateVM(Place("castle_2")) { IsInRange = true };
+            var nameplate = new SettlementNameplateVM(SettlementOf("castle_2")) { IsInRange = true };
             nameplate.RefreshBindValues();
             Assert.Empty(Icons(nameplate));
         }
@@ -130,7 +130,7 @@ namespace LifeInCalradia_Housing.Tests
             InformationManager.PendingTextInquiry.AffirmativeAction("");
             Assert.NotEqual("", Main<PropertyHouse>("town_1").Name);
 
-            HeroOf("notable_artisan_1").CurrentSettlement = Place("castle_1");
+            HeroOf("notable_artisan_1").CurrentSettlement = SettlementOf("castle_1");
             vm.PropertiesDescription.Single(p => !p.CanChangeResidenceName).ActionButtonVMs.Single().ExecuteClickProcess();
             Assert.Equal("Artimos the Artisan is not in Lycaron.", MBInformationManager.QuickInformations.Last().ToString());
             Assert.False(Campaign.Current.ConversationManager.IsConversationInProgress);
@@ -193,8 +193,8 @@ namespace LifeInCalradia_Housing.Tests
             {
                 Settings.PropertyRaidPercentChance = 100;
                 Settings.PropertyDamagePercentChance = 100;
-                MapEvent.CompleteSiege(Place("castle_1"), new MobileParty { LeaderHero = spouse }, true);
-                MapEvent.CompleteRaid(Place("village_1"), BattleSideEnum.Attacker);
+                MapEvent.CompleteSiege(SettlementOf("castle_1"), new MobileParty { LeaderHero = spouse }, true);
+                MapEvent.CompleteRaid(SettlementOf("village_1"), BattleSideEnum.Attacker);
             });
             Assert.All(Housing("castle_1").Properties, p => Assert.True(p.IsDamaged && p.IsRaided));
             Assert.All(Housing("village_1").Properties.FindAll(p => p.IsSalable), p => Assert.True(p.IsDamaged && p.IsRaided));
@@ -218,13 +218,13 @@ namespace LifeInCalradia_Housing.Tests
             {
                 Settings.PropertyRaidPercentChance = 100;
                 Settings.PropertyDamagePercentChance = 100;
-                MapEvent.CompleteSiege(Place("town_1"), MobileParty.MainParty, true);
-                MapEvent.CompleteSiege(Place("castle_1"), new MobileParty { LeaderHero = HeroOf("spouse_1") }, false);
-                MapEvent.CompleteRaid(Place("village_1"), BattleSideEnum.Defender);
+                MapEvent.CompleteSiege(SettlementOf("town_1"), MobileParty.MainParty, true);
+                MapEvent.CompleteSiege(SettlementOf("castle_1"), new MobileParty { LeaderHero = HeroOf("spouse_1") }, false);
+                MapEvent.CompleteRaid(SettlementOf("village_1"), BattleSideEnum.Defender);
                 Assert.DoesNotContain(HousingBehavior.Instance.GetAllPropertiesByType<Property>(), p => p.IsSalable && (p.IsDamaged || p.IsRaided));
 
                 Settings.PropertyDamagePercentChance = -1;
-                MapEvent.CompleteSiege(Place("castle_1"), new MobileParty { LeaderHero = HeroOf("spouse_1") }, true);
+                MapEvent.CompleteSiege(SettlementOf("castle_1"), new MobileParty { LeaderHero = HeroOf("spouse_1") }, true);
                 Assert.DoesNotContain(HousingBehavior.Instance.GetAllPropertiesByType<Property>(), p => p.IsSalable && (p.IsDamaged || p.IsRaided));
             });
             Assert.Same(Hero.MainHero, house.Owner);
@@ -259,7 +259,7 @@ namespace LifeInCalradia_Housing.Tests
             var module = GameHost.LoadModule();
             module.StartCampaign();
             Campaign.PassDay();
-            var nameplate = new SettlementNameplateVM(Place("town_1")) { IsInRange = true };
+            var nameplate = new SettlementNameplateVM(SettlementOf("town_1")) { IsInRange = true };
             nameplate.SettlementEvents.EventsList.Add(new SettlementNameplateEventItemVM("tournament"));
             nameplate.RefreshBindValues();
             nameplate.RefreshBindValues();
@@ -271,7 +271,7 @@ namespace LifeInCalradia_Housing.Tests
             WithSettings(() =>
             {
                 Settings.PropertyDamagePercentChance = 100;
-                MapEvent.CompleteRaid(Place("town_1"), BattleSideEnum.Attacker);
+                MapEvent.CompleteRaid(SettlementOf("town_1"), BattleSideEnum.Attacker);
             });
             nameplate.RefreshBindValues();
             Assert.Equal(new[] { "house_damaged", "tournament" }, Icons(nameplate));
@@ -290,11 +290,11 @@ namespace LifeInCalradia_Housing.Tests
             Buy(Main<PropertyHouse>("town_1"));
             HousingBehavior ended = HousingBehavior.Instance;
             module.EndGame();
-            Assert.Empty(ended.DynamicSceneHandler.GetExteriorSceneBySettlement(Place("town_1")).DynamicLocations);
+            Assert.Empty(ended.DynamicSceneHandler.GetExteriorSceneBySettlement(SettlementOf("town_1")).DynamicLocations);
 
             module.StartCampaign();
             Campaign.PassDay();
-            Assert.NotEmpty(HousingBehavior.Instance.DynamicSceneHandler.GetExteriorSceneBySettlement(Place("town_1")).DynamicLocations);
+            Assert.NotEmpty(HousingBehavior.Instance.DynamicSceneHandler.GetExteriorSceneBySettlement(SettlementOf("town_1")).DynamicLocations);
             Assert.False(Main<PropertyHouse>("town_1").IsPlayerOwner);
         }
 
@@ -324,8 +324,6 @@ namespace LifeInCalradia_Housing.Tests
             Assert.Contains(HousingBehavior.Instance.PlayerProperties, h => h.MainProperty == loaded);
         }
 
-        private static Settlement Place(string id) => Settlement.All.First(s => s.StringId == id);
-
         private static Hero HeroOf(string id) => Hero.FindFirst(h => h.StringId == id);
 
         private static SettlementHousing Housing(string settlementId) => HousingBehavior.Instance.GetSettlementHousing(settlementId);
@@ -339,7 +337,7 @@ namespace LifeInCalradia_Housing.Tests
 
         private static HousingInfoVM OpenHousingInfo(string settlementId)
         {
-            PlayerEncounter.EnterSettlement(Place(settlementId));
+            PlayerEncounter.EnterSettlement(SettlementOf(settlementId));
             Campaign.Current.GameMenuManager.ChooseOption("housing_infos");
             return (HousingInfoVM)HousingMovie().ViewModel;
         }

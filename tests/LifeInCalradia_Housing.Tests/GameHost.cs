@@ -54,16 +54,18 @@ namespace LifeInCalradia_Housing.Tests
             {
                 Settings.HousingVacantPercentChance = vacant;
             }
-            Settlement settlement = Settlement.All.First(s => s.StringId == settlementId);
+            Settlement settlement = SettlementOf(settlementId);
             PlayerEncounter.EnterSettlement(settlement);
             return settlement;
         }
+
+        public static Settlement SettlementOf(string id) => Settlement.All.First(s => s.StringId == id);
 
         public static CharacterObject Character(string id) => MBObjectManager.Instance.GetObject<CharacterObject>(id);
 
         public static PropertyHandler EnterWithOwn<T>(string settlementId) where T : Property
         {
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == settlementId));
+            PlayerEncounter.EnterSettlement(SettlementOf(settlementId));
             PropertyHandler house = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is T);
             house.UpdateOwner(Hero.MainHero, false);
             HousingBehavior.Instance.SyncAllProperties();
@@ -83,7 +85,7 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         public static void OpenLocation(string settlementId, string locationId) =>
-            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(Settlement.All.First(s => s.StringId == settlementId).LocationComplex.GetLocationWithId(locationId));
+            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(SettlementOf(settlementId).LocationComplex.GetLocationWithId(locationId));
 
         public static void PassDays(int days)
         {

@@ -109,7 +109,7 @@ namespace LifeInCalradia_Housing.Tests
             try
             {
                 GlobalHelper.Instance.Random = new Random(7);
-                Settlement village = Settlement.All.First(s => s.StringId == "village_1");
+                Settlement village = SettlementOf("village_1");
                 PlayerEncounter.EnterSettlement(village);
                 PropertyForest forest = Handler<PropertyForest>().MainProperty as PropertyForest;
                 Hero headman = village.Notables.Single();
@@ -191,7 +191,7 @@ namespace LifeInCalradia_Housing.Tests
             module.StartCampaign();
             try
             {
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
                 OpenVillage("village_center");
                 Assert.Null(MakePlot(31, 1));
                 Mission.Current.EndMission();
@@ -290,7 +290,7 @@ namespace LifeInCalradia_Housing.Tests
 
         private static T Buy<T>(Func<T, bool> match) where T : Property
         {
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
             PropertyHandler handler = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is T p && match(p));
             handler.HandleChangeState(PropertyDialogsOption.EnumOption.Buy);
             return (T)handler.MainProperty;
@@ -298,7 +298,7 @@ namespace LifeInCalradia_Housing.Tests
 
         private static PropertyMine BuyMineAccess()
         {
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
             PropertyHandler handler = Handler<PropertyMine>();
             handler.HandleChangeState(PropertyDialogsOption.EnumOption.BuyAccess);
             Scene.Contents[MineScene] = scene => GameEntity.Instantiate(scene, MineRock.TAG, new MatrixFrame(Mat3.Identity, new Vec3(2, 2, 0)));

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using LifeInCalradia_Housing.Behaviors;
@@ -19,11 +18,9 @@ using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
-using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
-using TaleWorlds.ScreenSystem;
 using Xunit;
 using static LifeInCalradia_Housing.Missions.BuildMisssion;
 using static LifeInCalradia_Housing.Tests.GameHost;
@@ -390,7 +387,7 @@ namespace LifeInCalradia_Housing.Tests
         // (horse at -4, 30, trainer at -4, 28 and -2, 28), as build mode leaves them placed and saved.
         private static PropertyBoxAnimalHusbandry OwnFarm()
         {
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
             PropertyHandler handler = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.GetProperty<PropertyBoxAnimalHusbandry>() != null);
             handler.UpdateOwner(Hero.MainHero, false);
             HousingBehavior.Instance.SyncAllProperties();
@@ -423,18 +420,15 @@ namespace LifeInCalradia_Housing.Tests
                 .Single(b => b != null && b.GameEntity.GlobalPosition == new Vec3(-7, 23, 0));
             Agent.Main.UseGameObject(banner.StandingPoints[0]);
             Mission.Current.Tick(0.1f);
-            var buildMenu = (BuildMenuVM)Movie("BuildMenu");
+            var buildMenu = Movie<BuildMenuVM>("BuildMenu");
             buildMenu.ButtonSpriteList.Concat(buildMenu.ButtonTabList).First(b => b.ButtonActionData.BuildAction == BuildAction.ManageAnimalHusbandry).ExecuteClickProcess();
-            return (AnimalHusbandryMenuVM)Movie("AnimalHusbandryMenu");
+            return Movie<AnimalHusbandryMenuVM>("AnimalHusbandryMenu");
         }
-
-        private static ViewModel Movie(string name) =>
-            ScreenManager.TopScreen.Layers.OfType<GauntletLayer>().SelectMany(l => l.Movies).Last(m => m.MovieName == name).ViewModel;
 
         private static HousingInfoVM HousingInfo()
         {
             Campaign.Current.GameMenuManager.ChooseOption("housing_infos");
-            return (HousingInfoVM)Movie("HousingInfo");
+            return Movie<HousingInfoVM>("HousingInfo");
         }
 
         private static void Click(IEnumerable<ManageButtonVM> buttons, string label) => buttons.Single(b => b.LabelText == label).ExecuteClickProcess();

@@ -129,7 +129,7 @@ namespace LifeInCalradia_Housing.Tests
         {
             var module = GameHost.LoadModule();
             module.StartCampaign();
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
             var access = new DefaultSettlementAccessModel();
             Location houseLocation = LocationComplex.Current.GetLocationWithId("lic_town_house_1");
             LocationCharacter companion = Character("companion_1"), notable = Character("notable_artisan_1");
@@ -194,14 +194,14 @@ namespace LifeInCalradia_Housing.Tests
                 Settings.ActiveHorseInTown = false;
                 Hero.MainHero.CivilianEquipment[EquipmentIndex.Horse] = new EquipmentElement(MBObjectManager.Instance.GetObject<ItemObject>("empire_horse"));
                 Hero.MainHero.BattleEquipment[EquipmentIndex.Horse] = Hero.MainHero.CivilianEquipment.Horse;
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "castle_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("castle_1"));
                 OpenLocation("castle_1", "center");
                 Assert.Same(Hero.MainHero.CivilianEquipment, Agent.Main.SpawnEquipment);
                 Assert.True(Agent.Main.HasMount);
                 Mission.Current.EndMission();
                 PlayerEncounter.LeaveSettlement();
 
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "town_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("town_1"));
                 OpenLocation("town_1", "center");
                 Assert.Same(Hero.MainHero.BattleEquipment, Agent.Main.SpawnEquipment);
                 Assert.False(Agent.Main.HasMount);

@@ -57,7 +57,7 @@ namespace LifeInCalradia_Housing.Tests
             EnterAfterFirstDay();
             AssertTips(Character("tavernkeeper_empire"));
             AssertTips(Character("notable_artisan_1"));
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
             try
             {
                 Hear(OpenVillage());
@@ -188,7 +188,7 @@ namespace LifeInCalradia_Housing.Tests
             module.StartCampaign();
             try
             {
-                PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+                PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
                 Hear(OpenVillage());
                 ConversationManager.Option hire = Talk.CurrentOptions.Single(o => o.Id == "player_talk_for_hire_employee");
                 Assert.False(hire.IsClickable);
@@ -215,7 +215,7 @@ namespace LifeInCalradia_Housing.Tests
         // The player's horse farm in the village, with the given objects placed as build mode leaves them saved.
         private static PropertyBoxAnimalHusbandry OwnFarm(params string[] prefabs)
         {
-            PlayerEncounter.EnterSettlement(Settlement.All.First(s => s.StringId == "village_1"));
+            PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
             PropertyHandler handler = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.GetProperty<PropertyBoxAnimalHusbandry>() != null);
             handler.UpdateOwner(Hero.MainHero, false);
             HousingBehavior.Instance.SyncAllProperties();
