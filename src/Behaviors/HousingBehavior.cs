@@ -434,8 +434,7 @@ namespace LifeInCalradia_Housing.Behaviors
 
         /// <summary>
         /// Rented houses add what the tenant pays and all taverns their income, unless damaged or
-        /// under renovation; wages of
-        /// every inner property are paid regardless of that state.
+        /// under renovation; wages of every inner property are paid regardless of that state.
         /// </summary>
         public void CalculateHeroIncomeFromProperties(ref ExplainedNumber goldChange)
         {

@@ -909,10 +909,10 @@ namespace LifeInCalradia_Housing.Dialogs
                 && _dialogsOptions.PropertyHandlerChoose != null
                 && _dialogsOptions.PropertyHandlerChoose.MainProperty is PropertyLocation propertyLocation)
             {
-                int upgradeTime = _dialogsOptions.IsOptionChoose(PropertyDialogsOption.EnumOption.Repair) ? propertyLocation.GetRepairTime() : propertyLocation.GetUpgradeTime();
+                int renovationTime = _dialogsOptions.IsOptionChoose(PropertyDialogsOption.EnumOption.Repair) ? propertyLocation.GetRepairTime() : propertyLocation.GetUpgradeTime();
 
                 MBTextManager.SetTextVariable("COST", _dialogsOptions.PropertyHandlerChoose.GetPriceByOption(_dialogsOptions.Option, _dialogsOptions.HeroTalkingWith));
-                MBTextManager.SetTextVariable("RENOVATION_TIME", $"{upgradeTime} {TextHelper.GetTextDayByValue(upgradeTime).ToString().ToLower()}");
+                MBTextManager.SetTextVariable("RENOVATION_TIME", $"{renovationTime} {TextHelper.GetTextDayByValue(renovationTime).ToString().ToLower()}");
 
                 return true;
             }

@@ -243,9 +243,9 @@ namespace LifeInCalradia_Housing.Missions
         }
 
         /// <summary>
-        /// The menu opens only when the key is released, no action is pending, no layer but the build menu is open and
-        /// no one-to-one conversation is running. This keeps the key from toggling the menu in the
-        /// middle of a placement or a dialogue.
+        /// The menu toggles only when the key is released, no action is pending, no layer but the
+        /// build menu is open and no one-to-one conversation is running. This keeps the key from
+        /// toggling the menu in the middle of a placement, another panel or a dialogue.
         /// </summary>
         private bool CanOpenBuildModeMenu()
         {

@@ -5,7 +5,6 @@ using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Dialogs;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Helpers;
-using LifeInCalradia_Housing.Manager;
 using LifeInCalradia_Housing.Models.DynamicGameEntities;
 using LifeInCalradia_Housing.Models.MissionPrefabs;
 using LifeInCalradia_Housing.Models.Properties;
@@ -240,8 +239,7 @@ namespace LifeInCalradia_Housing.Tests
             try
             {
                 BuyHouse();
-                PropertyHandler tavern = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.MainProperty is PropertyTavern);
-                tavern.HandleChangeState(PropertyDialogsOption.EnumOption.Buy);
+                PropertyHandler tavern = EnterWithOwn<PropertyTavern>("town_1");
                 OpenCenter(SceneBarrel);
                 Place("lic_chest", 22, 18);
                 ClickPlacedObjectButton(OpenObjectsList(), BuildAction.Move);
@@ -487,14 +485,6 @@ namespace LifeInCalradia_Housing.Tests
             inputs[0].Value = x.ToString();
             inputs[1].Value = y.ToString();
             inputs[2].Value = z.ToString();
-        }
-
-        private static void Place(string prefab, float x, float y)
-        {
-            ChoosePrefab(prefab);
-            MoveMouse(x, y);
-            Click();
-            Tick(InputKey.RightMouseButton);
         }
 
         // Walks to the machine's standing point and uses it; the machine acts on its next tick.

@@ -116,6 +116,15 @@ namespace LifeInCalradia_Housing.Tests
             menu.ExecuteCommand("ExecuteConfirm");
         }
 
+        // The prefab of the build menu's category chosen, placed at (x, y) with a click, then placing stops.
+        public static void Place(string prefab, float x, float y, string category = "Furniture")
+        {
+            ChoosePrefab(prefab, category);
+            MoveMouse(x, y);
+            Click();
+            Tick(InputKey.RightMouseButton);
+        }
+
         public static void MoveMouse(float x, float y)
         {
             Mission.Current.Screen.MouseGroundPosition = new Vec3(x, y, 0);

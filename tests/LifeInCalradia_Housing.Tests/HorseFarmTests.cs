@@ -16,9 +16,7 @@ using LifeInCalradia_Housing.ViewModels.InfoVMs;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
-using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
-using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using Xunit;
@@ -166,10 +164,7 @@ namespace LifeInCalradia_Housing.Tests
                 Assert.Contains(InformationManager.DisplayedMessages, m => m.Information == "Feeder is full.");
 
                 int feedersCarried = Count("lic_feeder_horse");
-                ChoosePrefab("lic_feeder_horse", "Animal husbandry");
-                MoveMouse(5, 24);
-                GameHost.Click();
-                Tick(InputKey.RightMouseButton);
+                Place("lic_feeder_horse", 5, 24, "Animal husbandry");
                 Feeder placed = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<Feeder>()).First(f => f?.GameEntity.GlobalPosition == new Vec3(5, 24, 0));
                 UseFeeder(placed);
                 Assert.Equal(10, Count("grain"));

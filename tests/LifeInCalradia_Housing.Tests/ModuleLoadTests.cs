@@ -1,6 +1,4 @@
 using System.Linq;
-using LifeInCalradia_Housing.Behaviors;
-using LifeInCalradia_Housing.Dialogs;
 using LifeInCalradia_Housing.Handlers;
 using LifeInCalradia_Housing.Models.Properties;
 using TaleWorlds.CampaignSystem;
@@ -20,8 +18,7 @@ namespace LifeInCalradia_Housing.Tests
             Assert.DoesNotContain(InformationManager.DisplayedMessages, m => m.Information.Contains("Exception"));
 
             module.StartCampaign();
-            PropertyHandler tavern = HousingBehavior.Instance.GetSettlementHousing("town_1").PropertyHandlers.First(h => h.MainProperty is PropertyTavern);
-            tavern.HandleChangeState(PropertyDialogsOption.EnumOption.Buy);
+            PropertyHandler tavern = GameHost.EnterWithOwn<PropertyTavern>("town_1");
             // The screen callback that patches has been raised twice, and the workshop income still adds the tavern's income once.
             Assert.Equal(new[] { (float)tavern.GetIncomePrice() }, Hero.MainHero.Clan.CalculateGoldChange().Lines.Select(l => l.Value));
         }
