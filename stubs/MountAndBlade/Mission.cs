@@ -106,7 +106,7 @@ public partial class Mission : IMission
 public partial class MissionTimer
 {
     private readonly float _duration;
-    private float _startTime;
+    private double _startTime;
 
     public MissionTimer(float duration)
     {
@@ -114,8 +114,9 @@ public partial class MissionTimer
         _startTime = ApplicationTime;
     }
 
-    // Host side: the mission clock in seconds; whoever ticks the mission advances it.
-    public static float ApplicationTime { get; set; }
+    // Host side: the mission clock in seconds; whoever ticks the mission advances it. It is kept as a double so that the
+    // sum of the ticks' float steps is exact and a timer ending on a tick is not missed by rounding.
+    public static double ApplicationTime { get; set; }
 
     public bool Check(bool resetTimerIfTimeIsUp = false)
     {
@@ -125,7 +126,7 @@ public partial class MissionTimer
         return timeIsUp;
     }
 
-    public float GetRemainingTimeInSeconds(bool synched = false) => Math.Max(0f, _duration - (ApplicationTime - _startTime));
+    public float GetRemainingTimeInSeconds(bool synched = false) => (float)Math.Max(0d, _duration - (ApplicationTime - _startTime));
 }
 
 public static partial class GameNetwork
