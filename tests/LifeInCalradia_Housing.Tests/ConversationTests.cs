@@ -120,17 +120,6 @@ namespace LifeInCalradia_Housing.Tests
             Assert.Equal("Casa", house.MainProperty.Name);
             Assert.False(Talk.IsConversationInProgress);
 
-            house.ApplyState(PropertyHandler.EnumApplyState.Damage);
-            gold = Hero.MainHero.Gold;
-            int repairPrice = house.GetRepairPrice(notable);
-            Say(notable.CharacterObject, "player_want_to_talk_property_hero", "player_talk_to_repair_property", "player_give_house_damage_accept_");
-            Assert.EndsWith($"will last for {location.GetRepairTime()} days.", Talk.CurrentNpcLine);
-            Say(null, "player_choose_choice_ok");
-            Assert.Equal(gold - repairPrice, Hero.MainHero.Gold);
-            Assert.True(location.IsRepair && !location.IsDamaged);
-            while (location.IsRepair)
-                Campaign.PassDay();
-
             int level = location.Level, upgradePrice = house.GetUpgradePrice(notable);
             gold = Hero.MainHero.Gold;
             Say(notable.CharacterObject, "player_want_to_talk_property_hero", "player_talk_to_upgrade_property", "player_give_house_upgrade_accept_", "player_choose_choice_ok");
@@ -138,6 +127,18 @@ namespace LifeInCalradia_Housing.Tests
             for (int day = location.GetUpgradeTime(); day > 0; day--)
                 Campaign.PassDay();
             Assert.Equal(level + 1, location.Level);
+
+            house.ApplyState(PropertyHandler.EnumApplyState.Damage);
+            gold = Hero.MainHero.Gold;
+            int repairPrice = house.GetRepairPrice(notable), repairDays = 0;
+            Say(notable.CharacterObject, "player_want_to_talk_property_hero", "player_talk_to_repair_property", "player_give_house_damage_accept_");
+            Assert.EndsWith($"will last for {location.GetRepairTime()} days.", Talk.CurrentNpcLine);
+            Say(null, "player_choose_choice_ok");
+            Assert.Equal(gold - repairPrice, Hero.MainHero.Gold);
+            Assert.True(location.IsRepair && !location.IsDamaged);
+            for (; location.IsRepair; repairDays++)
+                Campaign.PassDay();
+            Assert.Equal(location.GetRepairTime(), repairDays);
 
             gold = Hero.MainHero.Gold;
             notableGold = notable.Gold;

@@ -645,7 +645,7 @@ namespace LifeInCalradia_Housing.Models.Properties
         {
             // Repair time is level times the multiplier for location properties, and the
             // multiplier alone otherwise. For example, level 3 with a multiplier of 5 gives 15
-            // days. ApplyRepairState does not use this and always sets the plain multiplier.
+            // days.
             return this is PropertyLocation property ? property.Level * Settings.RenovationCooldownMultiplier : Settings.RenovationCooldownMultiplier;
         }
 
@@ -771,9 +771,7 @@ namespace LifeInCalradia_Housing.Models.Properties
 
         public void ApplyRepairState()
         {
-            // The repair always lasts the plain multiplier. Level is not applied, unlike in
-            // GetRepairTime.
-            Cooldown = Settings.RenovationCooldownMultiplier;
+            Cooldown = this.GetRepairTime();
             AddState(EnumState.Repair);
             RemoveState(EnumState.Damaged);
             RemoveState(EnumState.Raided);
