@@ -516,7 +516,7 @@ namespace LifeInCalradia_Housing.Behaviors
             Hero capturerHero, 
             ChangeOwnerOfSettlementAction.ChangeOwnerOfSettlementDetail detail)
         {
-            if (_settlementHousingDict.TryGetValue(settlement.StringId, out SettlementHousing settlementHousing))
+            if (!GlobalHelper.IsMainHero(oldOwner) && _settlementHousingDict.TryGetValue(settlement.StringId, out SettlementHousing settlementHousing))
             {
                 List<PropertyHandler> propertyHandlers = settlementHousing.GetPropertyHandlersByOwner(oldOwner);
                 foreach (PropertyHandler propHandler in propertyHandlers)

@@ -360,7 +360,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 "villager_talk_give_cost",
                 "vilager_give_cost",
                 "player_choose_hire",
-                "{=P3covzmQ}I see... I'm willing to work for you for only {COST}{GOLD_ICON}.",
+                "{=G0NhRMrv}I see... I'm willing to work for you for only {COST}{GOLD_ICON}.",
                 GetCost,
                 null
             );

@@ -787,10 +787,10 @@ namespace LifeInCalradia_Housing.Handlers
 
         private TextObject GetBuyTextExplanation(Hero heroTalkingWith, bool checkRented)
         {
-            // The limit is reached only on exact equality, so a count already above it is not
-            // blocked here.
+            // The limit is reached at the maximum or above it, for example after the setting is
+            // lowered.
             var isMaxPropertiesReached = 
-                HousingBehavior.Instance.PlayerProperties.Count == Settings.MaxPlayerHousingCount;
+                HousingBehavior.Instance.PlayerProperties.Count >= Settings.MaxPlayerHousingCount;
             if (isMaxPropertiesReached)
                 return GameTexts.FindText("mh_property_max");
 

@@ -71,7 +71,7 @@ namespace LifeInCalradia_Housing.Helpers
       return isLowerCase ? TransformFirstCharToLower(line) : line;
     }
 
-    public static TextObject GetTextGender(Hero hero) => hero.IsFemale ? new TextObject("w_she") : new TextObject("w_he");
+    public static TextObject GetTextGender(Hero hero) => hero.IsFemale ? GameTexts.FindText("w_she") : GameTexts.FindText("w_he");
 
     public static Tuple<bool, string> IsInputNameValid(string name)
     {
@@ -102,8 +102,8 @@ namespace LifeInCalradia_Housing.Helpers
       {
         textObject = new TextObject("{=AMVMNdpJ}Your relation with {HERO_NAME} {IS_OR_WILL} {STATE} by {RELATION}{MAX_RELATION}{BONUS_PENALTY}");
         textObject.SetTextVariable("STATE", relationCount < 0 ? new TextObject("{=cDX6XQhy}decrease") : new TextObject("{=EimX5DdY}increase"));
-        // The signed count is inserted as is, so a drop of 5 reads "decrease by -5".
-        textObject.SetTextVariable("RELATION", relationCount);
+        // The count is inserted without its sign, so a drop of 5 reads "decrease by 5".
+        textObject.SetTextVariable("RELATION", Math.Abs(relationCount));
         // The trailing slots are set to empty so the template has no unset variables.
         textObject.SetTextVariable("MAX_RELATION", "");
         textObject.SetTextVariable("BONUS_PENALTY", "");

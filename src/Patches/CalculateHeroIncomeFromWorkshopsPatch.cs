@@ -1,5 +1,6 @@
 using HarmonyLib;
 using LifeInCalradia_Housing.Behaviors;
+using LifeInCalradia_Housing.Helpers;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameComponents;
 
@@ -19,7 +20,8 @@ namespace LifeInCalradia_Housing.Patches
         [HarmonyPrefix]
         public static void CalculateHeroIncomeFromWorkshops(Hero hero, ref ExplainedNumber goldChange, bool applyWithdrawals)
         {
-            HousingBehavior.Instance.CalculateHeroIncomeFromProperties(ref goldChange);
+            if (GlobalHelper.IsMainHero(hero))
+                HousingBehavior.Instance.CalculateHeroIncomeFromProperties(ref goldChange);
         }
         #endregion
     }

@@ -49,11 +49,15 @@ namespace TaleWorlds.CampaignSystem
 {
     public partial class Clan
     {
-        // The clan's gold change of a day, with its explanation lines: the leader's workshops' income.
+        // The clan's gold change of a day, with its explanation lines: each lord's workshops' income.
         public ExplainedNumber CalculateGoldChange(bool applyWithdrawals = false)
         {
             var goldChange = new ExplainedNumber(0f, true);
-            new DefaultClanFinanceModel().CalculateHeroIncomeFromWorkshops(Leader, ref goldChange, applyWithdrawals);
+            foreach (Hero hero in Heroes)
+            {
+                if (hero.IsLord)
+                    new DefaultClanFinanceModel().CalculateHeroIncomeFromWorkshops(hero, ref goldChange, applyWithdrawals);
+            }
             return goldChange;
         }
     }

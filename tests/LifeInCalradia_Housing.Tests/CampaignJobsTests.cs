@@ -226,9 +226,12 @@ namespace LifeInCalradia_Housing.Tests
                 Settings.PropertyDamagePercentChance = -1;
                 MapEvent.CompleteSiege(SettlementOf("castle_1"), new MobileParty { LeaderHero = HeroOf("spouse_1") }, true);
                 Assert.DoesNotContain(HousingBehavior.Instance.GetAllPropertiesByType<Property>(), p => p.IsSalable && (p.IsDamaged || p.IsRaided));
+                // The player, lord of the town since the first siege, loses it.
+                MapEvent.CompleteSiege(SettlementOf("town_1"), new MobileParty { LeaderHero = HeroOf("lord_1") }, true);
             });
             Assert.Same(Hero.MainHero, house.Owner);
             Assert.True(house.IsPlayerOwner);
+            Assert.Contains(HousingBehavior.Instance.PlayerProperties, h => h.MainProperty == house);
         }
 
         [Fact]
@@ -242,6 +245,7 @@ namespace LifeInCalradia_Housing.Tests
             Buy(house);
             Buy(tavern);
             Assert.Equal(new[] { (float)tavern.PropertyHandler.GetIncomePrice() }, Hero.MainHero.Clan.CalculateGoldChange().Lines.Select(l => l.Value));
+            Assert.Empty(HeroOf("lord_1").Clan.CalculateGoldChange().Lines);
 
             house.PropertyHandler.HandleChangeState(PropertyDialogsOption.EnumOption.Rented, HeroOf("companion_1"));
             tavern.AddEmployee("townsman_empire", Employee.EnumRole.Guard);

@@ -509,7 +509,7 @@ namespace LifeInCalradia_Housing.Models.Properties
                 name += propertyBoxes[i].GetTypeName();
                 if (i != propertyBoxes.Count - 1)
                 {
-                    name += i == propertyBoxes.Count - 2 ? $" {GameTexts.FindText("w_and")}" : ", ";
+                    name += i == propertyBoxes.Count - 2 ? $" {GameTexts.FindText("w_and")} " : ", ";
                 }
             }
             return name;
@@ -618,7 +618,7 @@ namespace LifeInCalradia_Housing.Models.Properties
                 // without the note.
                 if (IsUpgrade || IsRepair || IsDamaged || IsRaided)
                 {
-                    text = new TextObject(Name + " (" + GetDamageExplanation() + ")");
+                    text = new TextObject(text + " (" + GetDamageExplanation() + ")");
                 }
 
                 // Non-player names store the full text, damage note included. The next rebuild

@@ -220,6 +220,7 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
             if (property.IsSaleByLord)
             {
                 txtExplanation = new TextObject("{=KYY8zScq}Only clan members of {CLAN_NAME} can buy this property.");
+                txtExplanation.SetTextVariable("CLAN_NAME", property.SettlementHousing.Settlement.Owner.Clan.Name);
             }
 
             return txtExplanation.ToString();
