@@ -84,9 +84,9 @@ public class CraftingHandler
         }
         else
         {
-            // Otherwise the first queued entry with the same item id is removed, which may not be
-            // the exact instance passed in.
-            int index = CraftingList.FindIndex(c => c.CraftingItem.ItemStringId == craftItem.ItemStringId);
+            // Otherwise the queued entry holding this exact item is removed, never the running head
+            // with the same item id.
+            int index = CraftingList.FindIndex(c => c.CraftingItem == craftItem);
             if (index != -1)
             {
                 CraftingList.RemoveAt(index);

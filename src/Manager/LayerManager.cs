@@ -221,8 +221,10 @@ namespace LifeInCalradia_Housing.Manager
 
         public void ForceClose()
         {
+            this._housingInfoVM?.ExecuteCloseHousingInfo();
             this._buildMenuVM?.ExecuteCancelProcess();
             this._prefabMenuVM?.ExecuteCancel();
+            this._editDataVM?.ExecuteCancel();
             // Crafting is confirmed rather than cancelled on a forced close. Each call relies on
             // its view model calling back into Close; ForceClose itself clears nothing.
             this._craftingMenuVM?.ExecuteConfirm();
@@ -274,6 +276,7 @@ namespace LifeInCalradia_Housing.Manager
             _housingInfoVM = null;
             _buildMenuVM = null;
             _prefabMenuVM = null;
+            _editDataVM = null;
             _craftingMenuVM = null;
             _gameEntitySaveableMenuVM = null;
             _animalHusbandryMenuVM = null;

@@ -141,7 +141,7 @@ namespace LifeInCalradia_Housing.ViewModels
             this._onEditConfirm(this.EditDataItemVMs);
         }
 
-        private void ExecuteCancel()
+        public void ExecuteCancel()
         {
             this._onEditCancel();
         }

@@ -95,6 +95,8 @@ public partial interface IDataStore
 public partial interface IViewDataTracker
 {
     bool IsEncyclopediaBookmarked(Settlement settlement);
+    void AddEncyclopediaBookmarkToItem(Settlement settlement);
+    void RemoveEncyclopediaBookmarkFromItem(Settlement settlement);
 }
 
 // Host side: the bookmarks of the encyclopedia, kept as a set of bookmarked objects.
@@ -103,4 +105,8 @@ public class ViewDataTracker : IViewDataTracker
     public HashSet<object> Bookmarks { get; } = new HashSet<object>();
 
     public bool IsEncyclopediaBookmarked(Settlement settlement) => settlement != null && Bookmarks.Contains(settlement);
+
+    public void AddEncyclopediaBookmarkToItem(Settlement settlement) => Bookmarks.Add(settlement);
+
+    public void RemoveEncyclopediaBookmarkFromItem(Settlement settlement) => Bookmarks.Remove(settlement);
 }

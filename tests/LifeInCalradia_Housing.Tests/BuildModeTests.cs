@@ -302,6 +302,9 @@ namespace LifeInCalradia_Housing.Tests
                 PlaceDebugItemAt40(module, "Passages");
                 GameEntityPassage passage = Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityPassage>()).Single(p => p?.GameEntity.GlobalPosition == new Vec3(40, 40, 0));
                 ClickFocusButton(passage, BuildAction.OpenEditData);
+                Press(InputKey.Escape);
+                Assert.Null(Movie<EditDataVM>("PopupEditData"));
+                ClickFocusButton(passage, BuildAction.OpenEditData);
                 EditDataVM edit = Movie<EditDataVM>("PopupEditData");
                 Item<EditDataItemInputVM>(edit, "PassageNumber").Value = "1";
                 edit.ExecuteCommand("ExecuteConfirm");

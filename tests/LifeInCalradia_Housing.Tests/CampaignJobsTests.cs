@@ -95,6 +95,8 @@ namespace LifeInCalradia_Housing.Tests
             HousingMovie().Click(vm, "ExecuteShowAllProperties");
             Assert.Equal(2, vm.PropertiesDescription.Count);
             Assert.False(vm.IsBtnShowAllPropertiesEnabled);
+            HousingMovie().Click(vm, "ExecuteSwitchBookmarkedState");
+            Assert.True(Campaign.Current.EncyclopediaManager.ViewDataTracker.IsEncyclopediaBookmarked(SettlementOf("town_1")));
 
             house = vm.PropertiesDescription.Single(p => p.CanChangeResidenceName);
             house.ExecuteChangePropertyName();

@@ -86,6 +86,9 @@ namespace LifeInCalradia_Housing.Tests
                 Click(Item(menu, "bread"), "OnBtnAddCraftingClicked", 1);
                 menu.ExecuteCommand("ExecuteToggleStartCrafting");
                 Assert.Equal(2, Count("grain"));
+                Click(Item(menu, "bread"), "OnBtnAddCraftingClicked", 1);
+                menu.ProcessingCraftingItemVMs.Last().ExecuteCommand("ExecuteCancelCrafting");
+                Assert.Equal(CraftItem.EnumCraftingState.Processing, menu.ProcessingCraftingItemVMs.Single().CraftingItem.State);
                 Tick(10);
                 Mission.Current.EndMission();
 
@@ -132,9 +135,16 @@ namespace LifeInCalradia_Housing.Tests
                 Click(door, "OnBtnAddCraftingClicked", 3);
                 Assert.Equal(2, door.CraftingCount);
                 Assert.True(door.IsBtnAddDisabled);
+                Assert.False(door.IsBtnRemoveDisabled);
+                Click(door, "OnBtnRemoveCraftingClicked", 1);
+                Assert.False(door.IsBtnAddDisabled);
+                Click(door, "OnBtnAddCraftingClicked", 1);
 
                 menu.ExecuteCommand("ExecuteToggleStartCrafting");
                 Assert.Equal(1, Count("hardwood"));
+                MobileParty.MainParty.ItemRoster.AddToCounts(MBObjectManager.Instance.GetObject<ItemObject>("hardwood"), 59);
+                Click(Item(menu, "lic_decoration_vase"), "OnBtnAddCraftingClicked", 60);
+                Assert.Equal("60 m 0 s", menu.ProcessingCraftingItemVMs.Last().CraftingTimeText);
             }
             finally
             {

@@ -69,8 +69,11 @@ namespace LifeInCalradia_Housing.Tests
                 Sow(MakePlot(33, 1), "seed_wheat");
                 Mission.Current.EndMission();
                 var crops = field.GameEntitySaveables.OfType<GameEntityPlantSaveable>().ToList();
-                for (int day = 0; day < 6; day++)
-                    Campaign.PassDay();
+                PassDays(2);
+                OpenVillage("village_center");
+                Assert.Equal(new[] { "lic_plant_cabbage_1", "lic_plant_wheat_1" }, Mission.Current.Scene.AllEntities().Select(e => e.Name).Where(n => n.StartsWith("lic_plant_")).OrderBy(n => n));
+                Mission.Current.EndMission();
+                PassDays(4);
                 Assert.All(crops, c => Assert.True(c.IsGrowing()));
                 Campaign.PassDay();
                 Assert.All(crops, c => Assert.True(c.IsHarvest()));

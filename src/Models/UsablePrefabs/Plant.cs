@@ -103,9 +103,9 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
                 return 0;
             }
             float remain = GetSizeByGrowingCooldownRemain();
-            // Progress is divided by the stage count, rounded away from zero: with 4 stages and
-            // progress 6, 6 / 4 = 1.5 gives index 2.
-            return (int)Math.Round(remain / _seed.Stages.Count, MidpointRounding.AwayFromZero);
+            // Progress is scaled to the stage count and rounded down, so the index stays below
+            // it: with 4 stages, a cooldown of 10 and progress 6, 6 * 4 / 10 = 2.4 gives index 2.
+            return (int)(remain * _seed.Stages.Count / _seed.GrowingCooldown);
         }
 
         private MatrixFrame GetGlobalFrameBySeedStage(MatrixFrame gameEntityMatrixFrame)

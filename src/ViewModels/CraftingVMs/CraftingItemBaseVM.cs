@@ -112,10 +112,10 @@ namespace LifeInCalradia_Housing.ViewModels.CraftingVMs
         public virtual void UpdateView()
         {
             TotalOutputCount = CraftingItem.GetTotalOutput();
-            // The crafting time is given in hours but shown as minutes and seconds only, so any
-            // whole hours are dropped. For example, 1.5 h shows "30 m 0 s".
+            // The crafting time is given in hours but shown as minutes and seconds only, so whole
+            // hours count as minutes. For example, 1.5 h shows "90 m 0 s".
             TimeSpan time = TimeSpan.FromHours(CraftingItem.GetCurrentCraftingTimeInHours());
-            CraftingTimeText = $"{time.Minutes} m {time.Seconds} s";
+            CraftingTimeText = $"{(int)time.TotalMinutes} m {time.Seconds} s";
             MaxTime = CraftingItem.GetTotalCraftingTime();
             // This works out to CraftingItem.CurrentCraftingTime.
             CurrentTime = MaxTime - (MaxTime - CraftingItem.CurrentCraftingTime);
@@ -143,6 +143,8 @@ namespace LifeInCalradia_Housing.ViewModels.CraftingVMs
         private bool _isSelected;
         private bool _isEnabled;
         private BasicTooltipViewModel _hint = new BasicTooltipViewModel();
+        private bool _isBtnAddDisabled;
+        private bool _isBtnRemoveDisabled;
         private int _craftingCount;
 
         [DataSourceProperty]
@@ -188,10 +190,32 @@ namespace LifeInCalradia_Housing.ViewModels.CraftingVMs
         }
 
         [DataSourceProperty]
-        public bool IsBtnAddDisabled { get; set; }
+        public bool IsBtnAddDisabled
+        {
+            get => _isBtnAddDisabled;
+            set
+            {
+                if (value != _isBtnAddDisabled)
+                {
+                    _isBtnAddDisabled = value;
+                    OnPropertyChangedWithValue(value, "IsBtnAddDisabled");
+                }
+            }
+        }
 
         [DataSourceProperty]
-        public bool IsBtnRemoveDisabled { get; set; }
+        public bool IsBtnRemoveDisabled
+        {
+            get => _isBtnRemoveDisabled;
+            set
+            {
+                if (value != _isBtnRemoveDisabled)
+                {
+                    _isBtnRemoveDisabled = value;
+                    OnPropertyChangedWithValue(value, "IsBtnRemoveDisabled");
+                }
+            }
+        }
 
         [DataSourceProperty]
         public int CraftingCount
@@ -258,6 +282,7 @@ namespace LifeInCalradia_Housing.ViewModels.CraftingVMs
             // Checked again after the increment so the button disables once the next unit can't be
             // afforded.
             IsBtnAddDisabled = !CanAddCraftingCount();
+            IsBtnRemoveDisabled = CraftingItem.CraftingCount == 0;
         }
 
         private void OnBtnRemoveCraftingClicked()
@@ -271,6 +296,7 @@ namespace LifeInCalradia_Housing.ViewModels.CraftingVMs
             }
 
             IsBtnRemoveDisabled = CraftingItem.CraftingCount == 0;
+            IsBtnAddDisabled = !CanAddCraftingCount();
         }
 
         public void ResetCount()

@@ -349,12 +349,19 @@ namespace LifeInCalradia_Housing.ViewModels.InfoVMs
         }
 
         /// <summary>
-        /// Only the local flag and hint are switched here; nothing in this method writes the
-        /// bookmark back to the encyclopedia tracker.
+        /// Switches the flag and hint and writes the bookmark back to the encyclopedia tracker.
         /// </summary>
         public void ExecuteSwitchBookmarkedState()
         {
             IsBookmarked = !IsBookmarked;
+            if (IsBookmarked)
+            {
+                Campaign.Current.EncyclopediaManager.ViewDataTracker.AddEncyclopediaBookmarkToItem(_settlementHousing.Settlement);
+            }
+            else
+            {
+                Campaign.Current.EncyclopediaManager.ViewDataTracker.RemoveEncyclopediaBookmarkFromItem(_settlementHousing.Settlement);
+            }
             UpdateBookmarkHintText();
         }
 

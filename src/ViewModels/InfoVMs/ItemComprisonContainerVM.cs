@@ -64,15 +64,13 @@ namespace LifeInCalradia_Housing.ViewModels.InfoVMs
                 {
                     var leftItemValue = ItemComparisonVMs[0].InfoList[i];
                     var rightItemValue = ItemComparisonVMs[1].InfoList[i];
-                    // The string comparison is the fallback for values that are not both integers,
-                    // so "10" against "9" gives green for "9" unless both parse, in which case 10
-                    // - 9 gives 1 and "10" wins.
+                    // The string comparison is the fallback for values that are not both numbers,
+                    // so "10" against "9" gives green for "9" unless both parse, in which case
+                    // "10" wins, as does "10.5" against "9.25".
                     var compareValue = string.Compare(leftItemValue.Value, rightItemValue.Value);
-                    if (int.TryParse(leftItemValue.Value, out var leftValue) && int.TryParse(rightItemValue.Value, out var rightValue))
+                    if (double.TryParse(leftItemValue.Value, out var leftValue) && double.TryParse(rightItemValue.Value, out var rightValue))
                     {
-                        // The plain subtraction can overflow for operands of opposite sign near
-                        // the int limits, which would flip the sign of the result.
-                        compareValue = leftValue - rightValue;
+                        compareValue = leftValue.CompareTo(rightValue);
                     }
                     
                     // Only the left row's IsComparisonEnabled flag is checked; the right row's
