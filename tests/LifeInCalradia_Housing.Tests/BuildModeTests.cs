@@ -72,7 +72,7 @@ namespace LifeInCalradia_Housing.Tests
             module.StartCampaign();
             try
             {
-                BuyHouse();
+                PropertyHandler house = BuyHouse();
                 OpenCenter();
                 int carried = Count("lic_chest");
 
@@ -90,6 +90,14 @@ namespace LifeInCalradia_Housing.Tests
                 OpenCenter();
                 GameEntity chest = Mission.Current.Scene.AllEntities().Single(e => e.HasScriptOfType<GameEntityChest>());
                 Assert.Equal(new Vec3(22, 18, 0), chest.GlobalPosition);
+                Mission.Current.EndMission();
+
+                // Saved with the index -1, the chest shows none of its variants and has no current one.
+                house.GetAllProperty().SelectMany(p => p.GameEntitySaveables).OfType<GameEntityChestSaveable>().Single().IndexGroup = -1;
+                OpenCenter();
+                GameEntityChest hidden = Chests().Single();
+                Assert.False(hidden.GameEntity.GetChild(0).GetVisibilityExcludeParents());
+                Assert.Null(hidden.GetCurrentGameEntity());
             }
             finally
             {
@@ -286,6 +294,15 @@ namespace LifeInCalradia_Housing.Tests
                 OpenCenter(SceneBarrel);
                 Assert.Equal(new Vec3(24, 20, 0), Barrel().GameEntity.GlobalPosition);
                 Assert.Equal(new Vec3(18, 18, 0), Barrel().Origin.GetPosition());
+
+                ClickFocusButton(Barrel(), BuildAction.Remove); // a moved scene object goes back to its origin first
+                ClickFocusButton(Barrel(), BuildAction.Remove);
+                ClickFocusButton(Barrel(), BuildAction.Move);
+                MoveMouse(25, 21);
+                Click();
+                Mission.Current.EndMission();
+                OpenCenter(SceneBarrel);
+                Assert.False(Barrel().GameEntity.GetVisibilityExcludeParents());
             }
             finally
             {

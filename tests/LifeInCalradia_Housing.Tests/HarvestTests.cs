@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using LifeInCalradia_Housing.Behaviors;
 using LifeInCalradia_Housing.Dialogs;
 using LifeInCalradia_Housing.Handlers;
@@ -278,6 +279,15 @@ namespace LifeInCalradia_Housing.Tests
                 Strike(rockEntity, "peasant_pickaxe_1_t1");
                 Assert.Equal(iron, Count("iron_ore"));
                 Assert.Equal("Nothing left", InformationManager.DisplayedMessages.Last().Information);
+                Mission.Current.EndMission();
+
+                // A forest box raised above its location's origin has no spot at that height for a tree: the visit still opens.
+                module.StartCampaign();
+                PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
+                HousingBehavior.Instance.DynamicSceneHandler.GetExteriorSceneBySettlement(Settlement.CurrentSettlement).DynamicLocations
+                    .Single(l => l.Name == "lic_village_forest_1").DynamicBoxXmls.Single().BoxTransform.PositionString = "-30, 0, 5";
+                Assert.True(Task.Run(() => OpenVillage("village_center")).Wait(TimeSpan.FromSeconds(20)));
+                Assert.Empty(Trees());
             }
             finally
             {

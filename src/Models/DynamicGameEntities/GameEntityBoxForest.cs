@@ -19,6 +19,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
     public class GameEntityBoxForest : GameEntityBox
     {
         private const int SIZE_DIVIDER = 15;
+        private const int MAX_TRIES_BY_VEGETATION = 100;
         private const string DOOR_TAG = "forest_door";
         private const string HARVESTABLE_PREFAB_NAME = "game_entity_harvestable_empty";
         public override bool HasTags => true;
@@ -86,7 +87,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         /// <summary>
         /// Tries random spots inside the box's global bounds until maxVegetations attempts have
-        /// each placed a tree or been retried.
+        /// each placed a tree or been retried, or until 100 tries per tree have been spent.
         /// </summary>
         private void InstantiateVegetationsByBoxSize(PropertyForest propertyForest)
         {
@@ -94,7 +95,8 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
             var minPoint = GameEntity.GlobalBoxMin;
             var maxPoint = GameEntity.GlobalBoxMax;
             var maxVegetations = GetMaxVegetationsBySize();
-            for (var i = 0; i < maxVegetations; i++)
+            var remainingTries = maxVegetations * MAX_TRIES_BY_VEGETATION;
+            for (var i = 0; i < maxVegetations && remainingTries-- > 0; i++)
             {
                 // The height starts at the box origin and is replaced with the terrain height only
                 // after the spot passes the spacing checks.
@@ -125,21 +127,21 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                 }
                 else
                 {
-                    // A rejected spot repeats the same iteration, so a crowded box can keep
-                    // retrying for a long time before it reaches the target count.
+                    // A rejected spot repeats the same iteration, so a crowded box keeps retrying
+                    // until it reaches the target count or runs out of tries.
                     i--;
                 }
             }
         }
 
         /// <summary>
-        /// Needs a gap of more than 0.25 on both x and y. Two points that line up on a single axis
-        /// fail even when they are far apart.
+        /// Needs a gap of more than 0.25 on x or y, so two points that line up on a single axis
+        /// but are far apart on the other pass.
         /// </summary>
         private bool HasSpaceBeetwen(Vec3 potision, Vec3 positonCompareWith)
         {
             var space = 0.25f;
-            return Math.Abs(potision.x - positonCompareWith.x) > space && Math.Abs(potision.y - positonCompareWith.y) > space;
+            return Math.Abs(potision.x - positonCompareWith.x) > space || Math.Abs(potision.y - positonCompareWith.y) > space;
         }
 
         /// <summary>

@@ -61,10 +61,10 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         private string GetCustomValue(string propertyName)
         {
-            // Looks the field up by name on the runtime type, public or not; an unknown name gives
-            // an empty string.
+            // Looks the field up by name on the runtime type, public or not; an unknown name or a
+            // field holding null gives an empty string.
             FieldInfo fieldInfo = GetType().GetField(propertyName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            return fieldInfo == null ? string.Empty : fieldInfo.GetValue(this).ToString();
+            return fieldInfo == null ? string.Empty : fieldInfo.GetValue(this)?.ToString() ?? string.Empty;
         }
 
         public string GetValueToEdit(BuildMisssion.BuildAction buildAction, string childToEdit, string propertyName)

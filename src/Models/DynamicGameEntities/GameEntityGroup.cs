@@ -37,8 +37,9 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         public void SetVisibilityIndex(int index)
         {
-            // Mission targets are rebuilt from the newly visible child only.
+            // Mission targets and the current entity are rebuilt from the newly visible child only.
             MissionTargets.Clear();
+            CurrentGameEntity = null;
             IndexGroup = index;
             if (GameEntity == null) return;
             var currentIndex = 0;

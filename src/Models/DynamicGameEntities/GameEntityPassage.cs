@@ -274,7 +274,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                 gameEntityPassage.LocationSceneName = LocationSceneName;
 
                 // The copy gets the next number, e.g. "4" becomes "5", so spawn tags do not clash.
-                // A non-numeric number is copied unchanged.
+                // A non-numeric number is not copied, so the copy keeps its own.
                 if (int.TryParse(PassageNumber, out int parsedInt))
                 {
                     parsedInt++;

@@ -22,6 +22,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         public GameEntitySceneSaveable(GameEntityScene entityScene) : base(entityScene)
         {
+            RemoveFromScene = entityScene.IsRemoveFromScene;
             Origin = entityScene.Origin;
         }
 

@@ -136,7 +136,9 @@ namespace LifeInCalradia_Housing.Models.MissionPrefabs
             {
                 Helpers.TextHelper.DisplayMessage($"frameAngle = {frame.rotation.GetEulerAngles()}; agentZ= {agentRotationZ}", false);
                 float degree = Helpers.GlobalHelper.ConvertToDegree(agentRotationZ);
-                frame.rotation.ApplyEulerAngles(new TaleWorlds.Library.Vec3(0f, 0f, degree, -1f));
+                // ApplyEulerAngles turns the current rotation, so the plane is turned by the gap
+                // between its heading and the agent's, both in radians.
+                frame.rotation.ApplyEulerAngles(new TaleWorlds.Library.Vec3(0f, 0f, agentRotationZ - frame.rotation.GetEulerAngles().z, -1f));
                 Helpers.TextHelper.DisplayMessage($"frameAngle = {frame.rotation.GetEulerAngles()}; degree= {degree}", false);
                 GameEntity.SetGlobalFrame(ref frame);
             }
