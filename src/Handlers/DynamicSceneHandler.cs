@@ -216,11 +216,11 @@ namespace LifeInCalradia_Housing.Handlers
                 {
                     var sceneType = keyValue.Key;
                     Directory.CreateDirectory(GlobalHelper.GetModuleDataFilePath(GetScenesFolderPath(sceneType, isUserData)));
-                    var fileStream = File.Create(GlobalHelper.GetModuleDataFilePath(GetScenesFilePath(sceneType, isUserData)));
+                    using var fileStream = File.Create(GlobalHelper.GetModuleDataFilePath(GetScenesFilePath(sceneType, isUserData)));
                     var xmlSerializer = new XmlSerializer(typeof(ExteriorSceneListXml));
                     xmlSerializer.Serialize(fileStream, GetExteriorSceneListXmlByType(sceneType, isUserData));
-                    // The stream is only closed on success; when serialization throws, the method
-                    // returns before reaching this line.
+                    // The stream is closed here on success; when serialization throws, the using
+                    // declaration closes it before the catch runs.
                     fileStream.Close();
                 }
                 catch (InvalidOperationException ex)

@@ -128,6 +128,7 @@ namespace LifeInCalradia_Housing.Handlers
         private void InitPrefabItems()
         {
             PrefabCategories = GetBuildPrefabCategoriesListFromXml();
+            PrefabItems.Clear();
             for (int i = 0; i < PrefabCategories.Count; i++)
             {
                 SelectCategory category = PrefabCategories[i];
@@ -147,7 +148,7 @@ namespace LifeInCalradia_Housing.Handlers
                         prefab.ItemObject = itemObject;
                         prefab.Hint = itemObject.Name.ToString();
                         // Reference comparison: a prefab is added only if this exact instance is
-                        // not already listed. Entries from a previous load stay in PrefabItems.
+                        // not already listed. Entries from a previous load were cleared above.
                         int index = PrefabItems.FindIndex(p => p == prefab);
                         prefab.IsDebug = category.IsDebug;
                         if (index == -1)

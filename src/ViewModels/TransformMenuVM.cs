@@ -254,10 +254,10 @@ namespace LifeInCalradia_Housing.ViewModels
         // again does nothing.
         if (value != $"{_step}")
         {
-          // TryParse writes into _step even when it fails, leaving it at 0 for text it cannot
-          // read, while the item data and stored step keep their old values.
-          if (float.TryParse(value, out _step))
+          // Text that cannot be read as a number leaves the step as it was.
+          if (float.TryParse(value, out float step))
           {
+            _step = step;
             ChangeStepValues();
             OnPropertyChangedWithValue(value, nameof(StepValue));
           }

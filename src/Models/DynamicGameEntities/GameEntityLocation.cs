@@ -527,9 +527,9 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
             {
                 foreach (PropertyHandler propertyHandler in HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers)
                 {
-                    // An ID already used by another property in this settlement is refused,
-                    // including the property this location itself is linked to.
-                    if (propertyHandler.MainProperty.LocationStringId == locationId)
+                    // An ID already used by another property in this settlement is refused; the
+                    // property this location itself is linked to does not count.
+                    if (propertyHandler != PropertyHandler && propertyHandler.MainProperty.LocationStringId == locationId)
                     {
                         return "/!\\ Already has a property with this ID";
                     }
@@ -633,9 +633,10 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                 base.SetBooleanData(boolean, fieldInfo);
                 if (boolean.FieldName == "Active")
                 {
+                    _remove = false;
                     UpdateVolumeBoxColor();
-                    // Turning Active on assigns any missing UUIDs; turning it off marks the
-                    // location for removal, and that flag is never cleared here.
+                    // Turning Active on assigns any missing UUIDs and keeps the removal mark
+                    // cleared; turning it off marks the location for removal.
                     if (boolean.ValueAsBoolean)
                     {
                         UpdateGuid();

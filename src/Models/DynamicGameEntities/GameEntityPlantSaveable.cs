@@ -79,12 +79,13 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
             {
                 Property = property;
                 Plant plant = gameEntity.GetFirstScriptOfType<Plant>();
-                // A plant whose Initialize fails returns null, and the spawned entity is not
-                // removed here.
+                // A plant whose script is missing or whose Initialize fails returns null, and the
+                // spawned entity is removed from the scene.
                 if (plant != null && plant.Initialize(this))
                 {
                     return plant.GameEntity;
                 }
+                scene.RemoveEntity(gameEntity, 0);
             }
 
             return null;

@@ -552,7 +552,7 @@ namespace LifeInCalradia_Housing.Models.MissionPrefabs
         private void SetGizmoAndEntityPosition(GameEntity entity, MatrixFrame gizmoFrame)
         {
             var entityFrame = entity.Root.GetGlobalFrame();
-            var position = base.GameEntity.GetGlobalFrame().origin;
+            var position = gizmoFrame.origin;
             float diffZ;
             switch (MenuHandler.TransformMenu.GizmoPosition)
             {
@@ -561,7 +561,7 @@ namespace LifeInCalradia_Housing.Models.MissionPrefabs
                     // For TOP and MIDDLE the handle sits above the object origin. The same offset
                     // is kept: with the handle at 3 and the origin at 2, a handle target of 5 puts
                     // the origin at 4.
-                    diffZ = position.z - entityFrame.origin.z;
+                    diffZ = base.GameEntity.GetGlobalFrame().origin.z - entityFrame.origin.z;
                     var newPositionZ = gizmoFrame.origin.z - diffZ;
                     position.z = newPositionZ;
                     break;
