@@ -161,9 +161,8 @@ namespace LifeInCalradia_Housing.Controllers
 
                 if (isFadeOut)
                 {
-                    // Owner is dereferenced here with no null check, so fading out needs a spawned
-                    // parent.
-                    this.Owner.FadeOut(false, false);
+                    // A parent that failed to spawn has no agent to fade out.
+                    this.Owner?.FadeOut(false, false);
                 }
 
                 this.Owner = null;

@@ -72,8 +72,8 @@ namespace LifeInCalradia_Housing.Controllers
         #region mission timer
         public MissionTimer WaitTimer;
         /// <summary>
-        /// If a target is not reached within MAX_GOTO_TARGET_VALUE seconds, Tick drops it and
-        /// searches again.
+        /// If a target is not reached within MAX_GOTO_TARGET_VALUE seconds, Tick searches again and
+        /// waits if nothing else is free.
         /// </summary>
         private MissionTimer _goToTargetTimer = new MissionTimer(MAX_GOTO_TARGET_VALUE);
         #endregion
@@ -291,7 +291,9 @@ namespace LifeInCalradia_Housing.Controllers
 
                     if (this._goToTargetTimer.Check(false))
                     {
-                        this.FinalTarget?.RemoveAgent(false);
+                        // SetAtiveTarget frees the old slot once a new target is found; until then
+                        // the agent waits.
+                        this.State = EnumState.Waiting;
                         this._searchingTarget = true;
 
                         this.CheckNextTarget();
@@ -338,8 +340,8 @@ namespace LifeInCalradia_Housing.Controllers
                 case EnumState.InvalidTarget: break;
             }
 
-            // With nothing to go to, the wait restarts every tick while Waiting.
-            if (this.FinalTarget == null && this.State == EnumState.Waiting)
+            // With nothing to go to, an expired wait restarts while Waiting.
+            if (this.FinalTarget == null && this.State == EnumState.Waiting && this.WaitTimer.Check(false))
             {
                 this.ReloadWaitingTime();
             }
@@ -432,8 +434,8 @@ namespace LifeInCalradia_Housing.Controllers
 
             lstTarget.Sort(delegate (MissionTarget x, MissionTarget y)
                 {
-                    // The comparer never returns 0, which orders farther checkpoints first.
-                    return x.Frame.origin.DistanceSquared(this.Owner.Position) < y.Frame.origin.DistanceSquared(this.Owner.Position) ? 1 : -1;
+                    // Nearer checkpoints come first.
+                    return x.Frame.origin.DistanceSquared(this.Owner.Position).CompareTo(y.Frame.origin.DistanceSquared(this.Owner.Position));
                 });
 
 
@@ -498,6 +500,7 @@ namespace LifeInCalradia_Housing.Controllers
 
             SetRestrictTarget(target);
             SetAtiveTarget(target, false);
+            this._goToTargetTimer = new MissionTimer(MAX_GOTO_TARGET_VALUE);
         }
 
         public void SetRestrictTargetAndTeleport(MissionTarget target)

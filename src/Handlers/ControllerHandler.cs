@@ -331,7 +331,7 @@ public class ControllerHandler
         {
             foreach (AccompanyingAgent accompanyingAgent in animalController.AccompanyingAgents)
                 accompanyingAgent.Agent.FadeOut(false, false);
-            animalController.Owner.FadeOut(false, false);
+            animalController.Owner?.FadeOut(false, false);
             RemoveController(animalController);
         }
     }

@@ -17,6 +17,7 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.Core;
+using TaleWorlds.Engine;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 using Xunit;
@@ -112,6 +113,7 @@ namespace LifeInCalradia_Housing.Tests
                 Place(farm, "lic_training_horse", -5, 35);
                 AnimalSaveable horse = AddHorse(farm, false);
                 OpenVillage();
+                Mission.Current.Tick(130f);
                 AnimalHusbandryMenuVM menu = OpenMenu();
 
                 Hire(menu, Employee.EnumRole.HorseTrainer, "villager_empire");
@@ -119,7 +121,12 @@ namespace LifeInCalradia_Housing.Tests
                 Assert.Equal(Employee.EnumRole.HorseTrainer, trainer.Role);
                 Assert.NotNull(farm.ControllerHandler.GetEmployeeController("villager_empire", Employee.EnumRole.HorseTrainer).Owner);
 
-                horse.AddCooldown(AnimalSaveable.EnumAttribut.Training);
+                // Training started more than two minutes into the visit: the horse heads for a training post.
+                Click(menu.SelectAnimalVMs[0].ManageButtonVMs, "Tiers training");
+                Movie<ItemComprisonContainerVM>("PopupItemsComparison").ExecuteConfirm();
+                Mission.Current.Tick(0.5f);
+                Assert.True(horse.HasCooldown(AnimalSaveable.EnumAttribut.Training));
+                Assert.Equal(MissionTarget.EnumTargetType.AnimalTraining, farm.ControllerHandler.GetEntityController(Mission.Current.Agents.Single(a => !a.IsHuman)).FinalTarget.TargetType);
                 menu.EmployeeButtonVMs[1].ExecuteClickProcess();
                 Choose(Employee.EnumRole.HorseTrainer);
                 Assert.Single(farm.Employees);
@@ -312,6 +319,53 @@ namespace LifeInCalradia_Housing.Tests
                 Assert.Contains(mareAt, p => p == new Vec3(3, 29, 0) || p == new Vec3(5, 29, 0));
                 Assert.True(mareAt.Count(p => p == home) >= 1 && mareAt.Count > 10);
                 Assert.Contains(new Vec3(-4, 28, 0), trainerAt);
+
+                // The feeder the mare eats at is taken away: she goes back to her shelter.
+                var mareController = farm.ControllerHandler.GetEntityController(mare);
+                for (int i = 0; i < 2400 && !(mareController.State == EnumState.Eat && mareController.FinalTarget.TargetType == MissionTarget.EnumTargetType.AnimalEat); i++)
+                    Mission.Current.Tick(0.5f);
+                Mission.Current.GetMissionBehavior<OutdoorMission>().OnRemoveDynamicGameEntity(Mission.Current.Scene.AllEntities().Select(e => e.GetFirstScriptOfType<GameEntityConsumer>()).Single(c => c != null));
+                for (int i = 0; i < 600; i++)
+                    Mission.Current.Tick(0.5f);
+                Assert.Equal(new Vec3(-1.5f, 32, 0), mare.Position);
+            }
+            finally
+            {
+                EndMissionAndScenes();
+            }
+        }
+
+        [Fact]
+        public void OnAFarmBoughtInTheVillageTheHorsesTakeTheScenesWaypointsNearestFirst()
+        {
+            var module = GameHost.LoadModule();
+            module.StartCampaign();
+            try
+            {
+                var waypoints = new[] { new Vec3(0, 31, 0), new Vec3(2, 30, 0) };
+                Scene.Contents["empire_village_a"] = scene => AddWaypoints(scene, waypoints);
+                PlayerEncounter.EnterSettlement(SettlementOf("village_1"));
+                PropertyHandler handler = HousingBehavior.Instance.CurrentSettlementHousing.PropertyHandlers.First(h => h.GetProperty<PropertyBoxAnimalHusbandry>() != null);
+                OpenVillage();
+                handler.UpdateOwner(Hero.MainHero, false);
+                HousingBehavior.Instance.SyncAllProperties();
+                Place("lic_shelter_horse", 0, 32, "Animal husbandry");
+                Place("lic_feeder_horse", 4, 28, "Animal husbandry");
+                AddHorse(handler.GetProperty<PropertyBoxAnimalHusbandry>(), true);
+                Agent mare = Mission.Current.Agents.Single(a => !a.IsHuman);
+
+                var mareTo = new List<Vec3>();
+                for (int i = 0; i < 1200; i++)
+                {
+                    Mission.Current.Tick(0.5f);
+                    if (mare.ScriptedPosition?.GetGroundVec3() is Vec3 to && (mareTo.Count == 0 || mareTo[^1] != to))
+                        mareTo.Add(to);
+                }
+
+                // Between the shelter (-1.5, 32) and the feeder (3 or 5, 29) the last waypoint is the one nearer the end.
+                var lastWaypoints = Enumerable.Range(1, mareTo.Count - 1).Where(i => waypoints.Contains(mareTo[i - 1]) && !waypoints.Contains(mareTo[i])).ToList();
+                Assert.NotEmpty(lastWaypoints);
+                Assert.All(lastWaypoints, i => Assert.Equal(waypoints[mareTo[i].y == 29 ? 1 : 0], mareTo[i - 1]));
             }
             finally
             {
@@ -407,6 +461,25 @@ namespace LifeInCalradia_Housing.Tests
         }
 
         private static void OpenVillage() => OpenLocation("village_1", "village_center");
+
+        // A path of the village scene beside the farm: a scene object whose children are waypoints (check points).
+        private static void AddWaypoints(Scene scene, Vec3[] points)
+        {
+            var path = new GameEntity("path");
+            path.AddTag("moveable_prefab_lic");
+            path.AddTag(DynamicGameEntity.MISSION_TARGET_TAG);
+            var pathFrame = new MatrixFrame(Mat3.Identity, points[0]);
+            path.SetFrame(ref pathFrame);
+            scene.AddEntity(path);
+            foreach (Vec3 point in points)
+            {
+                var waypoint = new GameEntity("waypoint");
+                var frame = new MatrixFrame(Mat3.Identity, point - points[0]);
+                waypoint.SetFrame(ref frame);
+                path.AddChild(waypoint);
+                waypoint.AddScriptComponent(new MissionTarget { TargetType = MissionTarget.EnumTargetType.CheckPoint }, true);
+            }
+        }
 
         // The player uses the farm's banner and clicks its manage button.
         private static AnimalHusbandryMenuVM OpenMenu()
