@@ -34,9 +34,9 @@ namespace LifeInCalradia_Housing.Controllers
 
                 if (isTeleport)
                 {
-                    // The target rotation's Euler angles, taken as a Vec2, serve as the facing
-                    // direction for the initial frame.
-                    Vec2 direction = target.Frame.rotation.GetEulerAngles().AsVec2;
+                    // The target's forward vector, taken as a Vec2, is the facing direction for the
+                    // initial frame.
+                    Vec2 direction = target.Frame.rotation.f.AsVec2;
                     agent.SetInitialFrame(ref target.Frame.origin, ref direction, false);
                 }
 

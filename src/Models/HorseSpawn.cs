@@ -50,10 +50,9 @@ namespace LifeInCalradia_Housing.Models
             Position = HorseAgent.Position;
 
             MatrixFrame frame = HorseAgent.Frame;
-            // The frame is re-read on the next line, so the direction comes from the unmodified
-            // agent frame's forward vector.
+            // The forward vector is levelled with Z kept up, so a tilted horse still gives its
+            // heading.
             frame.rotation.OrthonormalizeAccordingToForwardAndKeepUpAsZAxis();
-            frame = HorseAgent.Frame;
 
             Direction = frame.rotation.f.AsVec2;
         }

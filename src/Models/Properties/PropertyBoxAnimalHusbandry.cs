@@ -500,7 +500,7 @@ namespace LifeInCalradia_Housing.Models.Properties
                     break;
                 case AnimalSaveable.EnumAttribut.Training:
                     animalSaveable.UpdateHorseTier();
-                    message.SetTextVariable("STATE", new TextObject("{=c5Sn0j95}finished training"));
+                    message.SetTextVariable("STATE", new TextObject("{=}finished training"));
                     break;
                 case AnimalSaveable.EnumAttribut.Mating:
                     // A message is shown only when STATE was set. Mating ending sets the text to
@@ -734,9 +734,8 @@ namespace LifeInCalradia_Housing.Models.Properties
                 }
             }
             // When there are no animals, the consumption of one female of this property's type is
-            // used instead. If that is also 0, the float division gives infinity or NaN before the
-            // cast to int.
-            return (int)Math.Round(chestAmount / foodOrder);
+            // used instead. If that is also 0, no day count can be given and 0 is returned.
+            return foodOrder == 0 ? 0 : (int)Math.Round(chestAmount / foodOrder);
         }
 
         private void ApplyDailyConsumerCooldown()

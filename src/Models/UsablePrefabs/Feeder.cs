@@ -124,12 +124,13 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
                     ItemRosterElement itemRosterElement = GlobalHelper.GetItemRosterElementInPlayerInventory(SupplyItemObjectStringId);
                     if (!itemRosterElement.IsEmpty)
                     {
-                        _isFull = IsMaxSupplyReach(_entityConsumerSaveable.RemainingCount, itemRosterElement.Amount);
                         // Taken items are whole supply items: at fill 35 with 20 grain, floor(65 /
                         // 10) = 6 items are taken, leaving 5 fill short of the cap.
                         int foodToRemove = GetSupplyCountToRemove(_entityConsumerSaveable.RemainingCount, itemRosterElement.Amount);
                         _entityConsumerSaveable.AddSupply(foodToRemove);
                         _supplyForRefill = GetSupplyCountForRefill(_entityConsumerSaveable.RemainingCount);
+                        // Full once no whole supply item fits any more.
+                        _isFull = _supplyForRefill == 0;
                         TransformSupplyGameEntity();
                         // The player's roster is reduced only after the feeder has been filled.
                         GlobalHelper.PlayerRosterAddToCounts(itemRosterElement.EquipmentElement, -foodToRemove);
