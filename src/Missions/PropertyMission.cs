@@ -222,7 +222,7 @@ public class PropertyMission : MissionBehavior
                 // Rotated by 180 degrees so agents face away from the spawn marker's forward axis.
                 rotationMat.RotateAboutUp(GlobalHelper.ConvertToRadians(180f));
                 var position = spawnEntity.GlobalPosition;
-                var direction = rotationMat.GetEulerAngles().AsVec2;
+                var direction = rotationMat.f.AsVec2;
                 agent.SetInitialFrame(ref position, ref direction, false);
             }
         }

@@ -128,9 +128,8 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
                         // 10) = 6 items are taken, leaving 5 fill short of the cap.
                         int foodToRemove = GetSupplyCountToRemove(_entityConsumerSaveable.RemainingCount, itemRosterElement.Amount);
                         _entityConsumerSaveable.AddSupply(foodToRemove);
+                        _isFull = IsMaxSupplyReach(_entityConsumerSaveable.RemainingCount);
                         _supplyForRefill = GetSupplyCountForRefill(_entityConsumerSaveable.RemainingCount);
-                        // Full once no whole supply item fits any more.
-                        _isFull = _supplyForRefill == 0;
                         TransformSupplyGameEntity();
                         // The player's roster is reduced only after the feeder has been filled.
                         GlobalHelper.PlayerRosterAddToCounts(itemRosterElement.EquipmentElement, -foodToRemove);
