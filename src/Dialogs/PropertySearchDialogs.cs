@@ -34,7 +34,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_search_{subject}_{heroStatus}",
                 playerToken,
                 npcResponseSearch,
-                ((object)GameTexts.FindText($"p_search_{subject}")).ToString(),
+                GameTexts.FindText($"p_search_{subject}").ToString(),
                 null,
                 null
             );
@@ -55,7 +55,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_search_{subject}_no_settlement",
                 npcResponseSearch,
                 npcToken,
-                ((object)GameTexts.FindText("n_search_no_settlement")).ToString(),
+                GameTexts.FindText("n_search_no_settlement").ToString(),
                 () => (!HasPropertyInSettlements(match)),
                 null
             );

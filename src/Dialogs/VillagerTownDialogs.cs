@@ -52,7 +52,7 @@ namespace LifeInCalradia_Housing.Dialogs
             // them.
             campaignGameStarter.AddPlayerLine("player_talk_for_dismiss_employee_end", "player_dismiss_end", "close_window", "{=BPLx3Bh0}Good, have a nice day.", null, RemoveEmployee);
             // Going back returns to the villager's opening prompt without dismissing.
-            campaignGameStarter.AddPlayerLine("player_talk_for_dismiss_employee_never", "player_dismiss_end", START_VILLAGER_LINE_TOKEN, ((object)GameTexts.FindText("p_property_back")).ToString(), null, null);
+            campaignGameStarter.AddPlayerLine("player_talk_for_dismiss_employee_never", "player_dismiss_end", START_VILLAGER_LINE_TOKEN, GameTexts.FindText("p_property_back").ToString(), null, null);
         }
 
         public static void AddDialogsTips(CampaignGameStarter campaignGameStarter, string startPlayerLineToken, string startNpcLineToken, PropertyDialogsOption.EnumHeroStatus heroStatus)
@@ -64,7 +64,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_tips_{heroStatus}",
                 startPlayerLineToken,
                 npcTipsChoose,
-                ((object)GameTexts.FindText("p_start_tips")).ToString(),
+                GameTexts.FindText("p_start_tips").ToString(),
                 () => (DialogsHelper.GetCurrentHeroStatus() == heroStatus),
                 null
             );
@@ -74,7 +74,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_tips",
                 npcTipsChoose,
                 playerNeedChooseTips,
-                ((object)GameTexts.FindText("n_start_tips")).ToString(),
+                GameTexts.FindText("n_start_tips").ToString(),
                 null,
                 null
             );
@@ -89,7 +89,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_tips_farming_{heroStatus}",
                 playerNeedChooseTips,
                 $"{heroStatus}_response_tips_farming",
-                ((object)GameTexts.FindText("p_farming_tips")).ToString(),
+                GameTexts.FindText("p_farming_tips").ToString(),
                 null,
                 null
             );
@@ -97,7 +97,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_tips_buy_furniture_{heroStatus}",
                 playerNeedChooseTips,
                 $"{heroStatus}_response_tips_furniture",
-                ((object)GameTexts.FindText("p_furniture_tips")).ToString(),
+                GameTexts.FindText("p_furniture_tips").ToString(),
                 null,
                 null
             );
@@ -109,7 +109,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_for_tips_never_{heroStatus}",
                 playerNeedChooseTips,
                 startNpcLineToken,
-                ((object)GameTexts.FindText("p_property_back")).ToString(),
+                GameTexts.FindText("p_property_back").ToString(),
                 null,
                 null
             );
@@ -120,7 +120,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_tips_farming",
                 $"{heroStatus}_response_tips_farming",
                 npcTipsChoose,
-                ((object)GameTexts.FindText("n_farming_tips")).ToString(),
+                GameTexts.FindText("n_farming_tips").ToString(),
                 null,
                 null
             );
@@ -128,7 +128,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_tips_furniture",
                 $"{heroStatus}_response_tips_furniture",
                 npcTipsChoose,
-                ((object)GameTexts.FindText("n_furniture_tips")).ToString(),
+                GameTexts.FindText("n_furniture_tips").ToString(),
                 null,
                 null
             );
@@ -140,7 +140,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_tips_horse_breeding_{heroStatus}",
                 $"player_need_choose_tips_{heroStatus}",
                 $"{heroStatus}_response_tips_horse_choose_subject",
-                ((object)GameTexts.FindText("p_horse_breeding_tips")).ToString(),
+                GameTexts.FindText("p_horse_breeding_tips").ToString(),
                 null,
                 null
             );
@@ -150,7 +150,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_subject_horse",
                 npcTipsHorseChoose,
                 $"player_choose_horse_subject_{heroStatus}",
-                ((object)GameTexts.FindText("n_horse_breeding_subjects")).ToString(),
+                GameTexts.FindText("n_horse_breeding_subjects").ToString(),
                 null,
                 null
             );
@@ -159,7 +159,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_horse_buy_{heroStatus}",
                 $"player_choose_horse_subject_{heroStatus}",
                 $"{heroStatus}_response_horse_buy",
-                ((object)GameTexts.FindText("p_horse_buy")).ToString(),
+                GameTexts.FindText("p_horse_buy").ToString(),
                 null,
                 null
             );
@@ -167,7 +167,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_horse_where_{heroStatus}",
                 $"player_choose_horse_subject_{heroStatus}",
                 $"{heroStatus}_response_horse_where",
-                ((object)GameTexts.FindText("p_horse_where")).ToString(),
+                GameTexts.FindText("p_horse_where").ToString(),
                 null,
                 null
             );
@@ -175,7 +175,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_horse_employees_{heroStatus}",
                 $"player_choose_horse_subject_{heroStatus}",
                 $"{heroStatus}_response_horse_employees",
-                ((object)GameTexts.FindText("p_horse_employees")).ToString(),
+                GameTexts.FindText("p_horse_employees").ToString(),
                 null,
                 null
             );
@@ -184,7 +184,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"player_talk_for_horse_never_{heroStatus}",
                 $"player_choose_horse_subject_{heroStatus}",
                 npcStartTipsChoose,
-                ((object)GameTexts.FindText("p_property_back")).ToString(),
+                GameTexts.FindText("p_property_back").ToString(),
                 null,
                 null
             );
@@ -195,7 +195,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_horse_buy",
                 $"{heroStatus}_response_horse_buy",
                 npcTipsHorseChoose,
-                ((object)GameTexts.FindText("n_horse_buy")).ToString(),
+                GameTexts.FindText("n_horse_buy").ToString(),
                 null,
                 null
             );
@@ -215,7 +215,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_horse_where_no_settlement",
                 $"{heroStatus}_response_horse_where",
                 npcTipsHorseChoose,
-                ((object)GameTexts.FindText("n_horse_where_no_settlement")).ToString(),
+                GameTexts.FindText("n_horse_where_no_settlement").ToString(),
                 () => (!HasHorseBreedingInSettlements()),
                 null
             );
@@ -223,7 +223,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 $"{heroStatus}_talk_horse_employees",
                 $"{heroStatus}_response_horse_employees",
                 npcTipsHorseChoose,
-                ((object)GameTexts.FindText("n_horse_employees")).ToString(),
+                GameTexts.FindText("n_horse_employees").ToString(),
                 null,
                 null
             );
@@ -250,7 +250,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 for (var i = 0; i < propertyBoxAnimalHusbandries.Count; ++i)
                 {
                     var property = propertyBoxAnimalHusbandries[i];
-                    string settlementName = ((object)property.SettlementHousing.Settlement.Name).ToString();
+                    string settlementName = property.SettlementHousing.Settlement.Name.ToString();
 
                     // Several husbandry properties can sit in one settlement, so names are
                     // de-duplicated before they are appended to the text.
@@ -316,7 +316,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 settlementHouseCounter++;
             }
 
-            campaignGameStarter.AddPlayerLine("player_talk_to_choose_property_hire_never", PROPERTY_CHOOSE_PLAYER_DIALOG_TOKEN, START_VILLAGER_LINE_TOKEN, ((object)GameTexts.FindText("p_property_back")).ToString(), null, null);
+            campaignGameStarter.AddPlayerLine("player_talk_to_choose_property_hire_never", PROPERTY_CHOOSE_PLAYER_DIALOG_TOKEN, START_VILLAGER_LINE_TOKEN, GameTexts.FindText("p_property_back").ToString(), null, null);
 
             campaignGameStarter.AddDialogLine("villager_talk_for_employee_job", "villager_town_role", "player_give_role", "{=P3covzmQ}What kind of job are you offering?", null, null);
 
@@ -354,7 +354,7 @@ namespace LifeInCalradia_Housing.Dialogs
                 });
 
             // This id repeats the one above. It offers a way back from the role choice.
-            campaignGameStarter.AddPlayerLine("player_talk_to_choose_property_hire_never", "player_give_role", START_VILLAGER_LINE_TOKEN, ((object)GameTexts.FindText("p_property_back")).ToString(), null, null);
+            campaignGameStarter.AddPlayerLine("player_talk_to_choose_property_hire_never", "player_give_role", START_VILLAGER_LINE_TOKEN, GameTexts.FindText("p_property_back").ToString(), null, null);
 
             campaignGameStarter.AddDialogLine(
                 "villager_talk_give_cost",

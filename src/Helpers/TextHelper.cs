@@ -49,7 +49,7 @@ namespace LifeInCalradia_Housing.Helpers
     {
       MBInformationManager.AddQuickInformation(textObject, extraTimeInMs, null, soundEventPath);
       // The same text also goes to the message log, so a notice stays readable after it fades.
-      DisplayMessage(((object) textObject).ToString());
+      DisplayMessage(textObject.ToString());
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ namespace LifeInCalradia_Housing.Helpers
 
     public static string GetHeroVariationBySocialClass(bool isLowerCase)
     {
-      string line = Hero.MainHero.IsFemale ? ((object) GameTexts.FindText("w_my_lady")).ToString() : ((object) GameTexts.FindText("w_my_lord")).ToString();
+      string line = Hero.MainHero.IsFemale ? GameTexts.FindText("w_my_lady").ToString() : GameTexts.FindText("w_my_lord").ToString();
       return isLowerCase ? TransformFirstCharToLower(line) : line;
     }
 
@@ -83,7 +83,7 @@ namespace LifeInCalradia_Housing.Helpers
         empty = GameTexts.FindText("pop_invalid_name_error");
       // On success the message is the text of TextObject.Empty, so callers should check the flag
       // rather than the message.
-      return new Tuple<bool, string>(flag, ((object) empty).ToString());
+      return new Tuple<bool, string>(flag, empty.ToString());
     }
 
     public static TextObject GetRelationText(
