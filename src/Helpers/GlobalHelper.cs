@@ -216,7 +216,7 @@ namespace LifeInCalradia_Housing.Helpers
 
         public float GetRandomFloat(float min, float max)
         {
-            return (float)Random.NextFloat() * (max - min) + min;
+            return Random.NextFloat() * (max - min) + min;
         }
 
         public static string GetModuleDataFilePath(string filepath)

@@ -250,42 +250,42 @@ namespace LifeInCalradia_Housing.Helpers
                 case GlobalHelper.EnumCulture.Aserai:
                     // Aserai gets 5 palms and 4 desert bushes, 9 entries, of which 4 can be
                     // harvested.
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.PalmTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.DryVegetations);
+                    vegetationsByCulture.AddRange(VegetationHelper.PalmTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.DryVegetations);
                     break;
                 case GlobalHelper.EnumCulture.Battania:
                     // Battania gets 7 pines, 7 aspens and 7 green plants, 21 entries, of which 12
                     // can be harvested.
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.PineTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.AspenTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.GreenVegetations);
+                    vegetationsByCulture.AddRange(VegetationHelper.PineTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.AspenTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.GreenVegetations);
                     break;
                 case GlobalHelper.EnumCulture.Empire:
                     // Empire gets 5 oaks, 7 aspens and 7 green plants, 19 entries, of which 12 can
                     // be harvested.
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.OakTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.AspenTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.GreenVegetations);
+                    vegetationsByCulture.AddRange(VegetationHelper.OakTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.AspenTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.GreenVegetations);
                     break;
                 case GlobalHelper.EnumCulture.Khuzait:
                     // Khuzait gets 5 palms, 7 aspens and 4 desert bushes, 16 entries, of which 11
                     // can be harvested.
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.PalmTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.AspenTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.DryVegetations);
+                    vegetationsByCulture.AddRange(VegetationHelper.PalmTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.AspenTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.DryVegetations);
                     break;
                 case GlobalHelper.EnumCulture.Sturgia:
                     // Sturgia gets 7 pines and 7 green plants, 14 entries, of which 5 can be
                     // harvested.
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.PineTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.GreenVegetations);
+                    vegetationsByCulture.AddRange(VegetationHelper.PineTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.GreenVegetations);
                     break;
                 case GlobalHelper.EnumCulture.Vlandia:
                     // Vlandia gets 5 oaks, 7 pines and 7 green plants, 19 entries, of which 10 can
                     // be harvested.
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.OakTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.PineTrees);
-                    vegetationsByCulture.AddRange((IEnumerable<Vegetation>)VegetationHelper.GreenVegetations);
+                    vegetationsByCulture.AddRange(VegetationHelper.OakTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.PineTrees);
+                    vegetationsByCulture.AddRange(VegetationHelper.GreenVegetations);
                     break;
             }
             return vegetationsByCulture;
