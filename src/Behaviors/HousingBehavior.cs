@@ -608,7 +608,7 @@ namespace LifeInCalradia_Housing.Behaviors
         public void RemovePlayerProperty(PropertyHandler propertyHandler)
         {
             int index = PlayerProperties.FindIndex(p => p == propertyHandler);
-            if (index != -1)
+            if (index != GlobalHelper.IDX_NOT_FOUND)
             {
                 PlayerProperties.RemoveAt(index);
             }
@@ -638,7 +638,7 @@ namespace LifeInCalradia_Housing.Behaviors
         public void RemoveOccupant(string heroStringId)
         {
             int index = OccupantsStringId.FindIndex(o => o == heroStringId);
-            if(index != -1)
+            if(index != GlobalHelper.IDX_NOT_FOUND)
             {
                 OccupantsStringId.RemoveAt(index);
             }

@@ -88,7 +88,7 @@ namespace LifeInCalradia_Housing.Helpers
             public void AddModification(RosterModificationItem itemToAdd)
             {
                 int index = _items.FindIndex(i => i.Item == itemToAdd.Item);
-                if (index == -1)
+                if (index == IDX_NOT_FOUND)
                 {
                     _items.Add(itemToAdd);
                 }
@@ -675,7 +675,7 @@ namespace LifeInCalradia_Housing.Helpers
             int currentRelation = (int)hero.GetRelationWithPlayer();
             int newRelation = currentRelation + amount;
             hero.SetPersonalRelation(Hero.MainHero, newRelation);
-            TextHelper.DisplayQuickInformation(TextHelper.GetRelationText(amount, hero.Name.ToString(), false), SOUND_NOTIFICATION_RELATION, 5000);
+            TextHelper.DisplayQuickInformation(TextHelper.GetRelationText(amount, hero.Name.ToString(), false), SOUND_NOTIFICATION_RELATION, TextHelper.MESSAGE_TIME_MS);
         }
 
         public static CharacterCode GetCharacterCode(BasicCharacterObject character)

@@ -45,7 +45,7 @@ namespace LifeInCalradia_Housing.Helpers
         InformationManager.DisplayMessage(new InformationMessage(message));
     }
 
-    public static void DisplayQuickInformation(TextObject textObject, string soundEventPath = "", int extraTimeInMs = 5000)
+    public static void DisplayQuickInformation(TextObject textObject, string soundEventPath = "", int extraTimeInMs = MESSAGE_TIME_MS)
     {
       MBInformationManager.AddQuickInformation(textObject, extraTimeInMs, null, soundEventPath);
       // The same text also goes to the message log, so a notice stays readable after it fades.
