@@ -20,9 +20,9 @@ namespace LifeInCalradia_Housing.Dialogs
         /// </summary>
         public TextObject Explanation = TextObject.Empty;
 
-        public PropertyDialogsExplanation(PropertyHandler property)
+        public PropertyDialogsExplanation(PropertyHandler propertyHandler)
         {
-            PropertyHandler = property;
+            PropertyHandler = propertyHandler;
         }
     }
 }

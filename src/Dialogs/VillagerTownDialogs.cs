@@ -424,14 +424,14 @@ namespace LifeInCalradia_Housing.Dialogs
             // that condition has run.
             if (HousingBehavior.Instance.CurrentSettlementHousing != null && _currentAgent != null && IsAnEmployee(_currentAgent))
             {
-                foreach (var propertyHandler in HousingBehavior.Instance.CurrentSettlementHousing.Properties)
+                foreach (var property in HousingBehavior.Instance.CurrentSettlementHousing.Properties)
                 {
-                    if (propertyHandler.ControllerHandler.HasAgent(_currentAgent))
+                    if (property.ControllerHandler.HasAgent(_currentAgent))
                     {
-                        MBTextManager.SetTextVariable("PROPERTY_NAME", propertyHandler.Name, false);
+                        MBTextManager.SetTextVariable("PROPERTY_NAME", property.Name, false);
                         // The matching property is remembered so that RemoveEmployee acts on it
                         // when the dialogue ends.
-                        _propertyChoose = propertyHandler;
+                        _propertyChoose = property;
                         return true;
                     }
                 }

@@ -77,13 +77,13 @@ namespace LifeInCalradia_Housing.Helpers
     {
       // Valid names hold 3 to 25 characters inclusive and no "|"; a 2-character name fails, as
       // does a 26-character one. A null name throws.
-      bool flag = name.Length <= 25 && name.Length >= 3 && !name.Contains("|");
-      TextObject empty = TextObject.Empty;
-      if (!flag)
-        empty = GameTexts.FindText("pop_invalid_name_error");
+      bool isValid = name.Length <= 25 && name.Length >= 3 && !name.Contains("|");
+      TextObject message = TextObject.Empty;
+      if (!isValid)
+        message = GameTexts.FindText("pop_invalid_name_error");
       // On success the message is the text of TextObject.Empty, so callers should check the flag
       // rather than the message.
-      return new Tuple<bool, string>(flag, empty.ToString());
+      return new Tuple<bool, string>(isValid, message.ToString());
     }
 
     public static TextObject GetRelationText(

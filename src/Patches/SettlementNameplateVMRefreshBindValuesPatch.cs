@@ -32,10 +32,10 @@ namespace LifeInCalradia_Housing.Patches
             // has properties for sale.
             if (__instance.IsInRange)
             {
-                var sh = HousingBehavior.Instance.GetSettlementHousing(__instance.Settlement.StringId);
-                if (sh != null && sh.HasPropertiesForSale)
+                var settlementHousing = HousingBehavior.Instance.GetSettlementHousing(__instance.Settlement.StringId);
+                if (settlementHousing != null && settlementHousing.HasPropertiesForSale)
                 {
-                    (__instance.SettlementEvents.EventsList as Collection<SettlementNameplateEventItemVM>).Insert(0, new SettlementNameplateEventItemVM(sh.GetMapIconName()));
+                    (__instance.SettlementEvents.EventsList as Collection<SettlementNameplateEventItemVM>).Insert(0, new SettlementNameplateEventItemVM(settlementHousing.GetMapIconName()));
                 }
             }
         }
