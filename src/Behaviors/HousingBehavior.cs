@@ -179,7 +179,7 @@ namespace LifeInCalradia_Housing.Behaviors
         {
             // Only reacts while the map state is active and the player is inside a settlement, so
             // menus opened from other states leave the current housing untouched.
-            if (GameStateManager.Current.ActiveState is MapState != false && Settlement.CurrentSettlement != null)
+            if (GameStateManager.Current.ActiveState is MapState && Settlement.CurrentSettlement != null)
             {
                 UpdateCurrentSettlementHousing(Settlement.CurrentSettlement.StringId);
                 MissionHandler.UpdateNavigation(Campaign.Current.GameMenuManager, Settlement.CurrentSettlement);
