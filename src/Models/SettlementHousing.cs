@@ -61,7 +61,7 @@ namespace LifeInCalradia_Housing.Models
 
         public GlobalHelper.EnumCulture GetEnumCulture()
         {
-            return ((MBObjectBase)Settlement.Culture).StringId switch
+            return Settlement.Culture.StringId switch
             {
                 "aserai" => GlobalHelper.EnumCulture.Aserai,
                 "battania" => GlobalHelper.EnumCulture.Battania,
@@ -148,7 +148,7 @@ namespace LifeInCalradia_Housing.Models
             property.PropertyHandler.RemoveProperty(property);
             // The handler leaves the settlement only when its main property is removed; removing a
             // secondary property keeps the handler.
-            if ((object)property.PropertyHandler.MainProperty == (object)property)
+            if (property.PropertyHandler.MainProperty == property)
             {
                 PropertyHandlers.Remove(property.PropertyHandler);
             }
@@ -215,7 +215,7 @@ namespace LifeInCalradia_Housing.Models
         {
             // Empty owner ids are excluded so that a hero with an empty StringId never matches
             // unowned properties.
-            return PropertyHandlers.FindAll(p => !string.IsNullOrEmpty(p.MainProperty.OwnerStringId) && p.MainProperty.OwnerStringId == ((MBObjectBase)hero).StringId);
+            return PropertyHandlers.FindAll(p => !string.IsNullOrEmpty(p.MainProperty.OwnerStringId) && p.MainProperty.OwnerStringId == hero.StringId);
         }
 
         public Property GetPropertyByLocationId(string locationStringId)
@@ -254,7 +254,7 @@ namespace LifeInCalradia_Housing.Models
             List<Hero> notables = GetNotableByPower();
             for (int i = 0; i < notables.Count; i++)
             {
-                Property owner = Properties.Find(o => o.OwnerStringId == ((MBObjectBase)notables[i]).StringId);
+                Property owner = Properties.Find(o => o.OwnerStringId == notables[i].StringId);
                 if (owner == null)
                 {
                     return notables[i];

@@ -273,7 +273,7 @@ namespace LifeInCalradia_Housing.Models.Properties
 			foreach (Hero occupant in this.Occupants)
 			{
 				TextObject requirementExplanation = this.GetRequirementExplanation(occupant, false);
-				if ((object)requirementExplanation != TextObject.Empty)
+				if (requirementExplanation != TextObject.Empty)
 				{
 					heroesToRemove.Add(occupant);
 				}
