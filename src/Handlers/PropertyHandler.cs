@@ -885,7 +885,7 @@ namespace LifeInCalradia_Housing.Handlers
         private TextObject GetUpgradeTextExplanation()
         {
             // Level 3 is treated as the top level: no further upgrade is offered.
-            if (MainProperty is PropertyLocation propertyLocation && propertyLocation.Level == 3)
+            if (MainProperty is PropertyLocation propertyLocation && propertyLocation.Level == Property.MAX_LEVEL)
             {
                 var message = GameTexts.FindText("mh_property_no_more_upgrade");
                 message.SetTextVariable("PROPERTY_TYPE", MainProperty.GetTypeName());

@@ -247,7 +247,7 @@ namespace LifeInCalradia_Housing.Models.Properties
                     // trainings and 1 trainer, one more can be hired.
                     if (countHorseTraining == employeesWithExpectedRole.Count)
                         textNotAvailable.SetTextVariable("CAUSE", new TextObject("{=qlrlcXEv}Buy or craft horse training first"));
-                    else if (employeesWithExpectedRole.Count == 2)
+                    else if (employeesWithExpectedRole.Count == AnimalHusbandryHandler.MAX_TRAINING_HORSE)
                         textNotAvailable.SetTextVariable("CAUSE", "Maximum of horse training");
                     else
                         textNotAvailable = TextObject.Empty;
@@ -400,7 +400,7 @@ namespace LifeInCalradia_Housing.Models.Properties
             {
                 // Each horse trainer supports at most 10 animals in training at a time. For
                 // example, 2 trainers allow up to 19 before Training stops counting down.
-                return GetAllAnimalSaveable().FindAll(a => a.HasCooldown(AnimalSaveable.EnumAttribut.Training)).Count < trainingEmployeeCount * 10;
+                return GetAllAnimalSaveable().FindAll(a => a.HasCooldown(AnimalSaveable.EnumAttribut.Training)).Count < trainingEmployeeCount * AnimalHusbandryHandler.MAX_HORSE_PER_TRAINING;
             }
             return false;
         }
@@ -811,7 +811,7 @@ namespace LifeInCalradia_Housing.Models.Properties
 
                     TextObject stateMessage = new TextObject("{=AlCbWdZ0}Animals starving in {SETTLEMENT_NAME}");
                     stateMessage.SetTextVariable("SETTLEMENT_NAME", GetSettlementName());
-                    TextHelper.DisplayQuickInformation(stateMessage, "event:/ui/notification/quest_fail", 5000);
+                    TextHelper.DisplayQuickInformation(stateMessage, "event:/ui/notification/quest_fail", TextHelper.MESSAGE_TIME_MS);
                 }
             }
         }

@@ -299,7 +299,7 @@ namespace LifeInCalradia_Housing.Models.Properties
 					TextObject dialog = GameTexts.FindText("infos_renovation_done");
 					dialog.SetTextVariable("PROPERTY_NAME", Name);
 					dialog.SetTextVariable("SETTLEMENT_NAME", GetSettlementName());
-					TextHelper.DisplayQuickInformation(dialog, "", 5000);
+					TextHelper.DisplayQuickInformation(dialog, "", TextHelper.MESSAGE_TIME_MS);
 					RemoveState(EnumState.Upgrade);
 					OnStateChange();
 				}
