@@ -498,14 +498,14 @@ namespace LifeInCalradia_Housing.Handlers
                     // upgrade, repair) or when buying access; a sale makes the amount negative so
                     // gold flows to the player.
                     var mainHeroIsBuying = MainProperty.Owner.IsMainHero() || option == PropertyDialogsOption.EnumOption.BuyAccess;
-                    var mainHeroIsSelling = mainHeroIsBuying &&
+                    var giveGoldToSettlement = mainHeroIsBuying &&
                                             (_settlementHousing.Settlement.Owner.IsMainHero() ||
                                                      heroTalkingWith is null);
                     // Properties sold by a lord trade gold with the settlement owner, not with the
                     // hero in the dialog.
                     var heroTraded = MainProperty.IsSaleByLord ? _settlementHousing.Settlement.Owner : heroTalkingWith;
                     var goldToTransfer = mainHeroIsBuying ? price : -price;
-                    GlobalHelper.GiveGold(mainHeroIsSelling, heroTraded, goldToTransfer);
+                    GlobalHelper.GiveGold(giveGoldToSettlement, heroTraded, goldToTransfer);
                 }
 
                 HousingBehavior.Instance.SyncAllProperties();
@@ -684,13 +684,13 @@ namespace LifeInCalradia_Housing.Handlers
         {
             if (MainProperty.IsPlayerOwner)
             {
-                var availablePrefabs = new List<string>();
+                var removedEntityIds = new List<string>();
                 foreach (var p in _properties)
                 {
-                    availablePrefabs.AddRange(p.OnClearProperty());
+                    removedEntityIds.AddRange(p.OnClearProperty());
                 }
 
-                GetPropertyMission()?.RemoveFromScene(availablePrefabs);
+                GetPropertyMission()?.RemoveFromScene(removedEntityIds);
             }
         }
 

@@ -342,8 +342,8 @@ namespace LifeInCalradia_Housing.Models
         {
             PropertyLocation propertyLocation = Properties.Find(delegate (Property p)
             {
-                PropertyLocation propertyLocation3 = p as PropertyLocation;
-                return propertyLocation3 != null && p.LocationStringId == locationXml.StringId;
+                PropertyLocation candidate = p as PropertyLocation;
+                return candidate != null && p.LocationStringId == locationXml.StringId;
             }) as PropertyLocation;
             // Remember whether the property is new before it is assigned, so that only newly built
             // properties are appended to Properties.

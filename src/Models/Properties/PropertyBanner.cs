@@ -101,10 +101,10 @@ namespace LifeInCalradia_Housing.Models.Properties
             var housingLinked = (_property as PropertyBox)?.HousingLinked ?? string.Empty;
             // The && binds tighter than ||: an unlinked property gets a marker unless its location
             // id contains "tavern", and a linked one only when the link id contains "lic".
-            var isHousingLinked = string.IsNullOrEmpty(housingLinked) && _property != null &&
+            var showMarker = string.IsNullOrEmpty(housingLinked) && _property != null &&
                                   !_property.LocationStringId.Contains("tavern") ||
                                   !string.IsNullOrEmpty(housingLinked) && housingLinked.Contains("lic");
-            if (Mission.Current != null && _property != null && isHousingLinked)
+            if (Mission.Current != null && _property != null && showMarker)
             {
                 var missionNameMarkerVm = Mission.Current.GetMissionBehavior<MissionGauntletNameMarkerView>();
                 var iconName = GetIconMarker(_property);

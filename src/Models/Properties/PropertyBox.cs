@@ -255,10 +255,10 @@ namespace LifeInCalradia_Housing.Models.Properties
 
         public override bool HasApplyDailyCooldown()
         {
-            var createNewPlant = base.HasApplyDailyCooldown();
+            var repairStateChange = base.HasApplyDailyCooldown();
             // Plants only advance their daily cooldown when the base reports no cooldown and the
             // field is neither damaged nor under renovation.
-            if (!createNewPlant && !IsDamagedOrRenovation && IsField)
+            if (!repairStateChange && !IsDamagedOrRenovation && IsField)
             {
                 var settlementName = GetSettlementName();
                 foreach (var plantSaveable in GetEntitySaveable<GameEntityPlantSaveable>())
@@ -267,7 +267,7 @@ namespace LifeInCalradia_Housing.Models.Properties
                 }
             }
 
-            return createNewPlant;
+            return repairStateChange;
         }
 
 

@@ -301,14 +301,14 @@ namespace LifeInCalradia_Housing.Models.Properties
                     return 1;
                 else
                 {                    
-                    bool isMotherAndHasOffSpring = x.IsMotherAndHasOffspringSpawnable();
-                    bool IsMotherAndHasOffSpring = y.IsMotherAndHasOffspringSpawnable();
+                    bool isXMotherAndHasOffSpring = x.IsMotherAndHasOffspringSpawnable();
+                    bool isYMotherAndHasOffSpring = y.IsMotherAndHasOffspringSpawnable();
 
-                    if (isMotherAndHasOffSpring && IsMotherAndHasOffSpring)
+                    if (isXMotherAndHasOffSpring && isYMotherAndHasOffSpring)
                     {
                         return 0;
                     }
-                    else return IsMotherAndHasOffSpring ? 1 : -1;
+                    else return isYMotherAndHasOffSpring ? 1 : -1;
                 }
             }
         }
@@ -634,9 +634,9 @@ namespace LifeInCalradia_Housing.Models.Properties
                 }
             }
 
-            foreach (var (AnimaltributeType, animalSaveable) in lstListEndOfCooldown)
+            foreach (var (cooldownType, animalSaveable) in lstListEndOfCooldown)
             {
-                OnCooldownEnd(AnimaltributeType, animalSaveable);
+                OnCooldownEnd(cooldownType, animalSaveable);
             }
         }
 
