@@ -87,7 +87,7 @@ namespace LifeInCalradia_Housing.Handlers
                 // A box with a non-centre location id is only kept when the centre has a passage
                 // to that location; otherwise the box is skipped.
                 var location = d.LocationId.IsLocationCenter() ? _center : _center.GetPassageToLocation(d.LocationId);
-                if (d.IsValid() == true && location != null)
+                if (d.IsValid() && location != null)
                 {
                     result = true;
                     _properties.Add(_settlementHousing.GetOrCreatePropertyBox(d, location, this));
@@ -557,7 +557,7 @@ namespace LifeInCalradia_Housing.Handlers
                 case PropertyDialogsOption.EnumOption.ChangeName:
                     // A name change alters no state here but still counts as a change, so
                     // properties get synced.
-                    return true;;
+                    return true;
                 case PropertyDialogsOption.EnumOption.Repair:
                     ApplyState(EnumApplyState.Repair);
                     return true;
@@ -741,14 +741,14 @@ namespace LifeInCalradia_Housing.Handlers
             var needGoldTransaction = IsChangeStateNeedGoldTransaction(enumOption, false);
             // The gold check runs only when no other reason blocks the option, and sales are
             // excluded because the player receives gold.
-            return Hero.MainHero.Gold < price & needGoldTransaction == true
+            return Hero.MainHero.Gold < price && needGoldTransaction
                 ? GameTexts.FindText("mh_property_no_money")
                 : TextObject.Empty;
         }
 
         private TextObject GetDamageOrUnavailableTextExplanation(PropertyDialogsOption.EnumOption enumOption)
         {
-            var currentDescription = MainProperty.GetDamageExplanation().ToString();
+            var currentDescription = MainProperty.GetDamageExplanation();
             var cannotUseDamageProperty = currentDescription != string.Empty &&
                                           enumOption != PropertyDialogsOption.EnumOption.Repair;
             // Options other than buying a property or access are blocked for properties the player
