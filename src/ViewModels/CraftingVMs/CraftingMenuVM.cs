@@ -46,7 +46,6 @@ namespace LifeInCalradia_Housing.ViewModels.CraftingVMs
             MainTitle = new TextObject("{=uP5PLTiU}Select element").ToString();
             IsConfirmDisabled = true;
             ConfirmText = GameTexts.FindText("w_close").ToString();
-            HotKey gameKey = HotKeyManager.GetCategory("GenericPanelGameKeyCategory").GetHotKey("Confirm");
             ConfirmInputKey = InputKeyItemVM.CreateFromHotKey(HotKeyManager.GetCategory("GenericPanelGameKeyCategory").GetHotKey("Confirm"), true);
             // With no categories for this workbench the menu closes at once; GetSelectCategoryVMs
             // would fail on an empty list.
