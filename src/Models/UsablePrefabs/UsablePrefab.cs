@@ -40,7 +40,7 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
 
             // Keeps ticking from init on, since use is detected by polling standing points in
             // OnTick.
-            SetScriptComponentToTick(((ScriptComponentBehavior)this).GetTickRequirement());
+            SetScriptComponentToTick(GetTickRequirement());
             MakeVisibilityCheck = false;
             // Mirrors the entity's visibility, parents included, so a hidden banner does not tick
             // its detection logic.
@@ -55,7 +55,7 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
         public void SetVisibility(bool visible)
         {
             this._isVisible = visible;
-            this.SetScriptComponentToTick(visible ? ((ScriptComponentBehavior)this).GetTickRequirement() : ScriptComponentBehavior.TickRequirement.None);
+            this.SetScriptComponentToTick(visible ? this.GetTickRequirement() : ScriptComponentBehavior.TickRequirement.None);
             // Hiding stops ticking as well, so a hidden banner cannot be used.
             this.SetVisibleSynched(visible, !visible);
         }
