@@ -1,4 +1,5 @@
 using LifeInCalradia_Housing.Handlers;
+using LifeInCalradia_Housing.Models.UsablePrefabs;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
@@ -112,7 +113,7 @@ namespace LifeInCalradia_Housing.Models.Farming
 
         public Stage GetSeedStage(int stageIdx, int growState)
         {
-            if (Stages.Count > stageIdx && growState == 1)
+            if (Stages.Count > stageIdx && growState == (int)Plant.EnumState.Growing)
             {
                 return Stages[stageIdx];
             }
@@ -120,7 +121,7 @@ namespace LifeInCalradia_Housing.Models.Farming
             {
                 // Growth state 3 gives the harvested stage. Any other case gives the last stage,
                 // which throws if Stages is empty.
-                return growState == 3 ? HarvestedStage : Stages[Stages.Count - 1];
+                return growState == (int)Plant.EnumState.WaitingNextHarvest ? HarvestedStage : Stages[Stages.Count - 1];
             }
         }
 

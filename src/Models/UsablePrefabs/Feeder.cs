@@ -70,16 +70,16 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
         {
             if (_supply != null && _entityConsumerSaveable != null)
             {
-                // Fill is divided by 100 as a literal, which matches MAX_SUPPLY_COUNT; at 40 the
+                // Fill is divided by MAX_SUPPLY_COUNT; at 40 the
                 // scale is 40% of the way from ResizeMin to base scale.
-                Vec3 supplyLerpSize = Vec3.Lerp(ResizeMin, _supplyBaseScale, _entityConsumerSaveable.RemainingCount / 100f);
+                Vec3 supplyLerpSize = Vec3.Lerp(ResizeMin, _supplyBaseScale, _entityConsumerSaveable.RemainingCount / MAX_SUPPLY_COUNT);
                 MatrixFrame scaleFrame = new MatrixFrame(GameEntity.GetGlobalFrame().rotation, GameEntity.GetGlobalFrame().origin);
                 scaleFrame.Scale(supplyLerpSize);
                 // The scale is set on a frame copied from the feeder's global frame, then the
                 // height is set locally on the next step.
                 _supply.SetGlobalFrame(ref scaleFrame);
 
-                Vec3 suuplyLerpPosition = Vec3.Lerp(new Vec3(0, 0, HeighMin, -1), new Vec3(0, 0, HeighMax, -1), _entityConsumerSaveable.RemainingCount / 100f);
+                Vec3 suuplyLerpPosition = Vec3.Lerp(new Vec3(0, 0, HeighMin, -1), new Vec3(0, 0, HeighMax, -1), _entityConsumerSaveable.RemainingCount / MAX_SUPPLY_COUNT);
                 _supply.SetLocalPosition(suuplyLerpPosition);
             }
         }

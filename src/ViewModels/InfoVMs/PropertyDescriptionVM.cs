@@ -221,7 +221,7 @@ namespace LifeInCalradia_Housing.ViewModels.InfoVMs
         private string GetLevel()
         {
             // Shown as the level over a fixed maximum of 3, for example "2/3".
-            return _property is PropertyHouse house ? $"{house.Level}/3" : string.Empty;
+            return _property is PropertyHouse house ? $"{house.Level}/{Property.MAX_LEVEL}" : string.Empty;
 
         }
 
