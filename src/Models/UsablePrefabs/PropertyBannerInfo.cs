@@ -93,9 +93,9 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
         {
             if (this._property != null)
             {
-                TextObject tblyAction = this._property.GetBuyOrSellText();
+                TextObject txtAction = this._property.GetBuyOrSellText();
                 TextObject txtInquiry = new TextObject("{=mOInCnYE}Do you want to {ACTION} this {PROPERTY_TYPE}?");
-                txtInquiry.SetTextVariable("ACTION", tblyAction);
+                txtInquiry.SetTextVariable("ACTION", txtAction);
                 txtInquiry.SetTextVariable("PROPERTY_TYPE", this._property?.GetTypeName());
 
                 TextObject txtDescrip = new TextObject("{=pgTzjSp7}{PROPERTY_TYPE} for {PRICE}{GOLD_ICON}{SELL_DETAILS}");
@@ -103,7 +103,7 @@ namespace LifeInCalradia_Housing.Models.UsablePrefabs
                 txtDescrip.SetTextVariable("PRICE", this._property == null ? 0 :this._property.PropertyHandler.GetPrice());
                 txtDescrip.SetTextVariable("SELL_DETAILS", new TextObject(this._actionChoose == BuildAction.Buy ? "" : "{=dokUkvZ7} (All of the furniture and equipment related to this location will be moved to inventory)"));
                 
-                InformationManager.ShowInquiry(new InquiryData(txtInquiry.ToString(), txtDescrip.ToString(), true, true, tblyAction.ToString(), GameTexts.FindText("str_cancel").ToString(), OnInquiryChangeStateConfirm, null), true);
+                InformationManager.ShowInquiry(new InquiryData(txtInquiry.ToString(), txtDescrip.ToString(), true, true, txtAction.ToString(), GameTexts.FindText("str_cancel").ToString(), OnInquiryChangeStateConfirm, null), true);
             }
         }
 
