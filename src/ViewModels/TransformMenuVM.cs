@@ -44,8 +44,8 @@ namespace LifeInCalradia_Housing.ViewModels
 
     private float _popupHeight = 200;
     private float _advanceHeight = 538;
-    private float _gizmoScaleMin = 0.5f;
-    private float _gizmoScaleMax = 1.5f;
+    private float _gizmoScaleMin = GIZMO_SCALE_MIN;
+    private float _gizmoScaleMax = GIZMO_SCALE_MAX;
     private float _gizmoScaleValue = 1;
     private string _gizmoScaleValueAsString = string.Empty;
     private int _discreteIncrementInterval = 1;
@@ -436,7 +436,7 @@ namespace LifeInCalradia_Housing.ViewModels
       // Only keep frames that are not already stored
       int index = _backupFrames.FindIndex(f => IsSameMatrixFrame(f, frame));
 
-      if (index == -1)
+      if (index == GlobalHelper.IDX_NOT_FOUND)
       {
         _backupFrames.Add(frame);
       }

@@ -182,7 +182,7 @@ namespace LifeInCalradia_Housing.Models.MissionPrefabs
                 int index = axisEntities.FindIndex((kvp) => kvp.Key == CurrentAxis);
                 // When no axis in the filtered list is current, "next" starts at the first entry
                 // and "previous" at the last. If the list is empty, indexing throws.
-                if (index == -1)
+                if (index == GlobalHelper.IDX_NOT_FOUND)
                 {
                     SetCurrentAxis(isNextPrefab ? axisEntities[0].Key : axisEntities[axisEntities.Count - 1].Key);
                     return;
