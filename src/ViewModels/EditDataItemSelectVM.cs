@@ -28,9 +28,9 @@ namespace LifeInCalradia_Housing.ViewModels
         /// Placeholder selector with a no-op callback so the bound property is never null before
         /// the constructor replaces it.
         /// </summary>
-        private SelectorVM<SelectorItemVM> _selector = new SelectorVM<SelectorItemVM>(0, (System.Action<SelectorVM<SelectorItemVM>>)((TaleWorlds.Core.ViewModelCollection.Selector.SelectorVM<TaleWorlds.Core.ViewModelCollection.Selector.SelectorItemVM> selector) =>
+        private SelectorVM<SelectorItemVM> _selector = new SelectorVM<SelectorItemVM>(0, (TaleWorlds.Core.ViewModelCollection.Selector.SelectorVM<TaleWorlds.Core.ViewModelCollection.Selector.SelectorItemVM> selector) =>
         {
-        }));
+        });
 
         public string Value = string.Empty;
 
