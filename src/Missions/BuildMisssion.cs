@@ -836,8 +836,7 @@ namespace LifeInCalradia_Housing.Missions
                     }
                     else
                     {
-                        var messageDisplayed = new TextObject("{=7dbN8Lui}No item in inventory");
-                        TextHelper.DisplayMessage(messageDisplayed.ToString());
+                        TextHelper.DisplayMessage(new TextObject("{=7dbN8Lui}No item in inventory").ToString());
                         _buildActionState = BuildAction.None;
                     }
                     break;

@@ -127,7 +127,6 @@ namespace LifeInCalradia_Housing.ViewModels
 
             ConfirmText = GameTexts.FindText("w_confirm", null).ToString();
             CancelText = GameTexts.FindText("w_cancel", null).ToString();
-            HotKey confirmHotKey = HotKeyManager.GetCategory("GenericPanelGameKeyCategory").GetHotKey("Confirm");
             ConfirmInputKey = InputKeyItemVM.CreateFromHotKey(HotKeyManager.GetCategory("GenericPanelGameKeyCategory").GetHotKey("Confirm"), true);
             CancelInputKey = InputKeyItemVM.CreateFromHotKey(HotKeyManager.GetCategory("GenericPanelGameKeyCategory").GetHotKey("Exit"), true);
         }

@@ -152,8 +152,7 @@ namespace LifeInCalradia_Housing.Models.MissionPrefabs
         private void OnGroundTouch()
         {
             _isFall = false;
-            string sound = "event:/mission/siege/generic/wood_destroy";
-            SoundEvent soundEvent = SoundEvent.CreateEvent(SoundEvent.GetEventIdFromString(sound), Mission.Current.Scene);
+            SoundEvent soundEvent = SoundEvent.CreateEvent(SoundEvent.GetEventIdFromString("event:/mission/siege/generic/wood_destroy"), Mission.Current.Scene);
             soundEvent.PlayInPosition(GameEntity.GlobalPosition);
             // Fading out ends the tree's presence in the scene. The fall stops because _isFall is
             // cleared above.
