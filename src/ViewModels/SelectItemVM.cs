@@ -86,17 +86,17 @@ namespace LifeInCalradia_Housing.ViewModels
 
         private bool _isEnabled;
 
-        public SelectItemVM(SelectItem selecItem, Action<SelectItem, bool> onItemSelected)
+        public SelectItemVM(SelectItem selectItem, Action<SelectItem, bool> onItemSelected)
         {
-            this.SelectItem = selecItem;
-            this.Index = selecItem.Index;
+            this.SelectItem = selectItem;
+            this.Index = selectItem.Index;
             this._onItemSelected = onItemSelected;
             this.ImageIdentifier = new ImageIdentifierVM(this.SelectItem.ItemObject, "");
             // The free placement debug setting enables every item, whatever CanSelect reports.
-            this.IsEnabled = Settings.FreePlacementDebug || selecItem.CanSelect;
+            this.IsEnabled = Settings.FreePlacementDebug || selectItem.CanSelect;
             // Ids containing "group" are tagged "M" in the corner and all others "S", so the tag
             // depends on the id text alone.
-            this.TopRightText = selecItem.StringId.Contains("group") ? "M" : "S";
+            this.TopRightText = selectItem.StringId.Contains("group") ? "M" : "S";
             // The tooltip reads SelectItem.Hint when shown, so it follows any later change to
             // SelectItem.
             this.Hint = new BasicTooltipViewModel(() => this.SelectItem.Hint);

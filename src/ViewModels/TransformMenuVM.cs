@@ -331,9 +331,9 @@ namespace LifeInCalradia_Housing.ViewModels
     /// Subscribes to gizmo moves, so ForceClose must run to unsubscribe. Otherwise the gizmo keeps
     /// this instance alive and keeps calling into it.
     /// </summary>
-    public TransformMenuVM(GameEntity gameEntity, DummyGizmo dummyGizmo, bool isScalable, bool useGameEntityRoot, Action onTranformClose)
+    public TransformMenuVM(GameEntity gameEntity, DummyGizmo dummyGizmo, bool isScalable, bool useGameEntityRoot, Action onTransformClose)
     {
-      _onTransformClose = onTranformClose;
+      _onTransformClose = onTransformClose;
 
       _backupFrames.Add(gameEntity.GetGlobalFrame());
       _gameEntity = gameEntity;

@@ -77,10 +77,10 @@ namespace LifeInCalradia_Housing.ViewModels.PrefabVMs
 
         Action<DynamicGameEntity, BuildMenuButtonVM.BuildMenuButtonActionData> _onSaveableClicked;
 
-        public GameEntitySaveableVM(DynamicGameEntity dynamicGameEntity, Action<DynamicGameEntity, BuildMenuButtonVM.BuildMenuButtonActionData> onSaveableCliked)
+        public GameEntitySaveableVM(DynamicGameEntity dynamicGameEntity, Action<DynamicGameEntity, BuildMenuButtonVM.BuildMenuButtonActionData> onSaveableClicked)
         {
             _dynamicGameEntity = dynamicGameEntity;
-            _onSaveableClicked = onSaveableCliked;
+            _onSaveableClicked = onSaveableClicked;
             EntityName = dynamicGameEntity.GetName();
         }
         /// <summary>
