@@ -421,11 +421,11 @@ namespace LifeInCalradia_Housing.Missions
             var buildMenuButtonAddNew = new BuildMenuButtonVM(addNewText.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.AddNew, string.Empty, string.Empty), OnBtnBuildMenuClicked);
             buildMenuButtonAddNew.SetSprite("General\\Icons\\add_icon");
 
-            var buildMenuButton = new TextObject("{=!}{ACTION} {ENTITY_NAME}");
-            buildMenuButton.SetTextVariable("ACTION", GameTexts.FindText("w_open"));
-            buildMenuButton.SetTextVariable("ENTITY_NAME", new TextObject("{=egZomYwu}selection menu"));
+            var selectionMenuText = new TextObject("{=!}{ACTION} {ENTITY_NAME}");
+            selectionMenuText.SetTextVariable("ACTION", GameTexts.FindText("w_open"));
+            selectionMenuText.SetTextVariable("ENTITY_NAME", new TextObject("{=egZomYwu}selection menu"));
 
-            var buildMenuButtonPrefabSelection = new BuildMenuButtonVM(buildMenuButton.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.OpenGameEntitySaveableMenu, string.Empty, string.Empty), OnBtnBuildMenuClicked);
+            var buildMenuButtonPrefabSelection = new BuildMenuButtonVM(selectionMenuText.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.OpenGameEntitySaveableMenu, string.Empty, string.Empty), OnBtnBuildMenuClicked);
             buildMenuButtonPrefabSelection.SetSprite("SPGeneral\\GameMenu\\submenu_icon");
 
             var focusText = new TextObject("{=!}{ACTION} {STATE}");
@@ -578,10 +578,10 @@ namespace LifeInCalradia_Housing.Missions
                 if (_zLock && _placeholder.CurrentGameEntity != null)
                 {
                     var degree = GlobalHelper.ConvertToDegree(_mainAgent.LookRotation.GetEulerAngles().X);
-                    var copyFactor = 0f;
+                    var heightStep = 0f;
                     if (_toXDeg != degree)
                     {
-                        copyFactor = _toXDeg < degree ? 0.01f : -0.01f;
+                        heightStep = _toXDeg < degree ? 0.01f : -0.01f;
                         _toXDeg = MBMath.Lerp(_toXDeg, degree, 10f * dt, 1f);
                     }
 
@@ -589,7 +589,7 @@ namespace LifeInCalradia_Housing.Missions
                     // The raised height is written back to the stored height. After the key is
                     // released the object keeps that height, because the non-zero check above
                     // keeps it in use.
-                    _zHeight = getCurrentPosiiton.Z + copyFactor;
+                    _zHeight = getCurrentPosiiton.Z + heightStep;
                     matrixFrame.origin = new Vec3(getCurrentPosiiton.X, getCurrentPosiiton.Y, _zHeight);
                 }
                 else
@@ -656,10 +656,10 @@ namespace LifeInCalradia_Housing.Missions
                 HousingBehavior.Instance.CurrentSettlementHousing?.TryAddMoveable(dynamicGameEntity);
             }
 
-            // A group that is about to be chained is released with the removal exception flag. It
+            // A group that is about to be chained is released with the keepIndexGroup flag. It
             // is passed to ReleaseGameEntity only in that case.
-            var isExceptionToRemove = isDuplicateState && dynamicGameEntity is GameEntityGroup;
-            _placeholder.ReleaseGameEntity(isExceptionToRemove);
+            var keepIndexGroup = isDuplicateState && dynamicGameEntity is GameEntityGroup;
+            _placeholder.ReleaseGameEntity(keepIndexGroup);
             _buildActionState = BuildAction.None;
 
             // Passes the current height and angle on, so the next copy starts where the last one

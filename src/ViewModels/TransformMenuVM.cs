@@ -476,19 +476,19 @@ namespace LifeInCalradia_Housing.ViewModels
       // so the opening frame stays available.
       if (_backupFrames.Count > 0)
       {
-        var frameB = _gameEntity.GetGlobalFrame();
-        var frameA = _backupFrames.Last();
+        var currentFrame = _gameEntity.GetGlobalFrame();
+        var lastBackupFrame = _backupFrames.Last();
 
-        if (IsSameMatrixFrame(frameB, frameA) && _backupFrames.Count > 1)
+        if (IsSameMatrixFrame(currentFrame, lastBackupFrame) && _backupFrames.Count > 1)
         {
-          _backupFrames.Remove(frameA);
-          frameA = _backupFrames.Last();
+          _backupFrames.Remove(lastBackupFrame);
+          lastBackupFrame = _backupFrames.Last();
         }
-        var resetFrame = new MatrixFrame(frameA.rotation, frameA.origin);
+        var resetFrame = new MatrixFrame(lastBackupFrame.rotation, lastBackupFrame.origin);
         _gameEntity.SetGlobalFrame(ref resetFrame);
         if (_backupFrames.Count > 1)
         {
-          _backupFrames.Remove(frameA);
+          _backupFrames.Remove(lastBackupFrame);
         }
         // SetGlobalFrame may make the gizmo report a move, and this flag stops that move from
         // being added back to the history.
