@@ -44,8 +44,8 @@ namespace LifeInCalradia_Housing.ViewModels
 
     private float _popupHeight = 200;
     private float _advanceHeight = 538;
-    private float _gizmoScaleMin = 0.5f;
-    private float _gizmoScaleMax = 1.5f;
+    private float _gizmoScaleMin = GIZMO_SCALE_MIN;
+    private float _gizmoScaleMax = GIZMO_SCALE_MAX;
     private float _gizmoScaleValue = 1;
     private string _gizmoScaleValueAsString = string.Empty;
     private int _discreteIncrementInterval = 1;
@@ -331,9 +331,9 @@ namespace LifeInCalradia_Housing.ViewModels
     /// Subscribes to gizmo moves, so ForceClose must run to unsubscribe. Otherwise the gizmo keeps
     /// this instance alive and keeps calling into it.
     /// </summary>
-    public TransformMenuVM(GameEntity gameEntity, DummyGizmo dummyGizmo, bool isScalable, bool useGameEntityRoot, Action onTranformClose)
+    public TransformMenuVM(GameEntity gameEntity, DummyGizmo dummyGizmo, bool isScalable, bool useGameEntityRoot, Action onTransformClose)
     {
-      _onTransformClose = onTranformClose;
+      _onTransformClose = onTransformClose;
 
       _backupFrames.Add(gameEntity.GetGlobalFrame());
       _gameEntity = gameEntity;
@@ -436,7 +436,7 @@ namespace LifeInCalradia_Housing.ViewModels
       // Only keep frames that are not already stored
       int index = _backupFrames.FindIndex(f => IsSameMatrixFrame(f, frame));
 
-      if (index == -1)
+      if (index == GlobalHelper.IDX_NOT_FOUND)
       {
         _backupFrames.Add(frame);
       }
@@ -476,19 +476,19 @@ namespace LifeInCalradia_Housing.ViewModels
       // so the opening frame stays available.
       if (_backupFrames.Count > 0)
       {
-        var frameB = _gameEntity.GetGlobalFrame();
-        var frameA = _backupFrames.Last();
+        var currentFrame = _gameEntity.GetGlobalFrame();
+        var lastBackupFrame = _backupFrames.Last();
 
-        if (IsSameMatrixFrame(frameB, frameA) && _backupFrames.Count > 1)
+        if (IsSameMatrixFrame(currentFrame, lastBackupFrame) && _backupFrames.Count > 1)
         {
-          _backupFrames.Remove(frameA);
-          frameA = _backupFrames.Last();
+          _backupFrames.Remove(lastBackupFrame);
+          lastBackupFrame = _backupFrames.Last();
         }
-        var resetFrame = new MatrixFrame(frameA.rotation, frameA.origin);
+        var resetFrame = new MatrixFrame(lastBackupFrame.rotation, lastBackupFrame.origin);
         _gameEntity.SetGlobalFrame(ref resetFrame);
         if (_backupFrames.Count > 1)
         {
-          _backupFrames.Remove(frameA);
+          _backupFrames.Remove(lastBackupFrame);
         }
         // SetGlobalFrame may make the gizmo report a move, and this flag stops that move from
         // being added back to the history.
