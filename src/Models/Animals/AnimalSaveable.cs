@@ -58,8 +58,7 @@ namespace LifeInCalradia_Housing.Models.Animals
         }
 
         /// <summary>
-        /// Stored as an int in Cooldown.Type. CanTrainningWithCooldown tests the literal values 1
-        /// to 4, so the order of Gravid, Starve, Training and NoLocation must stay as it is.
+        /// Stored as an int in Cooldown.Type, so the order of the members must stay as it is.
         /// </summary>
         public enum EnumAttribut
         {
@@ -465,7 +464,7 @@ namespace LifeInCalradia_Housing.Models.Animals
         /// <returns></returns>
         public bool CanTrainningWithCooldown()
         {
-            return Cooldowns.FindAll(c => c.Type == 3 || c.Type == 2 || c.Type == 1 || c.Type == 4).Count == 0;
+            return Cooldowns.FindAll(c => c.Type == (int)EnumAttribut.Training || c.Type == (int)EnumAttribut.Starve || c.Type == (int)EnumAttribut.Gravid || c.Type == (int)EnumAttribut.NoLocation).Count == 0;
         }
 
         public bool CanTrainning()
