@@ -78,12 +78,12 @@ public class ControllerHandler
 
     public void InitializeAnimalsController(List<AnimalSaveable> animalSaveables)
     {
-        // Despite the name, this holds every free animal target, including feeding and training
-        // spots, which are filtered by type below.
-        List<MissionTarget> shelters = GetAllMissionTargetAvailaible(EnumAgentType.Animal);
+        // Holds every free animal target, including feeding and training spots, which are
+        // filtered by type below.
+        List<MissionTarget> animalTargets = GetAllMissionTargetAvailaible(EnumAgentType.Animal);
         foreach (AnimalSaveable animalSaveable in animalSaveables)
         {
-            MissionTarget shelter = shelters.Find(t => !t.HasAgent() && t.TargetType == MissionTarget.EnumTargetType.AnimalShelter);
+            MissionTarget shelter = animalTargets.Find(t => !t.HasAgent() && t.TargetType == MissionTarget.EnumTargetType.AnimalShelter);
             if (shelter != null)
             {
                 AddController(new AnimalController(animalSaveable, shelter, _lstTarget));
@@ -99,7 +99,7 @@ public class ControllerHandler
         List<AnimalController> animalControllers = GetAllAnimalController().FindAll(c => c.AnimalSaveable != null && !c.AnimalSaveable.HasCooldown(AnimalSaveable.EnumAttribut.Training));
         GlobalHelper.Instance.Shuffle(animalControllers);
 
-        List<MissionTarget> feedTargets = shelters.FindAll(t => t.TargetType == MissionTarget.EnumTargetType.AnimalEat);
+        List<MissionTarget> feedTargets = animalTargets.FindAll(t => t.TargetType == MissionTarget.EnumTargetType.AnimalEat);
         GlobalHelper.Instance.Shuffle(feedTargets);
         if (feedTargets.Count > 0 && animalControllers.Count > 0)
         {
@@ -127,7 +127,7 @@ public class ControllerHandler
         for (int i = 0; i < animalControllersTrain.Count; i++)
         {
             AnimalController animalController = animalControllersTrain[i];
-            MissionTarget trainTarget = shelters.Find(t => !t.HasAgent() && t.TargetType == MissionTarget.EnumTargetType.AnimalTraining);
+            MissionTarget trainTarget = animalTargets.Find(t => !t.HasAgent() && t.TargetType == MissionTarget.EnumTargetType.AnimalTraining);
             // Training stops at the first animal that finds no free training spot or has no owner
             // agent, so later animals stay at their shelters.
             if (trainTarget != null && animalController.Owner != null)
