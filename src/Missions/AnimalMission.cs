@@ -21,9 +21,9 @@ namespace LifeInCalradia_Housing.Missions
         {
             foreach (var item in properties)
             {
-                if (item is PropertyBoxAnimalHusbandry setting)
+                if (item is PropertyBoxAnimalHusbandry animalHusbandry)
                 {
-                    _lstAnimalHusbandry.Add(setting);
+                    _lstAnimalHusbandry.Add(animalHusbandry);
                 }
             }
         }
