@@ -104,14 +104,12 @@ namespace LifeInCalradia_Housing.ViewModels.AnimalVMs
         /// <returns></returns>
         private MBBindingList<ManageButtonVM> GetManageAnimalButtonVMs()
         {
-            MBBindingList<ManageButtonVM> manageAnimalBtnVMs = new MBBindingList<ManageButtonVM>
+            return new MBBindingList<ManageButtonVM>
             {
                 new ManageButtonVM("Change name", string.Empty, ManageButtonVM.EnumAction.ChangeName, OnManageAnimalButtonClicked),
                 new ManageButtonVM("Tiers training", string.Empty, ManageButtonVM.EnumAction.Trainning, OnManageAnimalButtonClicked),
                 new ManageButtonVM("Add to inventory", string.Empty, ManageButtonVM.EnumAction.AddToInventory, OnManageAnimalButtonClicked)
             };
-
-            return manageAnimalBtnVMs;
         }
 
         /// <summary>

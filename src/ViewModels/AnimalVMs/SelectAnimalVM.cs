@@ -27,14 +27,12 @@ namespace LifeInCalradia_Housing.ViewModels.AnimalVMs
         /// <returns></returns>
         private MBBindingList<ManageButtonVM> GetManageButtonVMs()
         {
-            MBBindingList<ManageButtonVM> manageButtonVMs = new MBBindingList<ManageButtonVM>
+            return new MBBindingList<ManageButtonVM>
             {
                 new ManageButtonVM("Change name", "MPGeneral\\MPScoreboard\\unmute_text_icon", ManageButtonVM.EnumAction.ChangeName, OnManageAnimalButtonClicked),
                 new ManageButtonVM("Tiers training", "General\\Icons\\replace_icon", ManageButtonVM.EnumAction.Trainning, OnManageAnimalButtonClicked),
                 new ManageButtonVM("Add to inventory", "General\\Icons\\add_icon", ManageButtonVM.EnumAction.AddToInventory, OnManageAnimalButtonClicked),
             };
-
-            return manageButtonVMs;
         }
 
         /// <summary>
