@@ -537,10 +537,10 @@ namespace LifeInCalradia_Housing.ViewModels.AnimalVMs
                 {
                     // An employee with a live controller is removed through it. Otherwise removal
                     // goes by id and role.
-                    var employee = _animalHusbandry.ControllerHandler.GetEmployeeController(charaterStringId, _employeeRole);
-                    if (employee != null)
+                    var employeeController = _animalHusbandry.ControllerHandler.GetEmployeeController(charaterStringId, _employeeRole);
+                    if (employeeController != null)
                     {
-                        _animalHusbandry.RemoveEmployee(employee);
+                        _animalHusbandry.RemoveEmployee(employeeController);
                     }
                     else
                     {
