@@ -93,7 +93,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                 {
                     // One item adds 10 supply, so 47.6 rounds to 48 and divides by integer
                     // division to 4 items; a remainder under 10 is lost.
-                    var numOfSupply = (int)Math.Round(amountSupply)/10;
+                    var numOfSupply = (int)Math.Round(amountSupply)/Feeder.SUPPLY_FACTOR;
                     GlobalHelper.PlayerRosterAddToCounts(itemObject, numOfSupply, true);
                 }
             }

@@ -31,7 +31,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
         public void AddSupply(int supplyCount)
         {
             // One supply item adds 10 units: 3 items add 30.
-            RemainingCount += supplyCount * 10;
+            RemainingCount += supplyCount * Feeder.SUPPLY_FACTOR;
             // Any positive level clears the husbandry starve cooldown.
             if (RemainingCount > 0 && Property is PropertyBoxAnimalHusbandry propertyBoxAnimalHusbandry)
             {
@@ -41,7 +41,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         public void RefillMax()
         {
-            RemainingCount = 100f;
+            RemainingCount = Feeder.MAX_SUPPLY_COUNT;
         }
 
         public int GetSupplyCountForRefill()
