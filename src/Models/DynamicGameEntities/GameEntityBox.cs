@@ -487,10 +487,8 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
             buildMenuButtonVMs.AddRange(GetEditCustomValueBuildMenuButtonList(onBtnClicked));
 
             var textBuy = GameTexts.FindText("w_buy");
-            // The sell button, despite its variable name, carries the Buy action and the buy
-            // label.
-            BuildMenuButtonVM btnSell = new BuildMenuButtonVM(textBuy.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.Buy, string.Empty), onBtnClicked);
-            buildMenuButtonVMs.Add(btnSell);
+            BuildMenuButtonVM btnForceBuy = new BuildMenuButtonVM(textBuy.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.Buy, string.Empty), onBtnClicked);
+            buildMenuButtonVMs.Add(btnForceBuy);
             
             var textSell = GameTexts.FindText("w_sell");
             BuildMenuButtonVM btnForceSell = new BuildMenuButtonVM(textSell.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.Sell, string.Empty), onBtnClicked);
