@@ -184,14 +184,14 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
         public static MatrixFrame SetScale(GameEntity gameEntity, Vec3 scale)
         {
             MatrixFrame transform = gameEntity.GetGlobalFrame();
-            MatrixFrame matrixFrame2 = new MatrixFrame(Mat3.Identity, transform.origin);
+            MatrixFrame newFrame = new MatrixFrame(Mat3.Identity, transform.origin);
             // Rebuild the rotation from its Euler angles on an identity matrix so that any old
             // scale is dropped before the new scale is applied. Scaling the existing frame would
             // instead multiply the two scales together.
-            matrixFrame2.rotation.ApplyEulerAngles(transform.rotation.GetEulerAngles());
-            matrixFrame2.Scale(scale.RoundVec3());
-            gameEntity.SetGlobalFrame(ref matrixFrame2);
-            return matrixFrame2;
+            newFrame.rotation.ApplyEulerAngles(transform.rotation.GetEulerAngles());
+            newFrame.Scale(scale.RoundVec3());
+            gameEntity.SetGlobalFrame(ref newFrame);
+            return newFrame;
         }
         public static MatrixFrame SetPosition(GameEntity gameEntity, Vec3 position)
         {
@@ -206,7 +206,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
             // Capture the scale before the rotation is rebuilt, because the new identity-based
             // frame has unit scale and would otherwise lose it.
             Vec3 scale = transform.GetScale();
-            MatrixFrame matrixFrame2 = new MatrixFrame(Mat3.Identity, transform.origin);
+            MatrixFrame newFrame = new MatrixFrame(Mat3.Identity, transform.origin);
            
             if (isDegree)
             {
@@ -215,10 +215,10 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                 rotation = new Vec3(rotation.x.ConvertToRadians(), rotation.y.ConvertToRadians(), rotation.z.ConvertToRadians());
             }
 
-            matrixFrame2.rotation.ApplyEulerAngles(rotation.RoundVec3());
-            matrixFrame2.Scale(scale);
-            gameEntity.SetGlobalFrame(ref matrixFrame2);
-            return matrixFrame2;
+            newFrame.rotation.ApplyEulerAngles(rotation.RoundVec3());
+            newFrame.Scale(scale);
+            gameEntity.SetGlobalFrame(ref newFrame);
+            return newFrame;
         }
         public void SetContourFocus(bool enable)
         {
