@@ -354,14 +354,10 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
         {
 
         }
-        /// <summary>
-        /// Parameter names are mapped onto Type and Count: state is stored as Type, and the second
-        /// argument as Count.
-        /// </summary>
-        public Cooldown(int state, int Cooldown)
+        public Cooldown(int type, int count)
         {
-            Type = state;
-            Count = Cooldown;
+            Type = type;
+            Count = count;
         }
     }
 }
