@@ -619,7 +619,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         public virtual DynamicBoxXml GetNewDynamicGameEntityBoxXml(Location location, bool isUserData = false)
         {
-            DynamicBoxXml boxXml = new DynamicBoxXml(isUserData)
+            return new DynamicBoxXml(isUserData)
             {
                 UUID = UUID == string.Empty ? GlobalHelper.GetNewGuid() : UUID,
                 Transform = Transform.GetTransformByGameEntity(GameEntity),
@@ -632,7 +632,6 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                 BannerTransform = _banner?.GetTransform() ?? new Transform(),
                 Instantiate = IsInstantiateByLocation
             };
-            return boxXml;
         }
     }
 }

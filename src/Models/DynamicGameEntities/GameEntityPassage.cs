@@ -202,13 +202,11 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
         /// <returns></returns>
         public DynamicPassageXml GetNewDynamicPassageXml(bool isUserData = false)
         {
-            DynamicPassageXml dynamicPassageXml = new DynamicPassageXml(GameEntity.GetGlobalFrame(), PassageNumber, isUserData)
+            return new DynamicPassageXml(GameEntity.GetGlobalFrame(), PassageNumber, isUserData)
             {
                 UUID = UUID,
                 BannerTransform = _banner?.GetTransform() ?? new Transform()
             };
-
-            return dynamicPassageXml;
         }
 
         public override List<BuildMenuButtonVM> GetBuildMenuButtonList(Action<BuildMenuButtonActionData, bool> onBtnClicked)

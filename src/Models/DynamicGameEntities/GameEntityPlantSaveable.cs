@@ -128,8 +128,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
         private MatrixFrame TransformMatrixFrame(MatrixFrame matrixFrame)
         {
             // Random yaw in the range 0 to 359, passed to RotateAboutUp as is.
-            int randomSeed = GlobalHelper.Instance.Random.Next(0, 360);
-            matrixFrame.rotation.RotateAboutUp(randomSeed);
+            matrixFrame.rotation.RotateAboutUp(GlobalHelper.Instance.Random.Next(0, 360));
             // Sinks the plant 0.08 below the given point so it sits in the soil.
             matrixFrame.origin.z -= 0.08f;
             return matrixFrame;
