@@ -487,10 +487,8 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
             buildMenuButtonVMs.AddRange(GetEditCustomValueBuildMenuButtonList(onBtnClicked));
 
             var textBuy = GameTexts.FindText("w_buy");
-            // The sell button, despite its variable name, carries the Buy action and the buy
-            // label.
-            BuildMenuButtonVM btnSell = new BuildMenuButtonVM(textBuy.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.Buy, string.Empty), onBtnClicked);
-            buildMenuButtonVMs.Add(btnSell);
+            BuildMenuButtonVM btnForceBuy = new BuildMenuButtonVM(textBuy.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.Buy, string.Empty), onBtnClicked);
+            buildMenuButtonVMs.Add(btnForceBuy);
             
             var textSell = GameTexts.FindText("w_sell");
             BuildMenuButtonVM btnForceSell = new BuildMenuButtonVM(textSell.ToString(), new BuildMenuButtonVM.BuildMenuButtonActionData(BuildAction.Sell, string.Empty), onBtnClicked);
@@ -621,7 +619,7 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
 
         public virtual DynamicBoxXml GetNewDynamicGameEntityBoxXml(Location location, bool isUserData = false)
         {
-            DynamicBoxXml boxXml = new DynamicBoxXml(isUserData)
+            return new DynamicBoxXml(isUserData)
             {
                 UUID = UUID == string.Empty ? GlobalHelper.GetNewGuid() : UUID,
                 Transform = Transform.GetTransformByGameEntity(GameEntity),
@@ -634,7 +632,6 @@ namespace LifeInCalradia_Housing.Models.DynamicGameEntities
                 BannerTransform = _banner?.GetTransform() ?? new Transform(),
                 Instantiate = IsInstantiateByLocation
             };
-            return boxXml;
         }
     }
 }
